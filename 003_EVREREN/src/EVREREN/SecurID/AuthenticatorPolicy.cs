@@ -1,0 +1,8 @@
+namespace EVREREN.SecurID
+{
+    public abstract class AuthenticatorPolicy
+    {
+        protected AuthenticatorPolicy()
+        { }
+    }
+}

@@ -1,0 +1,13 @@
+namespace EVREREN.SecurID.CloudServices;
+
+public enum EnrollDS100OtpOperationStatus
+{
+    Success,
+    CompanyNotFound,
+    UserNotFound,
+    MaximumNumberOfDevicesEnrolled,
+    UnsuccessfulAuth,
+    DeviceOffline,
+    EnrollmentDeniedByPolicy,
+    InternalError
+}

@@ -1,0 +1,7 @@
+namespace EVREREN.SecurID.CloudServices;
+
+internal enum NotificationType
+{
+    Approve, 
+    Biometric
+}

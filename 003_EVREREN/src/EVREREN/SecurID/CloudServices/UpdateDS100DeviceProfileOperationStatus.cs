@@ -1,0 +1,9 @@
+namespace EVREREN.SecurID.CloudServices;
+
+public enum UpdateDS100DeviceProfileOperationStatus
+{
+    Success,
+    CompanyNotFound,
+    DeviceOffline,
+    InternalError
+}

@@ -1,0 +1,8 @@
+namespace EVREREN.SecurID.CloudServices;
+ public enum UpdateDeviceOperationStatus
+ {
+    Success,
+    Fail,
+    DeviceOffline,
+    UserOrDeviceRemoved
+ }

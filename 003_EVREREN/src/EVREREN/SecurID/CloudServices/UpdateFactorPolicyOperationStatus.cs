@@ -1,0 +1,7 @@
+namespace EVREREN.SecurID.CloudServices;
+ public enum UpdateFactorPolicyOperationStatus
+ {
+    PolicyNotUpdated, 
+    PolicyUpdated, 
+    UserOrDeviceRemoved
+ }

@@ -1,0 +1,11 @@
+using EVREREN.SecurID.API.QrCode.Types;
+
+namespace EVREREN.SecurID.DataAccess.Models
+{
+    /// <summary>
+    /// Adds no members to AuthMethodModel.
+    /// </summary>
+    class QRCodeAuthMethodModel : AuthMethodModel
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using EVREREN.SecurID.Core;
+
+namespace EVREREN.SecurID.DataAccess.Models
+{
+    /// <summary>
+    /// Adds no members to AuthenticatorModel.
+    /// </summary>
+    class SoftwareTokenAuthenticatorModel : AuthenticatorModel
+    {
+    }
+}

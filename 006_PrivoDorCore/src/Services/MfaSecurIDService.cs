@@ -1,0 +1,282 @@
+using EVREREN.SecurID;
+using PrivoDor.Core.Models;
+using PrivoDor.Core.Singleton_Instances;
+using PrivoDor.Logging;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using EVREREN.SecurID.DataAccess.Legacy.DesktopToken;
+
+namespace PrivoDor.Core.Services
+{
+    /// <summary>
+    /// A thin wrapper over the MfaSecurID SDK singleton that adds software-token listing, expiry
+    /// checks and CTKIP link validation.
+    /// </summary>
+    public class MfaSecurIDService : IMfaSecurIDService
+    {
+        private readonly MfaSecurID _mfaSecurID;
+
+        public event EventHandler<EventArgs> HwAuthenticatorChanged
+        {
+            add => _mfaSecurID.HwAuthenticatorChanged += value;
+            remove => _mfaSecurID.HwAuthenticatorChanged -= value;
+        }
+
+        public ILogger Logger { get => MfaSecurID.GetLogger(); set => MfaSecurID.SetLogger(value); }
+        public string DeviceClassGuid { get => OtpAuthMethod.DeviceClassGuid; }
+
+        public string BindingId { get => OtpAuthMethod.BindingId; }
+
+        private IPrivoDorLogger _logger = new PrivoDorLoggerFactory().GetLogger();
+
+        public MfaSecurIDService(string loggerFilePath)
+        {
+            MfaSecurID.SetLogger(new DefaultLogger(loggerFilePath));
+            _mfaSecurID = MfaSecurID.GetInstance();
+        }
+
+        /// <summary>
+        /// The logger argument is never used; the SDK keeps whatever logger it already had.
+        /// </summary>
+        public MfaSecurIDService(ILogger logger)
+        {
+            _mfaSecurID = MfaSecurID.GetInstance();
+        }
+
+        public Task<MfaStatus> AddAuthenticator(AddAuthenticatorRequest request, IProgress<int> progress = null, CancellationToken cancellationToken = default(CancellationToken))
+        {
+            return _mfaSecurID.AddAuthenticator(request, progress, cancellationToken);
+        }
+
+        public Task<MfaStatus> UpdateAuthenticator(Authenticator authenticator, UpdateAuthenticatorRequest request, CancellationToken cancellationToken = default(CancellationToken))
+        {
+            return _mfaSecurID.UpdateAuthenticator(authenticator, request, null, cancellationToken);
+        }
+
+        public Task<MfaStatus> DeleteAuthenticator(Authenticator authenticator, CancellationToken cancellation = default(CancellationToken))
+        {
+            return _mfaSecurID.DeleteAuthenticator(authenticator, cancellation);
+        }
+
+        public Authenticator[] GetAuthenticators()
+        {
+            return _mfaSecurID.GetAuthenticators();
+        }
+
+        public T[] GetAuthenticators<T>()
+           where T : Authenticator
+        {
+            return _mfaSecurID.GetAuthenticators<T>();
+        }
+
+        public MfaAuthenticator GetAuthenticator(UserAccount userAccount)
+        {
+            return _mfaSecurID.GetAuthenticator(userAccount);
+        }
+
+        /// <summary>
+        /// Matches on UserUuid and returns the first match, or null when none matches or on error.
+        /// </summary>
+        public MfaAuthenticator GetAuthenticatorByUserId(string userId)
+        {
+            MfaAuthenticator mfaAuthenticatorSelected = null;
+            try
+            {
+                MfaAuthenticator[] mfaAuthenticators = GetAuthenticators<MfaAuthenticator>();
+                foreach (MfaAuthenticator mfaAuthenticator in mfaAuthenticators)
+                {
+                    if (mfaAuthenticator.UserAccount.UserUuid == userId)
+                    {
+                        mfaAuthenticatorSelected = mfaAuthenticator;
+                        break;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                // Do Nothing
+            }
+            return mfaAuthenticatorSelected;
+        }
+
+        public List<Authenticator> GetListOfSoftwareTokensFromSDK(bool tokencodelistExceptRecentlyAddedToken = false)
+        {
+            using (var log = new PrivoDorLogContext(_logger, GetType(), "GetListOfSoftwareTokensFromSDK"))
+            {
+                List<Authenticator> listOfSoftwareTokens = new List<Authenticator>();
+                try
+                {
+                    Authenticator[] authenticators = GetAuthenticators<Authenticator>();
+                    foreach (var authenticator in authenticators)
+                    {
+                        // Anything that is neither MFA nor FIDO counts as a software token.
+                        if (!(authenticator is MfaAuthenticator) && !(authenticator is FidoKeyAuthenticator))
+                        {
+                            listOfSoftwareTokens.Add(authenticator);
+                        }
+                    }
+                    // Drops the last token in SDK order, taken to be the most recently added; an
+                    // empty list is left as it is.
+                    if (tokencodelistExceptRecentlyAddedToken)
+                    {
+                        Authenticator authentoken = null;
+                        if (listOfSoftwareTokens.Count > 0)
+                        {
+                            authentoken = listOfSoftwareTokens[listOfSoftwareTokens.Count - 1];
+                            log.LogInfo(" Software Tokenode removed from the list " + authentoken.FriendlyName);
+                        }
+                        listOfSoftwareTokens.Remove(authentoken);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    log.LogError("Caught exception " + ex.StackTrace);
+                }
+                return listOfSoftwareTokens;
+            }
+        }
+
+
+        public List<SoftwareTokenAuthenticator> GetListOfRegisteredSoftwareCredentials()
+        {
+            Authenticator[] authenticators = GetAuthenticators<Authenticator>();
+            List<SoftwareTokenAuthenticator> listOfSoftwareTokens = new List<SoftwareTokenAuthenticator>();
+            try
+            {
+                foreach (var authenticator in authenticators)
+                {
+                    if (authenticator != null && (authenticator is SoftwareTokenAuthenticator))
+                    {
+                        listOfSoftwareTokens.Add((SoftwareTokenAuthenticator)authenticator);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+            }
+            return listOfSoftwareTokens;
+        }
+
+
+        public UserSIDForActivationCodeModel CheckUserSIDImportNeedsToBePerformed()
+        {
+            using (var log = new PrivoDorLogContext(_logger, GetType(), "CheckUserSIDImportNeedsToBePerformed"))
+            {
+                List<SoftwareTokenAuthenticator> listOfSoftwareTokens = GetListOfRegisteredSoftwareCredentials();
+                UserSIDForActivationCodeModel userSIDForActivationCodeModel = new UserSIDForActivationCodeModel();
+                string ckipURl = SingletonGPOSettingData.Instance.CtKipURL;
+                userSIDForActivationCodeModel.ListOfSoftwareTokens = listOfSoftwareTokens;
+                userSIDForActivationCodeModel.CtkipUrl = ckipURl;
+                userSIDForActivationCodeModel.IsUserSIDAsActivationCodeEnabled = SingletonGPOSettingData.Instance.IsUserSIDAsActivationCodeEnabled;
+                userSIDForActivationCodeModel.IsCtkipUrlIsValid =ValidateCtkipURL(ckipURl);
+                userSIDForActivationCodeModel.IsSoftwareCredentialsAreNotExpired =CheckIsAnySoftwareCredentialsAreNotExpired(listOfSoftwareTokens);
+               
+                return userSIDForActivationCodeModel;
+            }
+        }
+
+        private bool CheckIsAnySoftwareCredentialsAreNotExpired(List<SoftwareTokenAuthenticator> softwareTokenAuthenticators)
+        {
+            bool isAnySoftwareCredentialsAreNotExpired = false;
+            try
+            {
+                foreach (SoftwareTokenAuthenticator softwareTokenAuthenticator in softwareTokenAuthenticators)
+                {
+                    OtpAuthMethod otpAuthMethod = softwareTokenAuthenticator.GetAuthMethod<OtpAuthMethod>();
+                    if (otpAuthMethod != null)
+                    {
+                        TokenMetadata tokenMetadata = otpAuthMethod.TokenMetadata;
+                        DateTime epochDateTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                        // TokenExpirationDate is read as milliseconds since the Unix epoch in UTC;
+                        // a token that expires exactly now still counts as valid.
+                        if (epochDateTime.AddMilliseconds(tokenMetadata.TokenExpirationDate).ToUniversalTime() >= DateTime.UtcNow)
+                        {
+                            isAnySoftwareCredentialsAreNotExpired = true;
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+            }
+            return isAnySoftwareCredentialsAreNotExpired;
+        }
+
+        public bool ValidateCtkipURL(string ctkipUrl)
+        {
+            bool isCtkipURLValid = false;
+            if (!string.IsNullOrEmpty(ctkipUrl))
+            {
+                // The check is case-sensitive: the scheme must be securidauthenticator or
+                // rsaauthenticator, the link must contain ://ctkip, and it must not already
+                // contain activationCode.
+                if (ctkipUrl.StartsWith("securidauthenticator") || ctkipUrl.StartsWith("rsaauthenticator"))
+                {
+                    if (ctkipUrl.Contains("://ctkip") && !ctkipUrl.Contains("activationCode"))
+                    {
+                        return true;
+                    }
+                }
+            }
+            return isCtkipURLValid;
+        }
+
+
+        /// <summary>
+        /// The list must not be empty; the last token's friendly name is set to its serial number,
+        /// with a placeholder when the serial is empty.
+        /// </summary>
+        public async Task<Authenticator> UpdateFriendlyName(List<Authenticator> listOfSoftwareTokens)
+        {
+            Authenticator softToken = listOfSoftwareTokens[listOfSoftwareTokens.Count - 1];
+            try
+            {
+                string serialNumber = softToken.GetAuthMethod<OtpAuthMethod>().TokenMetadata.TokenSerialNumber;
+                if (string.IsNullOrEmpty(serialNumber))
+                {
+                    serialNumber = "Serial Number";
+                }
+                UpdateFriendlyNameRequest request = new UpdateFriendlyNameRequest(serialNumber);
+                await UpdateAuthenticator(softToken, request, CancellationToken.None);
+            }
+            catch (Exception ex)
+            {
+
+            }
+            return softToken;
+        }
+
+        public bool IsDesktopSoftwareTokenMigrationAvailableAndNeeded()
+        {
+            return _mfaSecurID.DesktopTokenDataMigrator.SupportedVersionDetected && _mfaSecurID.DesktopTokenDataMigrator.MigrationNeeded;
+        }
+
+        public bool IsDesktopSoftwareTokenDevicePasswordRequired()
+        {
+            return _mfaSecurID.DesktopTokenDataMigrator.DevicePasswordRequired;
+        }
+
+        public DesktopSoftwareTokenMigrationResult MigrateDesktopSoftwareTokens(string password = null)
+        {
+           return _mfaSecurID.DesktopTokenDataMigrator.MigrateDesktopSoftwareTokens(password);
+        }
+
+        public EVREREN.SecurID.Hardware.HardwareAccessibility GetHardwareAccessibility()
+        {
+            return _mfaSecurID.GetHardwareAccessibility();
+        }
+
+        public bool ObtainHardwareAccess()
+        {
+            return _mfaSecurID.ObtainHardwareAccess();
+        }
+
+        public bool CheckIfFidoServiceInstalled(out string version)
+        {
+            return _mfaSecurID.TryGetFidoManagementServiceVersion(out version);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace PrivoDor.Logging
+{
+    public enum Level
+    {
+        Error,
+        Info,
+        Debug
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace PrivoDor.CustomControls
+{
+    public partial class DialogWithNoHeaderForMfaView : UserControl
+    {
+        /// <summary>
+        /// Loads the XAML layout that holds the OK button.
+        /// </summary>
+        public DialogWithNoHeaderForMfaView()
+        {
+            InitializeComponent();
+        }
+    }
+}
