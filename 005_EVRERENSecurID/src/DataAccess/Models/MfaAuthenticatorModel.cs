@@ -1,4 +1,3 @@
-using EVREREN.SecurID.Core;
 using System.Collections.Generic;
 
 namespace EVREREN.SecurID.DataAccess.Models

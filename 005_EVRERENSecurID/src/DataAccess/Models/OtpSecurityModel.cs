@@ -1,4 +1,3 @@
-using EVREREN.SecurID.API.OTP.Types;
 
 namespace EVREREN.SecurID.DataAccess.Models
 {

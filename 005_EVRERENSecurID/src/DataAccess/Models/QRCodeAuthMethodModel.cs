@@ -1,4 +1,3 @@
-using EVREREN.SecurID.API.QrCode.Types;
 
 namespace EVREREN.SecurID.DataAccess.Models
 {

@@ -1,4 +1,3 @@
-using EVREREN.SecurID.Core;
 
 namespace EVREREN.SecurID.DataAccess.Models
 {

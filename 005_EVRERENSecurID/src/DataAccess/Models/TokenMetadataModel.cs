@@ -1,4 +1,3 @@
-using EVREREN.SecurID.API.OTP.Types;
 using System;
 using System.IO;
 using System.Text;
