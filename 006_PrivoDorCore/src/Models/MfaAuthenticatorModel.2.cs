@@ -92,10 +92,8 @@ namespace PrivoDor.Core.Models
             SecurIDFedRampConfirmCodeLabel = null;
         }
 
-        private bool _isMfaAuthenticatorVisible;
         public bool IsMfaAuthenticatorVisible { get => _isMfaAuthenticatorVisible; set { _isMfaAuthenticatorVisible = value; OnPropertyChanged(nameof(IsMfaAuthenticatorVisible)); } }
 
-        private bool _isVisibleToUser;
         public bool IsVisibleToUser { get => _isVisibleToUser; set { _isVisibleToUser = value; OnPropertyChanged(nameof(IsVisibleToUser)); } }
 
         /// <summary>
@@ -104,35 +102,28 @@ namespace PrivoDor.Core.Models
         /// </summary>
         public bool IsPreviousVisible { get; set; }
 
-        private bool _isFidoAuthenticatorVisible;
         public bool IsFidoAuthenticatorVisible { get => _isFidoAuthenticatorVisible; set { _isFidoAuthenticatorVisible = value; OnPropertyChanged(nameof(IsFidoAuthenticatorVisible)); } }
 
-        private bool _isSoftwareTokenVisible;
         public bool IsSoftwareTokenVisible { get => _isSoftwareTokenVisible; set { _isSoftwareTokenVisible = value; OnPropertyChanged(nameof(IsSoftwareTokenVisible)); } }
-        string _authenticatorAutomationName;
         public string AuthenticatorAutomationName { get => _authenticatorAutomationName; set { _authenticatorAutomationName = value; OnPropertyChanged(nameof(AuthenticatorAutomationName)); } }
         /// <summary>
         /// Its backing field lives in another part of this partial class.
         /// </summary>
         public string AuthenticatorCounter { get => _authenticatorCounter; set { _authenticatorCounter = value; OnPropertyChanged(nameof(AuthenticatorCounter)); } }
-        string _infoButtonAutomationName;
         public string InfoButtonAutomationName { get => _infoButtonAutomationName; set { _infoButtonAutomationName = value; OnPropertyChanged(nameof(InfoButtonAutomationName)); } }
 
-        string _editNameButtonAutomationName;
         public string EditNameButtonAutomationName
         {
             get => _editNameButtonAutomationName; set
             { _editNameButtonAutomationName = value; OnPropertyChanged(nameof(EditNameButtonAutomationName)); }
         }
 
-        string _doneEditNameButtonAutomationName;
         public string DoneEditNameButtonAutomationName
         {
             get => _doneEditNameButtonAutomationName; set
             { _doneEditNameButtonAutomationName = value; OnPropertyChanged(nameof(DoneEditNameButtonAutomationName)); }
         }
 
-        string _deleteButtonAutomationName;
         public string DeleteButtonAutomationName { get => _deleteButtonAutomationName; set { _deleteButtonAutomationName = value; OnPropertyChanged(nameof(DeleteButtonAutomationName)); } }
 
 
@@ -155,7 +146,6 @@ namespace PrivoDor.Core.Models
         public bool IsErrorOccuredDuringDs100 { get; set; }
 
         public string ConfirmationCodeToBeChecked { get; set; }
-        int _pinMinLength;
         /// <summary>
         /// Notifies when it changes, so a bound PIN length check follows updates.
         /// </summary>
@@ -163,47 +153,32 @@ namespace PrivoDor.Core.Models
 
         //End For CTKIP Without AC
 
-        string _friendlyName = "SimpleToken 001";
         public string FriendlyName { get => _friendlyName; set { _friendlyName = value; OnPropertyChanged(nameof(FriendlyName)); } }
         public string Email { get; set; }
 
         public MfaAuthenticator MfaAuthenticator { get; set; }
         public SoftwareTokenAuthenticator SoftwareTokenAuthenticator { get; set; }
 
-        string _copiedToolTipText;
         public string CopiedToolTipText { get => _copiedToolTipText; set { _copiedToolTipText = value; OnPropertyChanged(nameof(CopiedToolTipText)); } }
-        bool _isToolTipVisible;
         public bool IsToolTipVisible { get => _isToolTipVisible; set { _isToolTipVisible = value; OnPropertyChanged(nameof(IsToolTipVisible)); } }
-        /// <summary>
-        /// The name field starts read-only and becomes editable only when something sets this to
-        /// false.
-        /// </summary>
-        bool _isReadyOnly = true;
         public bool IsReadyOnly { get => _isReadyOnly; set { _isReadyOnly = value; OnPropertyChanged(nameof(IsReadyOnly)); } }
 
-        bool _friendlyNameButtonVisibility;
         public bool FriendlyNameButtonVisibility { get => _friendlyNameButtonVisibility; set { _friendlyNameButtonVisibility = value; OnPropertyChanged(nameof(FriendlyNameButtonVisibility)); } }
 
-        IMvxCommand _editFriendlyNameBtnCommand;
         public IMvxCommand EditFriendlyNameBtnCommand { get => _editFriendlyNameBtnCommand; set { _editFriendlyNameBtnCommand = value; OnPropertyChanged(nameof(EditFriendlyNameBtnCommand)); } }
 
-        IMvxCommand _doneButtonCommand;
         public IMvxCommand DoneButtonCommand { get => _doneButtonCommand; set { _doneButtonCommand = value; OnPropertyChanged(nameof(DoneButtonCommand)); } }
 
-        IMvxCommand _cancelEditButtonCommand;
         public IMvxCommand CancelEditButtonCommand { get => _cancelEditButtonCommand; set { _cancelEditButtonCommand = value; OnPropertyChanged(nameof(CancelEditButtonCommand)); } }
 
-        bool _doneFriendlyNameButtonVisibility;
         /// <summary>
         /// The backing field names differ from the property names here. The notification uses the
         /// property name, which is what bindings match.
         /// </summary>
         public bool DoneEditButtonClickedVisibility { get => _doneFriendlyNameButtonVisibility; set { _doneFriendlyNameButtonVisibility = value; OnPropertyChanged(nameof(DoneEditButtonClickedVisibility)); } }
 
-        bool _cancelFriendlyNameButtonVisibility;
         public bool CancelEditButtonClickedVisibility { get => _cancelFriendlyNameButtonVisibility; set { _cancelFriendlyNameButtonVisibility = value; OnPropertyChanged(nameof(CancelEditButtonClickedVisibility)); } }
 
-        int _otpRemainingTime;
         public int OtpRemainingTime
         {
             get => _otpRemainingTime; set
@@ -218,22 +193,13 @@ namespace PrivoDor.Core.Models
             }
         }
 
-        string _tokencode;
         public string Tokencode { get => _tokencode; set { _tokencode = value; OnPropertyChanged(nameof(Tokencode)); } }
 
-        bool _deleteVisibility;
         public bool DeleteButtonVisibility { get => _deleteVisibility; set { _deleteVisibility = value; OnPropertyChanged(nameof(DeleteButtonVisibility)); } }
 
-        /// <summary>
-        /// Shared by DisposeCancellationToken and Dispose. A null value means there is no pending
-        /// work to cancel.
-        /// </summary>
-        CancellationTokenSource cancellationTokenSource;
 
-        bool isTokenCopyAnimation;
         public bool IsTokenCopyAnimation { get => isTokenCopyAnimation; set { isTokenCopyAnimation = value; OnPropertyChanged(nameof(IsTokenCopyAnimation)); } }
 
-        ICommand _tokencodeClickedForCopy;
         public ICommand TokencodeClickedForCopy
         {
             get
@@ -259,7 +225,6 @@ namespace PrivoDor.Core.Models
             set { _tokencodeClickedForCopy = value; OnPropertyChanged(nameof(TokencodeClickedForCopy)); }
         }
 
-        bool _popUpVisible;
         public bool PopUpVisible { get => _popUpVisible; set { _popUpVisible = value; OnPropertyChanged(nameof(PopUpVisible)); } }
 
         /// <summary>
@@ -285,19 +250,12 @@ namespace PrivoDor.Core.Models
             }
         }
 
-        /// <summary>
-        /// The unlock state is shown first, and the lock state starts hidden.
-        /// </summary>
-        bool _isTokencodeUnlockVisible = true;
         public bool IsTokencodeUnlockVisible { get => _isTokencodeUnlockVisible; set { _isTokencodeUnlockVisible = value; OnPropertyChanged(nameof(IsTokencodeUnlockVisible)); } }
 
-        bool _isTokencodeLockVisible;
         public bool IsTokencodeLockVisible { get => _isTokencodeLockVisible; set { _isTokencodeLockVisible = value; OnPropertyChanged(nameof(IsTokencodeLockVisible)); } }
 
-        IMvxCommand _viewTokenCodeCommand;
         public IMvxCommand ViewTokenCodeCommand { get => _viewTokenCodeCommand; set { _viewTokenCodeCommand = value; OnPropertyChanged(nameof(ViewTokenCodeCommand)); } }
 
-        string _viewTokencode;
         public string ViewTokencode { get => _viewTokencode; set { _viewTokencode = value; OnPropertyChanged(nameof(ViewTokencode)); } }
         /// <summary>
         /// Keeps every non-whitespace character in order. For example, "12 34\t56" becomes
@@ -330,15 +288,10 @@ namespace PrivoDor.Core.Models
             DisposeCancellationToken();
         }
 
-        bool _isOpen;
         public bool IsOpen { get => _isOpen; set { _isOpen = value; OnPropertyChanged(nameof(IsOpen)); } }
-        string _tokenSerialNumber;
         public string TokenSerialNumber { get { return _tokenSerialNumber; } set { _tokenSerialNumber = value; OnPropertyChanged(nameof(TokenSerialNumber)); } }
-        string __tenantAlias;
         public string TenantAlias { get => __tenantAlias; set { __tenantAlias = value; OnPropertyChanged(nameof(TenantAlias)); } }
-        string _tokenExpirationDate;
         public string TokenExpirationDate { get { return _tokenExpirationDate; } set { _tokenExpirationDate = value; OnPropertyChanged(nameof(TokenExpirationDate)); } }
-        string _deviceName;
         public string DeviceName { get { return _deviceName; } set { _deviceName = value; OnPropertyChanged(nameof(DeviceName)); } }
         /// <summary>
         /// These two visibility flags raise no change notification either, so they must be set
@@ -347,59 +300,42 @@ namespace PrivoDor.Core.Models
         public bool TokenSerialNumberLabelTextVisibility { get; set; }
         public bool TokenExpirationDateLabelTextVisibility { get; set; }
 
-        double _tokenInfoPopupHeight;
         public double TokenInfoPopupHeight { get => _tokenInfoPopupHeight; set { _tokenInfoPopupHeight = value; OnPropertyChanged(nameof(TokenInfoPopupHeight)); } }
 
-        string _copyIcon;
         public string CopyIcon { get => _copyIcon; set { _copyIcon = value; OnPropertyChanged(nameof(CopyIcon)); } }
 
-        string _editIcon;
         public string EditIcon { get => _editIcon; set { _editIcon = value; OnPropertyChanged(nameof(EditIcon)); } }
 
-        string _doneIcon;
         public string DoneIcon { get => _doneIcon; set { _doneIcon = value; OnPropertyChanged(nameof(DoneIcon)); } }
 
-        string _deleteIcon;
         public string DeleteIcon { get => _deleteIcon; set { _deleteIcon = value; OnPropertyChanged(nameof(DeleteIcon)); } }
-        string _tokenInfoIcon;
         public string TokenInfoIcon { get => _tokenInfoIcon; set { _tokenInfoIcon = value; OnPropertyChanged(nameof(TokenInfoIcon)); } }
-        string _NextTokenCodeBtnIcon;
         public string NextTokenCodeBtnIcon { get => _NextTokenCodeBtnIcon; set { _NextTokenCodeBtnIcon = value; OnPropertyChanged(nameof(NextTokenCodeBtnIcon)); } }
 
         //Push notification
 
-        string _securIDPushNotificationText;
         public string SecurIDPushNotificationText { get => _securIDPushNotificationText; set { _securIDPushNotificationText = value; OnPropertyChanged(nameof(SecurIDPushNotificationText)); } }
 
-        bool _securIDPushNotificationSignLabelVisibility;
         public bool SecurIDPushNotificationSignLabelVisibility { get => _securIDPushNotificationSignLabelVisibility; set { _securIDPushNotificationSignLabelVisibility = value; OnPropertyChanged(nameof(SecurIDPushNotificationSignLabelVisibility)); } }
 
-        bool _securIDAuthTokenInfoButtonVisibility;
         public bool SecurIDAuthTokenInfoButtonVisibility { get => _securIDAuthTokenInfoButtonVisibility; set { _securIDAuthTokenInfoButtonVisibility = value; OnPropertyChanged(nameof(SecurIDAuthTokenInfoButtonVisibility)); } }
         //FedRamp Auth
-        string _securIDFedRampTextLabel;
         public string SecurIDFedRampTextLabel { get => _securIDFedRampTextLabel; set { _securIDFedRampTextLabel = value; OnPropertyChanged(nameof(SecurIDFedRampTextLabel)); } }
 
-        bool _securIDFedRampTextLabelVisibility;
         public bool SecurIDFedRampTextLabelVisibility { get => _securIDFedRampTextLabelVisibility; set { _securIDFedRampTextLabelVisibility = value; OnPropertyChanged(nameof(SecurIDFedRampTextLabelVisibility)); } }
 
-        string _securIDFedRampCodeLabel;
         public string SecurIDFedRampCodeLabel { get => _securIDFedRampCodeLabel; set { _securIDFedRampCodeLabel = value; OnPropertyChanged(nameof(SecurIDFedRampCodeLabel)); } }
 
-        bool _securIDFedRampCodeLabelVisibility;
         public bool SecurIDFedRampCodeLabelVisibility { get => _securIDFedRampCodeLabelVisibility; set { _securIDFedRampCodeLabelVisibility = value; OnPropertyChanged(nameof(SecurIDFedRampCodeLabelVisibility)); } }
 
-        ObservableCollection<PushNotificationSelectionData> _securIDFedRampConfirmCodesList;
         /// <summary>
         /// Replacing the whole collection raises a notification. Adding or removing items relies on
         /// the ObservableCollection's own events.
         /// </summary>
         public ObservableCollection<PushNotificationSelectionData> SecurIDFedRampConfirmCodesList { get => _securIDFedRampConfirmCodesList; set { _securIDFedRampConfirmCodesList = value; OnPropertyChanged(nameof(SecurIDFedRampConfirmCodesList)); } }
 
-        bool _securIDFedRampConfirmCodesListVisibility;
         public bool SecurIDFedRampConfirmCodesListVisibility { get => _securIDFedRampConfirmCodesListVisibility; set { _securIDFedRampConfirmCodesListVisibility = value; OnPropertyChanged(nameof(SecurIDFedRampConfirmCodesListVisibility)); } }
 
-        PushNotificationSelectionData _securIDFedRampselectedConfirmCode;
         public PushNotificationSelectionData SecurIDFedRampSelectedConfirmCode
         {
             // The approve button follows whether a confirmation code is picked from the list.
@@ -421,10 +357,8 @@ namespace PrivoDor.Core.Models
             }
         }
 
-        AuthChallengeConfirmationMethod _securIDFedRampConfirmationMethod;
         public AuthChallengeConfirmationMethod SecurIDFedRampConfirmationMethod { get => _securIDFedRampConfirmationMethod; set { _securIDFedRampConfirmationMethod = value; OnPropertyChanged(nameof(SecurIDFedRampConfirmationMethod)); } }
 
-        string _securIDFedRampInputCode;
         public string SecurIDFedRampInputCode
         {
             get => _securIDFedRampInputCode;
@@ -447,25 +381,18 @@ namespace PrivoDor.Core.Models
             }
         }
 
-        bool _securIDFedRampInputCodeVisibility;
         public bool SecurIDFedRampInputCodeVisibility { get => _securIDFedRampInputCodeVisibility; set { _securIDFedRampInputCodeVisibility = value; OnPropertyChanged(nameof(SecurIDFedRampInputCodeVisibility)); } }
 
-        int _securIDFedRampInputCodeLength;
         public int SecurIDFedRampInputCodeLength { get => _securIDFedRampInputCodeLength; set { _securIDFedRampInputCodeLength = value; OnPropertyChanged(nameof(SecurIDFedRampInputCodeLength)); } }
 
-        string _securIDPushNotificationDeviceLabel;
         public string SecurIDPushNotificationDeviceLabel { get => _securIDPushNotificationDeviceLabel; set { _securIDPushNotificationDeviceLabel = value; OnPropertyChanged(nameof(SecurIDPushNotificationDeviceLabel)); } }
 
-        bool _securIDPushNotificationDeviceLabelVisibility;
         public bool SecurIDPushNotificationDeviceLabelVisibility { get => _securIDPushNotificationDeviceLabelVisibility; set { _securIDPushNotificationDeviceLabelVisibility = value; OnPropertyChanged(nameof(SecurIDPushNotificationDeviceLabelVisibility)); } }
 
-        string _securIDPushNotificationDateLabel;
         public string SecurIDPushNotificationDateLabel { get => _securIDPushNotificationDateLabel; set { _securIDPushNotificationDateLabel = value; OnPropertyChanged(nameof(SecurIDPushNotificationDateLabel)); } }
 
-        string _securIDPushNotificationOrgIdLabel;
         public string SecurIDPushNotificationOrgIdLabel { get => _securIDPushNotificationOrgIdLabel; set { _securIDPushNotificationOrgIdLabel = value; OnPropertyChanged(nameof(SecurIDPushNotificationOrgIdLabel)); } }
 
-        string _securIDPushNotificationEmailIdLabel;
         public string SecurIDPushNotificationEmailIdLabel
         {
             get => _securIDPushNotificationEmailIdLabel;
@@ -477,7 +404,6 @@ namespace PrivoDor.Core.Models
         }
 
 
-        string _securIDFedRampConfirmCodeLabel;
         public string SecurIDFedRampConfirmCodeLabel
         {
             get => _securIDFedRampConfirmCodeLabel;
@@ -488,50 +414,34 @@ namespace PrivoDor.Core.Models
             }
         }
 
-        bool _securIDPushNotificationDateLabelVisibility;
         public bool SecurIDPushNotificationDateLabelVisibility { get => _securIDPushNotificationDateLabelVisibility; set { _securIDPushNotificationDateLabelVisibility = value; OnPropertyChanged(nameof(SecurIDPushNotificationDateLabelVisibility)); } }
 
-        bool _securIDPushNotificationDenyButtonVisibility;
         public bool SecurIDPushNotificationDenyButtonVisibility { get => _securIDPushNotificationDenyButtonVisibility; set { _securIDPushNotificationDenyButtonVisibility = value; OnPropertyChanged(nameof(SecurIDPushNotificationDenyButtonVisibility)); } }
 
-        bool _securIDPushNotificationUseBiometricButtonVisibility;
         public bool SecurIDPushNotificationUseBiometricButtonVisibility { get => _securIDPushNotificationUseBiometricButtonVisibility; set { _securIDPushNotificationUseBiometricButtonVisibility = value; OnPropertyChanged(nameof(SecurIDPushNotificationUseBiometricButtonVisibility)); } }
 
-        bool _securIDPushNotificationApproveButtonVisibility;
         public bool SecurIDPushNotificationApproveButtonVisibility { get => _securIDPushNotificationApproveButtonVisibility; set { _securIDPushNotificationApproveButtonVisibility = value; OnPropertyChanged(nameof(SecurIDPushNotificationApproveButtonVisibility)); } }
 
-        /// <summary>
-        /// Approve starts disabled until a code is selected or typed.
-        /// </summary>
-        bool _securIDApproveButtonEnabled = false;
         public bool SecurIDApproveButtonEnabled { get => _securIDApproveButtonEnabled; set { _securIDApproveButtonEnabled = value; OnPropertyChanged(nameof(SecurIDApproveButtonEnabled)); } }
 
-        bool _IsEmailIDVisible;
         public bool IsEmailIDVisible { get { return _IsEmailIDVisible; } set { _IsEmailIDVisible = value; OnPropertyChanged(nameof(IsEmailIDVisible)); } }
 
-        IMvxCommand _pushNotificationDeny;
         public IMvxCommand PushNotificationDeny { get => _pushNotificationDeny; set { _pushNotificationDeny = value; OnPropertyChanged(nameof(PushNotificationDeny)); } }
 
-        IMvxCommand _pushNotificationApprove;
         public IMvxCommand PushNotificationApprove { get => _pushNotificationApprove; set { _pushNotificationApprove = value; OnPropertyChanged(nameof(PushNotificationApprove)); } }
 
-        IMvxCommand _pushNotificationUseBiometric;
         public IMvxCommand PushNotificationUseBiometric { get => _pushNotificationUseBiometric; set { _pushNotificationUseBiometric = value; OnPropertyChanged(nameof(PushNotificationUseBiometric)); } }
 
-        SecureString _protectedPin;
         /// <summary>
         /// Holds the reference only. Setting a new value does not dispose the previous
         /// SecureString.
         /// </summary>
         public SecureString ProtectedPin { get => _protectedPin; set { _protectedPin = value; OnPropertyChanged(nameof(ProtectedPin)); } }
 
-        bool _isEditViewForFriendlyNameVisible;
         public bool IsEditViewForFriendlyNameVisible { get => _isEditViewForFriendlyNameVisible; set { _isEditViewForFriendlyNameVisible = value; OnPropertyChanged(nameof(IsEditViewForFriendlyNameVisible)); } }
 
-        bool _isNonEditViewForFriendlyNameVisible;
         public bool IsNonEditViewForFriendlyNameVisible { get => _isNonEditViewForFriendlyNameVisible; set { _isNonEditViewForFriendlyNameVisible = value; OnPropertyChanged(nameof(IsNonEditViewForFriendlyNameVisible)); } }
 
-        bool _isInfoPopUpVisible;
         public bool IsInfoPopUpVisible { get => _isInfoPopUpVisible; set { _isInfoPopUpVisible = value; OnPropertyChanged(nameof(IsInfoPopUpVisible)); } }
 
         /// <summary>
@@ -539,57 +449,37 @@ namespace PrivoDor.Core.Models
         /// </summary>
         public bool IsStInfoPopUpVisible { get; set; }
 
-        bool _bringInfoBtnToFocus;
         public bool BringInfoBtnToFocus { get => _bringInfoBtnToFocus; set { _bringInfoBtnToFocus = value; OnPropertyChanged(nameof(BringInfoBtnToFocus)); } }
 
-        IMvxCommand<object> _deleteButtonClicked;
         public IMvxCommand<object> DeleteButtonClicked { get => _deleteButtonClicked; set { _deleteButtonClicked = value; OnPropertyChanged(nameof(DeleteButtonClicked)); } }
 
-        bool _isReEnterPinVisible;
         public bool IsReEnterPinVisible { get => _isReEnterPinVisible; set { _isReEnterPinVisible = value; OnPropertyChanged(nameof(IsReEnterPinVisible)); } }
-        string _ReEnterPinBtnText;
         public string ReEnterPinBtnText { get => _ReEnterPinBtnText; set { _ReEnterPinBtnText = value; OnPropertyChanged(nameof(ReEnterPinBtnText)); } }
 
-        bool _isNextTokenCodeBtnEnabled;
         public bool IsNextTokenCodeBtnEnabled { get => _isNextTokenCodeBtnEnabled; set { _isNextTokenCodeBtnEnabled = value; OnPropertyChanged(nameof(IsNextTokenCodeBtnEnabled)); } }
 
-        string _nextTokenToolTip;
         public string NextTokenCodeBtnToolTip { get => _nextTokenToolTip; set { _nextTokenToolTip = value; OnPropertyChanged(nameof(NextTokenCodeBtnToolTip)); } }
 
-        IMvxCommand _enterPressedByUserDuringMfaNameChangeCommand;
         public IMvxCommand EnterPressedByUserDuringMfaNameChangeCommand { get => _enterPressedByUserDuringMfaNameChangeCommand; set { _enterPressedByUserDuringMfaNameChangeCommand = value; OnPropertyChanged(nameof(EnterPressedByUserDuringMfaNameChangeCommand)); } }
-        string _casCredentialCloudIcon;
         public string CasCredentialCloudIcon { get => _casCredentialCloudIcon; set { _casCredentialCloudIcon = value; OnPropertyChanged(nameof(CasCredentialCloudIcon)); } }
-        string _casPushNotificationDeviceIcon;
         public string CasPushNotificationDeviceIcon { get => _casPushNotificationDeviceIcon; set { _casPushNotificationDeviceIcon = value; OnPropertyChanged(nameof(CasPushNotificationDeviceIcon)); } }
-        string _casPushNotificationDateTimeIcon;
         public string CasPushNotificationDateTimeIcon { get => _casPushNotificationDateTimeIcon; set { _casPushNotificationDateTimeIcon = value; OnPropertyChanged(nameof(CasPushNotificationDateTimeIcon)); } }
-        string _casPushNotificationOrgIdIcon;
         public string CasPushNotificationOrgIdIcon { get => _casPushNotificationOrgIdIcon; set { _casPushNotificationOrgIdIcon = value; OnPropertyChanged(nameof(CasPushNotificationOrgIdIcon)); } }
-        string _casPushNotificationEmailIdIcon;
         public string CasPushNotificationEmailIdIcon { get => _casPushNotificationEmailIdIcon; set { _casPushNotificationEmailIdIcon = value; OnPropertyChanged(nameof(CasPushNotificationEmailIdIcon)); } }
 
-        string _casPushNotificationDenyButtonText;
         public string CasPushNotificationDenyButtonText { get => _casPushNotificationDenyButtonText; set { _casPushNotificationDenyButtonText = value; OnPropertyChanged(nameof(CasPushNotificationDenyButtonText)); } }
 
-        string _casPushNotificationApproveButtonText;
         public string CasPushNotificationApproveButtonText { get => _casPushNotificationApproveButtonText; set { _casPushNotificationApproveButtonText = value; OnPropertyChanged(nameof(CasPushNotificationApproveButtonText)); } }
 
-        string _casPushNotificationBiometricsButtonText;
         public string CasPushNotificationBiometricsButtonText { get => _casPushNotificationBiometricsButtonText; set { _casPushNotificationBiometricsButtonText = value; OnPropertyChanged(nameof(CasPushNotificationBiometricsButtonText)); } }
 
-        string _securIDFedRampInputLabel;
         public string SecurIDFedRampInputLabel { get => _securIDFedRampInputLabel; set { _securIDFedRampInputLabel = value; OnPropertyChanged(nameof(SecurIDFedRampInputLabel)); } }
 
-        string _securIDFedRampInputCodeTag;
         public string SecurIDFedRampInputCodeTag { get => _securIDFedRampInputCodeTag; set { _securIDFedRampInputCodeTag = value; OnPropertyChanged(nameof(SecurIDFedRampInputCodeTag)); } }
-        IMvxCommand<object> _loadTokenInformation;
         public IMvxCommand<object> LoadTokenInformation { get => _loadTokenInformation; set { _loadTokenInformation = value; OnPropertyChanged(nameof(LoadTokenInformation)); } }
 
-        IMvxCommand _onNextTokenCodeCommand;
         public IMvxCommand OnNextTokenCodeCommand { get => _onNextTokenCodeCommand; set { _onNextTokenCodeCommand = value; OnPropertyChanged(nameof(OnNextTokenCodeCommand)); } }
 
-        IMvxCommand _onReEnterPinCommand;
         public IMvxCommand OnReEnterPinCommand { get => _onReEnterPinCommand; set { _onReEnterPinCommand = value; OnPropertyChanged(nameof(OnReEnterPinCommand)); } }
         /// <summary>
         /// Returns the software token view to PIN entry. The PIN lock is shown, the code and its
@@ -611,7 +501,6 @@ namespace PrivoDor.Core.Models
             ClearStPin();
         }
 
-        IMvxCommand _loadStInfoBtnCommand;
         public IMvxCommand LoadStInfoBtnCommand { get => _loadStInfoBtnCommand; set { _loadStInfoBtnCommand = value; OnPropertyChanged(nameof(LoadStInfoBtnCommand)); } }
     }
 }

@@ -99,7 +99,10 @@ namespace PrivoDor.Core.Models
 
         private bool _popUpVisible;
 
-        private bool _isTokencodeUnlockVisible;
+        /// <summary>
+        /// The unlock state is shown first, and the lock state starts hidden.
+        /// </summary>
+        private bool _isTokencodeUnlockVisible = true;
 
         private bool _isTokencodeLockVisible;
 
@@ -176,6 +179,9 @@ namespace PrivoDor.Core.Models
 
         private bool _securIDPushNotificationApproveButtonVisibility;
 
+        /// <summary>
+        /// Approve starts disabled until a code is selected or typed.
+        /// </summary>
         private bool _securIDApproveButtonEnabled;
 
         private bool _IsEmailIDVisible;
@@ -295,6 +301,10 @@ namespace PrivoDor.Core.Models
         /// </summary>
         private CancellationTokenSource _cancelTokenForUpdateFirmware;
 
+        /// <summary>
+        /// Shared by DisposeCancellationToken and Dispose. A null value means there is no pending
+        /// work to cancel.
+        /// </summary>
         private CancellationTokenSource cancellationTokenSource;
         /// <summary>
         /// This is a public flag, so code outside this class can set it directly, without

@@ -1,3 +1,4 @@
+using System;
 using EVREREN.SecurID.IxbeTra.exception;
 
 namespace EVREREN.SecurID.Cryptography;

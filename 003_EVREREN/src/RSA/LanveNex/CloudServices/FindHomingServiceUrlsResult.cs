@@ -1,4 +1,4 @@
-namespace RSA.LanveNex.CloudServices
+namespace EVREREN.SecurID.CloudServices
 {
     // organize return type for HomingServiceFinder
     internal class FindHomingServiceUrlsResult

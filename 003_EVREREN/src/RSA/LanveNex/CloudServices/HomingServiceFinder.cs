@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace RSA.LanveNex.CloudServices
+namespace EVREREN.SecurID.CloudServices
 {
     internal class HomingServiceFinder
     {

@@ -1,4 +1,4 @@
-namespace RSA.LanveNex.CloudServices
+namespace EVREREN.SecurID.CloudServices
 {
     // external -- for log emails from app
     internal static class LogMessages

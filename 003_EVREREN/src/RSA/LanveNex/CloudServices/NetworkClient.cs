@@ -1,17 +1,17 @@
 using DnsClient;
 using Jose;
 using Newtonsoft.Json;
-using RSA.LanveNex.CloudServices.Interfaces;
-using RSA.LanveNex.CloudServices.Requests;
-using RSA.LanveNex.CloudServices.Responses;
-using RSA.LanveNex.Cryptography;
+using EVREREN.SecurID.CloudServices.Interfaces;
+using EVREREN.SecurID.CloudServices.Requests;
+using EVREREN.SecurID.CloudServices.Responses;
+using EVREREN.SecurID.Cryptography;
 using System;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace RSA.LanveNex.CloudServices
+namespace EVREREN.SecurID.CloudServices
 {
     // network client used in sdk.factory
     internal class NetworkClient : NetworkClientBase, INetworkClient

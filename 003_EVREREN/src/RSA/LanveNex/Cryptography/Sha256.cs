@@ -2,7 +2,7 @@ using System;
 using System.Security.Cryptography;
 using System.Text;
 
-namespace RSA.LanveNex.Cryptography
+namespace EVREREN.SecurID.Cryptography
 {
     /// <summary>
     /// Wraps one SHA256 instance, so an object is not safe to share across threads hashing at the

@@ -1,8 +1,8 @@
 using Newtonsoft.Json;
-using RSA.LanveNex.Logging;
+using EVREREN.SecurID.Logging;
 using System;
 
-namespace RSA.LanveNex.Hardware;
+namespace EVREREN.SecurID.Hardware;
 
 /// <summary>
 ///     Implementation of <see cref="IDS100AuthDevice"/> proxy interface.

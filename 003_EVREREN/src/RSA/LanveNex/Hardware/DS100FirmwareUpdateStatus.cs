@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace RSA.LanveNex.Hardware;
+namespace EVREREN.SecurID.Hardware;
 
 /// <summary>
 ///     DS100 FIDO2 firmware update status.

@@ -1,11 +1,11 @@
-using RSA.LanveNex.HidNet;
-using RSA.LanveNex.Hardware.DS100.Bootloader;
-using RSA.LanveNex.Logging;
+using EVREREN.SecurID.HidNet;
+using EVREREN.SecurID.Hardware.DS100.Bootloader;
+using EVREREN.SecurID.Logging;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace RSA.LanveNex.Hardware;
+namespace EVREREN.SecurID.Hardware;
 
 /// <summary>
 ///     DS100 firmware updater responsible for firmware update status state management and firmware update task coordination
@@ -17,7 +17,7 @@ internal class DS100FirmwareUpdater : LoggableObject, IDisposable
     /// Adapts the bootloader's transport interface to CTAP HID messages on the updater's HID
     /// device. Errors are never thrown from here; each is reported as CYRET_ERR_UNKNOWN.
     /// </summary>
-    private class DS100BootloaderClient : RSA.LanveNex.Hardware.DS100.Bootloader.ICommunicationData
+    private class DS100BootloaderClient : EVREREN.SecurID.Hardware.DS100.Bootloader.ICommunicationData
     {
         private readonly DS100FirmwareUpdater _ds100FirmwareUpdater;
         private readonly byte[] _cid;
@@ -35,31 +35,31 @@ internal class DS100FirmwareUpdater : LoggableObject, IDisposable
             cid.CopyTo(_cid);
         }
 
-        public RSA.LanveNex.Hardware.DS100.Bootloader.HostReturnCode OpenConnection()
+        public EVREREN.SecurID.Hardware.DS100.Bootloader.HostReturnCode OpenConnection()
         {
             try
             {
                 _ds100FirmwareUpdater.OpenConnection();
 
-                return RSA.LanveNex.Hardware.DS100.Bootloader.HostReturnCode.CYRET_SUCCESS;
+                return EVREREN.SecurID.Hardware.DS100.Bootloader.HostReturnCode.CYRET_SUCCESS;
             }
             catch (Exception)
             {
-                return RSA.LanveNex.Hardware.DS100.Bootloader.HostReturnCode.CYRET_ERR_UNKNOWN;
+                return EVREREN.SecurID.Hardware.DS100.Bootloader.HostReturnCode.CYRET_ERR_UNKNOWN;
             }
         }
 
-        public RSA.LanveNex.Hardware.DS100.Bootloader.HostReturnCode CloseConnection()
+        public EVREREN.SecurID.Hardware.DS100.Bootloader.HostReturnCode CloseConnection()
         {
             try
             {
                 _ds100FirmwareUpdater.CloseConnection();
 
-                return RSA.LanveNex.Hardware.DS100.Bootloader.HostReturnCode.CYRET_SUCCESS;
+                return EVREREN.SecurID.Hardware.DS100.Bootloader.HostReturnCode.CYRET_SUCCESS;
             }
             catch (Exception)
             {
-                return RSA.LanveNex.Hardware.DS100.Bootloader.HostReturnCode.CYRET_ERR_UNKNOWN;
+                return EVREREN.SecurID.Hardware.DS100.Bootloader.HostReturnCode.CYRET_ERR_UNKNOWN;
             }
         }
 
@@ -67,24 +67,24 @@ internal class DS100FirmwareUpdater : LoggableObject, IDisposable
         /// numBytes is not used. The whole reply payload is copied, so dataBuf must be at least as
         /// long as the payload or the copy throws and an error is returned.
         /// </summary>
-        public RSA.LanveNex.Hardware.DS100.Bootloader.HostReturnCode ReadData(byte[] dataBuf, uint numBytes)
+        public EVREREN.SecurID.Hardware.DS100.Bootloader.HostReturnCode ReadData(byte[] dataBuf, uint numBytes)
         {
             try
             {
-                var ctapHidMessage = RSA.LanveNex.Hardware.DS100.CtapHidMessage.ReadCtapHidMessage(_ds100FirmwareUpdater.ReadHidReport);
+                var ctapHidMessage = EVREREN.SecurID.Hardware.DS100.CtapHidMessage.ReadCtapHidMessage(_ds100FirmwareUpdater.ReadHidReport);
                 var responseData = ctapHidMessage.GetPayloadData();
 
                 Array.Copy(responseData, dataBuf, responseData.Length);
 
-                return RSA.LanveNex.Hardware.DS100.Bootloader.HostReturnCode.CYRET_SUCCESS;
+                return EVREREN.SecurID.Hardware.DS100.Bootloader.HostReturnCode.CYRET_SUCCESS;
             }
             catch (Exception)
             {
-                return RSA.LanveNex.Hardware.DS100.Bootloader.HostReturnCode.CYRET_ERR_UNKNOWN;
+                return EVREREN.SecurID.Hardware.DS100.Bootloader.HostReturnCode.CYRET_ERR_UNKNOWN;
             }
         }
 
-        public RSA.LanveNex.Hardware.DS100.Bootloader.HostReturnCode WriteData(byte[] dataBuf, uint numBytes)
+        public EVREREN.SecurID.Hardware.DS100.Bootloader.HostReturnCode WriteData(byte[] dataBuf, uint numBytes)
         {
             try
             {
@@ -95,7 +95,7 @@ internal class DS100FirmwareUpdater : LoggableObject, IDisposable
 
                 // Every bootloader frame goes out as a CTAP HID message with command byte 0x7D on
                 // the session channel.
-                var ctapHidMessage = new RSA.LanveNex.Hardware.DS100.CtapHidMessage(_cid, 0x7D, request);
+                var ctapHidMessage = new EVREREN.SecurID.Hardware.DS100.CtapHidMessage(_cid, 0x7D, request);
 
                 // The message is written packet by packet, in order, as separate HID reports.
                 foreach (var ctapHidMessagePacket in ctapHidMessage.Packets)
@@ -103,11 +103,11 @@ internal class DS100FirmwareUpdater : LoggableObject, IDisposable
                     _ds100FirmwareUpdater.WriteHidReport(ctapHidMessagePacket.GetBytes());
                 }
 
-                return RSA.LanveNex.Hardware.DS100.Bootloader.HostReturnCode.CYRET_SUCCESS;
+                return EVREREN.SecurID.Hardware.DS100.Bootloader.HostReturnCode.CYRET_SUCCESS;
             }
             catch (Exception)
             {
-                return RSA.LanveNex.Hardware.DS100.Bootloader.HostReturnCode.CYRET_ERR_UNKNOWN;
+                return EVREREN.SecurID.Hardware.DS100.Bootloader.HostReturnCode.CYRET_ERR_UNKNOWN;
             }
         }
     }

@@ -1,6 +1,6 @@
 using System;
 
-namespace RSA.LanveNex.Hardware;
+namespace EVREREN.SecurID.Hardware;
 
 /// <summary>
 ///     DS100 OTP credential maximum limit exception

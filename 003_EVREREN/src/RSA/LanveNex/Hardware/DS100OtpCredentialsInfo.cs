@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
-namespace RSA.LanveNex.Hardware;
+namespace EVREREN.SecurID.Hardware;
 
 /// <summary>
 ///     DS100 OTP credentials info.

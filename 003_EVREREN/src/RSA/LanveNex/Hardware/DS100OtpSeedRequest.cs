@@ -1,9 +1,9 @@
-using RSA.LanveNex.FidoUtils;
+using EVREREN.SecurID.FidoUtils;
 using System;
 using System.Linq;
 using System.Text;
 
-namespace RSA.LanveNex.Hardware;
+namespace EVREREN.SecurID.Hardware;
 
 /// <summary>
 ///     An OTP attestation format for the DS100.

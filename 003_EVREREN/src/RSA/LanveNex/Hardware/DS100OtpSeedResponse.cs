@@ -1,10 +1,10 @@
-using RSA.LanveNex.FidoUtils;
+using EVREREN.SecurID.FidoUtils;
 using System;
 using System.Collections.Generic;
 using System.Formats.Cbor;
 using System.Linq;
 
-namespace RSA.LanveNex.Hardware;
+namespace EVREREN.SecurID.Hardware;
 
 /// <summary>
 /// This class is used to create a CBOR Map representation of OTP seed

@@ -1,6 +1,6 @@
 using System;
 
-namespace EVREREN.LanveNex.Hardware.DS100
+namespace EVREREN.SecurID.Hardware.DS100
 {
     /// <summary>
     /// A class representing the Ctap Hid Message Packet framing protocol layer (Packet level)

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 
-namespace EVREREN.LanveNex.Hardware.DS100
+namespace EVREREN.SecurID.Hardware.DS100
 {
     /// <summary>
     /// Parses the GetDeviceStatus reply, a run of fixed-width fields read in order.

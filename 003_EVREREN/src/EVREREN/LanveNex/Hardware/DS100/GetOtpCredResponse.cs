@@ -1,6 +1,6 @@
 using System;
 
-namespace EVREREN.LanveNex.Hardware.DS100
+namespace EVREREN.SecurID.Hardware.DS100
 {
     /// <summary>
     /// Holds one GetOtpCred reply payload as raw bytes.

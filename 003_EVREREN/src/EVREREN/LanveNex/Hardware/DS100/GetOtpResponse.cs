@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace EVREREN.LanveNex.Hardware.DS100
+namespace EVREREN.SecurID.Hardware.DS100
 {
     /// <summary>
     /// Parses the GetOtp reply into the code text.

@@ -1,6 +1,6 @@
 using System;
 
-namespace EVREREN.LanveNex.Hardware.DS100
+namespace EVREREN.SecurID.Hardware.DS100
 {
     /// <summary>
     /// Carries a device status code along with a readable message.

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-namespace EVREREN.LanveNex.Hardware.DS100
+namespace EVREREN.SecurID.Hardware.DS100
 {
     /// <summary>
     /// A class representing the Token Message framing protocol layer (Message level)
