@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 
 using Newtonsoft.Json;
@@ -24,10 +25,10 @@ namespace PrivoDorHelper
             {
                 switch((AuthChallengeConfirmationMethod)_enum)
                 {
-                    case AuthChallengeConfirmationMethod.NONE: return "None";
-                    case AuthChallengeConfirmationMethod.VISUAL: return "Visual";
-                    case AuthChallengeConfirmationMethod.INPUT: return "Input";
-                    case AuthChallengeConfirmationMethod.CHOICE: return "Choice";
+                    case AuthChallengeConfirmationMethod.None: return "None";
+                    case AuthChallengeConfirmationMethod.Visual: return "Visual";
+                    case AuthChallengeConfirmationMethod.Input: return "Input";
+                    case AuthChallengeConfirmationMethod.Choice: return "Choice";
                 }
             }
 
@@ -104,7 +105,7 @@ namespace PrivoDorHelper
                 ApplicationName = authChallenge.ApplicationName,
                 ConfirmCode = authChallenge.ConfirmCode,
                 ConfirmMethod = authChallenge.confirmationMethod,
-                ConfirmCodes = confirmCodes,
+                ConfirmCodes = confirmCodes.ToList(),
                 AuthChallengeType = authChallenge.AuthChallengeType,
                 Actionable = authChallenge.Actionable,
                 StoredNotification = authChallenge.StoredNotification
@@ -120,11 +121,11 @@ namespace PrivoDorHelper
 
         var attribute = authChallenge.AuthChallengeType;
 
-        // Types other than APPROVE and BIOMETRIC leave ChallangeType at its default value.
-        if(attribute == AuthChallengeType.APPROVE){
+        // Types other than UPRequired and UVRequired leave ChallangeType at its default value.
+        if(attribute == AuthChallengeType.UPRequired){
           notificationDetails.ChallangeType = 1;
         }
-        else if(attribute == AuthChallengeType.BIOMETRIC){
+        else if(attribute == AuthChallengeType.UVRequired){
           notificationDetails.ChallangeType = 2;
         }
         

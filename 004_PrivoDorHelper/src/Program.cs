@@ -26,7 +26,7 @@ namespace PrivoDorHelper
 
         private const string LogFilename = "PrivoDorHelper.log";
 
-        private const string FidoManagmentServiceRegKeyName = @"SOFTWARE\RSA\FIDO Management Service";
+        private const string FidoManagmentServiceRegKeyName = @"SOFTWARE\EVREREN\FIDO Management Service";
         private const string LogFileDirRegValueName = "LogFileDir";
         private const string EnableLoggingRegValueName = "EnableLogging";
 

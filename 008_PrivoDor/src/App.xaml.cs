@@ -90,6 +90,7 @@ namespace PrivoDor
                     ShowWindowAsync(processToRestore.MainWindowHandle, 9);
 
                     Shutdown();
+                    return;
                 }
                 else
                 {

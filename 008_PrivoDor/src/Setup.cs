@@ -1,5 +1,4 @@
 using MvvmCross.IoC;
-using MvvmCross.Logging;
 using MvvmCross.Platforms.Wpf.Core;
 using MvvmCross.ViewModels;
 using PrivoDor.Core;

@@ -65,6 +65,13 @@ namespace EVREREN.SecurID.FidoUtils
         }
 
         /// <summary>
+        /// Reads a key that stands alone in the buffer, where the count of bytes read is not needed.
+        /// </summary>
+        public PublicKey(ReadOnlyMemory<byte> buffer) : this(buffer, out _)
+        {
+        }
+
+        /// <summary>
         /// x and y are copied, so later changes to the caller's sequences do not affect the key.
         /// </summary>
         public PublicKey(CoseKeyType keyType, CoseAlg alg, CoseCurve curve, IEnumerable<byte> x, IEnumerable<byte> y)

@@ -3,7 +3,6 @@ using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
 using EVREREN.SecurID;
 using PrivoDor.Core.Events;
-using PrivoDor.Core.Ioc;
 using PrivoDor.Core.Lang;
 using PrivoDor.Core.Singleton_Instances;
 using PrivoDor.Core.Utilities;

@@ -1,6 +1,5 @@
 using MvvmCross.Commands;
 using EVREREN.SecurID;
-using PrivoDor.Core.UserControls;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -2,7 +2,6 @@ using MvvmCross.Plugin.Messenger;
 using EVREREN.SecurID;
 using EVREREN.SecurID.Hardware;
 using PrivoDor.Core.Lang;
-using PrivoDor.Core.Messenger_Messages;
 using PrivoDor.Core.Singleton_Instances;
 using PrivoDor.Core.Utilities;
 using PrivoDor.Logging;

@@ -22,12 +22,6 @@ namespace PrivoDor.Core.Models
     /// </summary>
     public partial class MfaAuthenticatorModel : INotifyPropertyChanged, IDisposable
     {
-        #region Variables
-
-        public bool IsRemoveReinsertSuccess;
-
-        #endregion
-
         #region PrivateMethods
         /// <summary>
         /// Maps the PIN retry count and the reset state onto the FIDO view. The blocked check runs

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 
 using MvvmCross;
-using MvvmCross.Exceptions;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 

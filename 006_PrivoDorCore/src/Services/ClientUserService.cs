@@ -154,7 +154,7 @@ namespace PrivoDor.Core.Services
                             {
                                 // Errors are ignored so that the bad-PIN counter and the policy
                                 // row are still reset below.
-                                MfaAuthenticator.RemoveOtpAuthPinProtection();
+                                MfaAuthenticator.RemoveOtpAuthPinProtection(null);
                             }
                             catch (Exception ex) { }
 

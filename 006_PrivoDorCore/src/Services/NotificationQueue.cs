@@ -74,7 +74,7 @@ namespace PrivoDor.Core.Services
                             RefID = authChallange.RefId,
                             Timestamp = authChallange.Timestamp + TimeSpan.FromSeconds(60),
                             UserEmail = userEmail,
-                            ChallangeType = authChallange.AuthChallengeType == AuthChallengeType.ACCESS_ONLY ? 1 : 2,
+                            ChallangeType = authChallange.AuthChallengeType == AuthChallengeType.UPRequired ? 1 : 2,
                             Tenant = tenant,
                             ConfirmMethod = StringConversions.EnumToString(authChallange.confirmationMethod),
                             ConfirmCodes = confirmCodes
@@ -91,7 +91,7 @@ namespace PrivoDor.Core.Services
                         notification.Timestamp = DateTime.UtcNow;
                         // Same mapping as for a new entry: ACCESS_ONLY becomes 1 and every other
                         // type becomes 2.
-                        notification.ChallangeType = authChallange.AuthChallengeType == AuthChallengeType.ACCESS_ONLY ? 1 : 2;
+                        notification.ChallangeType = authChallange.AuthChallengeType == AuthChallengeType.UPRequired ? 1 : 2;
                     }
 
                     _securIdDB.AddOrUpdateNotifications(notification);

@@ -6,9 +6,7 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Windows.Networking.PushNotifications;
 
-using PrivoDor.Core.CertificateAuthorities;
 using PrivoDor.Core.Events;
-using PrivoDor.Core.Identity;
 using PrivoDor.Core.Lang;
 using PrivoDor.Core.Models;
 using PrivoDor.Core.Singleton_Instances;
@@ -384,7 +382,7 @@ namespace PrivoDor.Core.Services
                         }
 
                         //Display only for VerificationCode based (17 digit) notifications OR biometric based notifications on the device.
-                        if (authChallenge.AuthChallengeType == AuthChallengeType.VerificationCode || authChallenge.AuthChallengeType == AuthChallengeType.Biometric)
+                        if (authChallenge.AuthChallengeType == AuthChallengeType.UPRequired || authChallenge.AuthChallengeType == AuthChallengeType.UVRequired)
                         {
                             var respondToAuthChallengeViewModelParameter = new RespondToAuthChallengeViewModelParameter()
                             {
@@ -441,7 +439,7 @@ namespace PrivoDor.Core.Services
                     }
 
                     //Display only for VerificationCode based (17 digit) notifications OR biometric based notifications on the device.
-                    if (authChallenge.AuthChallengeType == AuthChallengeType.VerificationCode || authChallenge.AuthChallengeType == AuthChallengeType.Biometric)
+                    if (authChallenge.AuthChallengeType == AuthChallengeType.UPRequired || authChallenge.AuthChallengeType == AuthChallengeType.UVRequired)
                     {
                         var respondToAuthChallengeViewModelParameter = new RespondToAuthChallengeViewModelParameter()
                         {

@@ -76,11 +76,11 @@ namespace PrivoDor.Core.Spec_Helpers
                         case AmTokenRegistrationType.CtkipWithActivationCode:
                             // The untrusted-certificate flag is passed only for CTKIP. The CTF
                             // path below ignores it.
-                            mfaCTFSpecification = OtpMethodSpecificationHelper.CreateOtpMethodSpecification(OtpSeedSource.semicosoCtkip, seedSourceValue: OtpSeedValue, seedSourceSecretValue: OtpSeedSecret, ctkipAcceptUntrustedCertificate: ctkipAcceptUntrustedCertificate).OtpAuthMethodSpecification;
+                            mfaCTFSpecification = OtpMethodSpecificationHelper.CreateOtpMethodSpecification(OtpSeedSource.Ctkip, seedSourceValue: OtpSeedValue, seedSourceSecretValue: OtpSeedSecret, ctkipAcceptUntrustedCertificate: ctkipAcceptUntrustedCertificate).OtpAuthMethodSpecification;
                             return await AddAuthenticator(mfaCTFSpecification);
 
                         case AmTokenRegistrationType.Ctf:
-                            mfaCTFSpecification = OtpMethodSpecificationHelper.CreateOtpMethodSpecification(OtpSeedSource.semicosoCtf, seedSourceValue: OtpSeedValue, seedSourceSecretValue: OtpSeedSecret).OtpAuthMethodSpecification;
+                            mfaCTFSpecification = OtpMethodSpecificationHelper.CreateOtpMethodSpecification(OtpSeedSource.Ctf, seedSourceValue: OtpSeedValue, seedSourceSecretValue: OtpSeedSecret).OtpAuthMethodSpecification;
                             return await AddAuthenticator(mfaCTFSpecification);
                     }
                 }

@@ -14,16 +14,16 @@ namespace PrivoDor.Core.Spec_Helpers
         {
             switch (seedSource)
             {
-                case OtpSeedSource.semicosoCtf:
+                case OtpSeedSource.Ctf:
                     OtpAuthMethodSpecification = OtpAuthMethodSpecification.CreateFromCtf(seedSourceValue, seedSourceSecretValue);
                     break;
 
-                case OtpSeedSource.semicosoCtkip:
+                case OtpSeedSource.Ctkip:
                     // Only the CTKIP source uses ctkipAcceptUntrustedCertificate.
                     OtpAuthMethodSpecification = OtpAuthMethodSpecification.CreateFromCtkip(seedSourceValue, seedSourceSecretValue, ctkipAcceptUntrustedCertificate);
                     break;
 
-                case OtpSeedSource.emailOrFile:
+                case OtpSeedSource.File:
                     OtpAuthMethodSpecification = OtpAuthMethodSpecification.CreateFromFile(seedSourceValue, seedSourceSecretValue);
                     break;
             }

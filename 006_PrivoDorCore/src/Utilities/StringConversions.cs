@@ -15,16 +15,16 @@ namespace PrivoDor.Core.Utilities
             {
                 switch (_enum)
                 {
-                    case AuthChallengeConfirmationMethod.none:
+                    case AuthChallengeConfirmationMethod.None:
                         return "None";
 
-                    case AuthChallengeConfirmationMethod.visual:
+                    case AuthChallengeConfirmationMethod.Visual:
                         return "Visual";
 
-                    case AuthChallengeConfirmationMethod.input:
+                    case AuthChallengeConfirmationMethod.Input:
                         return "Input";
 
-                    case AuthChallengeConfirmationMethod.choice:
+                    case AuthChallengeConfirmationMethod.Choice:
                         return "Choice";
                 };
             }
@@ -43,19 +43,19 @@ namespace PrivoDor.Core.Utilities
             switch (str)
             {
                 case "None":
-                    return AuthChallengeConfirmationMethod.none;
+                    return AuthChallengeConfirmationMethod.None;
 
                 case "Visual":
-                    return AuthChallengeConfirmationMethod.visual;
+                    return AuthChallengeConfirmationMethod.Visual;
 
                 case "Input":
-                    return AuthChallengeConfirmationMethod.input;
+                    return AuthChallengeConfirmationMethod.Input;
 
                 case "Choice":
-                    return AuthChallengeConfirmationMethod.choice;
+                    return AuthChallengeConfirmationMethod.Choice;
 
                 default:
-                    return AuthChallengeConfirmationMethod.none;
+                    return AuthChallengeConfirmationMethod.None;
             }
         }
     }

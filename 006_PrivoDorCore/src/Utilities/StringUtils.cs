@@ -4,13 +4,13 @@ using System.Security;
 
 namespace PrivoDor.Core.Utilities
 {
-    public class StringUtils
+    public static class StringUtils
     {
         /// <summary>
         /// Copies the string into a read-only SecureString. Null throws, and an empty string gives
         /// an empty SecureString.
         /// </summary>
-        public static SecureString StringToSecureString(string str)
+        public static SecureString StringToSecureString(this string str)
         {
             if (str == null)
             {
@@ -34,7 +34,7 @@ namespace PrivoDor.Core.Utilities
         /// Returns the secret as an ordinary managed string, which stays in memory until it is
         /// garbage collected.
         /// </summary>
-        public static String SecureStringToString(SecureString secureString)
+        public static String SecureStringToString(this SecureString secureString)
         {
             if (secureString == null)
             {

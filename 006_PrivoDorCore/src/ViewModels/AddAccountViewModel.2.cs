@@ -23,14 +23,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using EVREREN.SecurID;
-using EVREREN.SecurID.OTPSecret;
 using System.Security.Principal;
 using Windows.Foundation.Collections;
-using PrivoDor.BusinessLogic.Helpers;
 using System.Security.Cryptography;
 using EVREREN.SecurID.CTF3;
 using Windows.Security.ExchangeActiveSyncProvisioning;
-using PrivoDor.Core.Views;
 
 namespace PrivoDor.Core.ViewModels
 {

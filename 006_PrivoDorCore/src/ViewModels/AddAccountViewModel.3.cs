@@ -245,8 +245,8 @@ namespace PrivoDor.Core.ViewModels
                                 this.IsAddAccountViewControlsEnabled = true;
                                 IsSpinnerVisible = false;
                                 log.LogInfo("Maximum MFA credential are added to the Fabrikam Authentiator.");
-                                var controlMainWindowMessage = new ControlMainWindowMessage(this, true);
-                                _messenger.Publish(controlMainWindowMessage);
+                                var controlMainWindowMessage4 = new ControlMainWindowMessage(this, true);
+                                _messenger.Publish(controlMainWindowMessage4);
                                 return;
                             }
                             userAccount = new UserAccount(_accountNameEnteredByUser,

@@ -3,16 +3,13 @@ using Microsoft.Win32;
 using MvvmCross.Commands;
 using EVREREN.SecurID;
 using PrivoDor.Core.Events;
-using PrivoDor.Core.Interfaces;
 using PrivoDor.Core.Lang;
 using PrivoDor.Core.Models;
 using PrivoDor.Core.Navigation_Parameters;
-using PrivoDor.Core.Progress_Reporter;
 using PrivoDor.Core.Singleton_Instances;
 using PrivoDor.Core.Spec_Helpers;
 using PrivoDor.Core.Utilities;
 using PrivoDor.Logging;
-using PrivoDor.Mfa.Common.Interfaces;
 using PrivoDor.Storage;
 using System;
 using System.Collections.Generic;
@@ -856,51 +853,6 @@ namespace PrivoDor.Core.ViewModels
         }
 
         /// <summary>
-        /// Imports the token from file status.
-        /// </summary>
-        /// <param name="listOfSoftwareTokens">The list of software tokens.</param>
-        /// <param name="mfaStatus">The mfa status.</param>
-        private async Task ImportTokenFromFileStatus(List<Authenticator> listOfSoftwareTokens, MfaStatus mfaStatus)
-        {
-            if (mfaStatus == MfaStatus.Success)
-            {
-                // Do nothing
-            }
-            else if (mfaStatus == MfaStatus.FileNotFound)
-            {
-                ImportFilePath = string.Empty;
-                IsImportFilePathErrorToolTipEnabled = false;
-                IsStMultipleError = false;
-                EnableDragDropFiles = true;
-                IsChooseFileBtnEnabled = true;
-                // Assigns the count only when it is already equal, so this has no effect.
-                if (listOfSoftwareTokens.Count == _countOfSoftwareTokens)
-                {
-                    _countOfSoftwareTokens = listOfSoftwareTokens.Count;
-                }
-            }
-            else if (mfaStatus == MfaStatus.NotProtected)
-            {
-                IsImportFilePathErrorToolTipEnabled = false;
-                IsStMultipleError = false;
-            }
-
-            if (Result == Resources.Success)
-            {
-                // The view navigates only when the token count differs from
-                // _countOfSoftwareTokens. The list was read before the import, so this compares
-                // the pre-import count.
-                if (listOfSoftwareTokens.Count != _countOfSoftwareTokens)
-                {
-                    await ShowDialog(new DialogNavigateParameter
-                    {
-                        SetSelectedItem = true
-                    });
-                }
-            }
-        }
-
-        /// <summary>
         /// Cancelling also resets the overwrite consent. The next import will show the
         /// single-credential warning again.
         /// </summary>
@@ -966,7 +918,7 @@ namespace PrivoDor.Core.ViewModels
                     var mfaStatus = await MfaSecurIDService.AddFileProtectedAuthenticator(_filepath,
                         fileProtectedPassword, ProgressProvider);
 
-                    App.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                    System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                     {
                         IsAddAccountViewControlsEnabled = true;
                         IsFilePathTextBoxEnabled = true;

@@ -22,7 +22,6 @@ namespace PrivoDor.Core.ViewModels
     using System.Collections.Generic;
     using PrivoDor.Storage.DataAccess.Models;
     using MvvmCross.Commands;
-    using PrivoDor.Core.UtilityServices;
 
     public partial class AddAccountViewModel : BaseViewModel<MfaAuthenticatorModel>, IDataErrorInfo, IDropTarget, IDisposable
     {
@@ -446,7 +445,7 @@ namespace PrivoDor.Core.ViewModels
 
                         // The main window is disabled while the key is being written and enabled
                         // again on every path that follows: after the call, and in the catch.
-                        this._messenger.Publish<ControlMainWindowMessage>(new ControlMainWindowMessage(this, false), false);
+                        this._messenger.Publish<ControlMainWindowMessage>(new ControlMainWindowMessage(this, false));
 
                         List<MfaSdk.AuthMethodSpecification> authMethodSpecifications = new List<MfaSdk.AuthMethodSpecification>();
 
@@ -463,7 +462,7 @@ namespace PrivoDor.Core.ViewModels
                         MfaSdk.MfaStatus mfaStatus = await MfaSdk.MfaSecurID.GetInstance().UpdateAuthenticator(
                             this.DS100AuthenticatorInUse, addAuthMethodsRequest);
 
-                        this._messenger.Publish<ControlMainWindowMessage>(new ControlMainWindowMessage(this, true), false);
+                        this._messenger.Publish<ControlMainWindowMessage>(new ControlMainWindowMessage(this, true));
 
                         // If a key was removed or inserted while the update was running, the
                         // status is ignored, because it may not belong to DS100AuthenticatorInUse.
@@ -496,7 +495,7 @@ namespace PrivoDor.Core.ViewModels
                         // hidden.
                         System.Threading.Thread.Sleep(500);
                         this.IsSpinnerVisible = false;
-                        this._messenger.Publish<ControlMainWindowMessage>(new ControlMainWindowMessage(this, true), false);
+                        this._messenger.Publish<ControlMainWindowMessage>(new ControlMainWindowMessage(this, true));
                     }
                 }
                 catch (Exception e)

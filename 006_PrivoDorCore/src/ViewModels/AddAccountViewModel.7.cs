@@ -1,9 +1,6 @@
 using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
 using EVREREN.SecurID;
-using PrivoDor.Common.Common_Helpers;
-using PrivoDor.Core.Common_Helpers;
-using PrivoDor.Core.Enums;
 using PrivoDor.Core.Events;
 using PrivoDor.Core.Lang;
 using PrivoDor.Core.Models;
@@ -22,10 +19,7 @@ using System.Security;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using static PrivoDor.Core.Enums.OperationResult;
-using PrivoDor.Core.Converters;
 using GongSolutions.Wpf.DragDrop;
-using PrivoDor.Core.Common_Helpers.CtfWorkflow;
 
 namespace PrivoDor.Core.ViewModels
 {

@@ -18,7 +18,6 @@ using MvvmCross;
 using Windows.ApplicationModel.Activation;
 using System.Security.Principal;
 using Newtonsoft.Json.Converters;
-using PrivoDor.Core.Interfaces;
 
 namespace PrivoDor.Core.ViewModels
 {
@@ -527,20 +526,6 @@ namespace PrivoDor.Core.ViewModels
                 RaisePropertyChanged(() => IsContinueOrConfirmBtnEnabled);
             }
         }
-        private bool _isSpinnerVisible;
-        public bool IsSpinnerVisible
-        {
-            get
-            {
-                return _isSpinnerVisible;
-            }
-            set
-            {
-                _isSpinnerVisible = value;
-
-                RaisePropertyChanged(() => IsSpinnerVisible);
-            }
-        }
 
         private IMvxCommand _urlOrActivationCodeLostFocusCommand;
         public IMvxCommand UrlOrActivationCodeLostFocusCommand
@@ -706,11 +691,6 @@ namespace PrivoDor.Core.ViewModels
 
         #region Private Fields
 
-        /// <summary>
-        /// Each instance gets its own logger from the factory. It is used by the log contexts in
-        /// the partial class files.
-        /// </summary>
-        private IPrivoDorLogger _logger = new PrivoDorLoggerFactory().GetLogger();
 
         /// <summary>
         /// This callback is kept as a field so the QR-code detection registration can be referenced

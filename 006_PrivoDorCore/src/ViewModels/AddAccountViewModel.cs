@@ -13,25 +13,19 @@ using GongSolutions.Wpf.DragDrop;
 
 using MvvmCross;
 using MvvmCross.Commands;
-using MvvmCross.Localization;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 
 using EVREREN.SecurID;
 using EVREREN.SecurID.Hardware;
 
-using PrivoDor.Core.Exceptions;
-using PrivoDor.Core.Extensions;
 using PrivoDor.Core.Helpers;
-using PrivoDor.Core.Messages;
 using PrivoDor.Core.Models;
 using PrivoDor.Core.Services;
-using PrivoDor.Core.Views;
 using PrivoDor.Logging;
 using PrivoDor.Storage;
 using PrivoDor.Storage.DataAccess.DataServices;
 
-using PrivoDorSDk = EVREREN.SecurID.PrivoDorSDk;
 
 namespace PrivoDor.Core.ViewModels {
   public partial class AddAccountViewModel : BaseViewModel<MfaAuthenticatorModel>, IDataErrorInfo, IDropTarget, IDisposable {

@@ -123,10 +123,10 @@ namespace PrivoDor.Core.ViewModels
 
     public abstract class BaseViewModel<TParameter> : MvxViewModel<TParameter>
     {
-        private SecurIDAccessClientDb _ixbeTraClientID;
+        protected SecurIDAccessClientDb _ixbeTraClientID;
         protected IMvxNavigationService NavigationService { get; }
         protected IMfaSecurIDService MfaSecurIDService { get; }
-        private IStorageService _storageService;
+        protected IStorageService _storageService;
 
         /// <summary>
         /// Creates a logger object.

@@ -7,7 +7,6 @@ using PrivoDor.Storage.DataAccess.Models;
 using PrivoDor.Core.Navigation_Parameters;
 using PrivoDor.Core.Services;
 using PrivoDor.Storage.DataAccess.DataServices;
-using PrivoDor.Storage.DataAccess.Enums;
 using System;
 using System.Linq.Expressions;
 namespace PrivoDor.Core.ViewModels

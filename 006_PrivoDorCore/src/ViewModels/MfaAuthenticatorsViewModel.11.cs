@@ -425,7 +425,7 @@ namespace PrivoDor.Core.ViewModels
 
                 var mfaStatus = EVREREN.SecurID.MfaStatus.ERROR_UNSPECIFIED;
                 var Otpspec = OtpMethodSpecificationHelper.CreateOtpMethodSpecification(
-                    EVREREN.SecurID.OtpSeedSource.Stdid_file, filepath, string.Empty, false);
+                    EVREREN.SecurID.OtpSeedSource.File, filepath, string.Empty, false);
 
                 var newAuthenticatorSpec = new List<EVREREN.SecurID.AuthMethodSpecification> { Otpspec.OtpAuthMethodSpecification };
                 var params1 = new EVREREN.SecurID.AddAuthenticatorRequest(newAuthenticatorSpec.ToArray(), null);
@@ -613,7 +613,7 @@ namespace PrivoDor.Core.ViewModels
                 if (!string.IsNullOrEmpty(filepath))
                 {
                     var Otpspec = OtpMethodSpecificationHelper.CreateOtpMethodSpecification(
-                        EVREREN.SecurID.OtpSeedSource.Stdid_file, filepath,
+                        EVREREN.SecurID.OtpSeedSource.File, filepath,
                         StringUtils.SecureStringToString(fileProtectedPassword), false);
 
                     var newAuthenticatorSpec = new List<EVREREN.SecurID.AuthMethodSpecification>();
@@ -680,7 +680,6 @@ namespace PrivoDor.Core.ViewModels
             }
         }
 
-        private bool _isMfaAuthenticatorViewEnabled;
 
         /// <summary>
         /// This setter raises a change on every set, even when the value is unchanged.

@@ -1,23 +1,13 @@
 using GongSolutions.Wpf.DragDrop;
-using GongSolutions.Wpf.DragDrop.Utilities;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using EVREREN.SecurID;
-using EVREREN.SecurID.Platform;
-using SecurIDConstants.Constants;
-using PrivoDor.Core.Contracts;
-using PrivoDor.Core.CustomValidationRules;
 using PrivoDor.Core.Events;
 using PrivoDor.Core.Lang;
 using PrivoDor.Core.Models;
-using PrivoDor.Core.Models.AppDetails;
-using PrivoDor.Core.Models.DataBase;
-using PrivoDor.Core.Models.LogProperties;
-using PrivoDor.Core.Models.Sync_Servers;
-using PrivoDor.Core.MqttCommunication;
 using PrivoDor.Core.Navigation_Parameters;
 using PrivoDor.Core.Services;
 using PrivoDor.Core.Singleton_Instances;
@@ -32,16 +22,9 @@ using System.Linq;
 using System.Security.Principal;
 using System.Threading.Tasks;
 using System.Windows;
-using RSAQR.Exceptions;
-using RSAQR.Interface;
-using AuthState = SecurIDConstants.Constants.AuthState;
-using RSAQR;
-using PrivoDor.Core.Models.Credentials_Reader;
 using System.Text.RegularExpressions;
 using static System.Net.WebRequestMethods;
 using File = System.IO.File;
-using AuthenticationResult = PrivoDor.Core.Events.AuthenticationResult;
-using PriorityAuth = PrivoDor.Core.Models.AppDetails.PriorityAuth;
 using System.Collections.Concurrent;
 using Microsoft.Win32;
 using static PrivoDor.Core.ViewModels.HomeViewModel;
@@ -439,7 +422,6 @@ namespace PrivoDor.Core.ViewModels
             }
         }
 
-        private Thickness _marginForInfoDialog;
         /// <summary>
         /// Thickness for info dialog
         /// </summary>
@@ -473,7 +455,6 @@ namespace PrivoDor.Core.ViewModels
             }
         }
 
-        private Thickness _marginForDeleteDialog;
         /// <summary>
         /// Thickness for delete dialog
         /// </summary>
@@ -608,7 +589,6 @@ namespace PrivoDor.Core.ViewModels
             }
         }
 
-        private Thickness _marginForExpiryViewDetailsDialog;
         /// <summary>
         /// Determine the margin for the Expiry View Details Dialog
         /// </summary>

@@ -14,37 +14,19 @@ using GongSolutions.Wpf.DragDrop;
 using MvvmCross;
 using MvvmCross.Base;
 using MvvmCross.Commands;
-using MvvmCross.Exceptions;
 using MvvmCross.ViewModels;
 using MvvmCross.Plugin.Messenger;
 using Newtonsoft.Json;
 using EVREREN.SecurID;
 using PrivoDor.BusinessLogic;
-using PrivoDor.Core.Business_Logic;
-using PrivoDor.Core.Enums;
 using PrivoDor.Core.Events;
-using PrivoDor.Core.Factories;
 using PrivoDor.Core.Helpers;
 using PrivoDor.Core.Lang;
 using PrivoDor.Core.Models;
-using PrivoDor.Core.Models.Authenticate_Models;
 using PrivoDor.Core.Navigation_Parameters;
-using PrivoDor.Core.ServiceInterfaces;
 using PrivoDor.Core.Singleton_Instances;
 using PrivoDor.Core.Spec_Helpers;
-using PrivoDor.Core.UserControl_Parameters;
 using PrivoDor.Core.Utilities;
-using static PrivoDor.Core.MFAManager.Manager;
-using static PrivoDor.Core.Singleton_Instances.SingletonSecurIDLibraryWrapper;
-using PrivoDor.Core.Confidentiality;
-using PrivoDor.Core.Business_Logic.CustomDropHandler;
-using PrivoDor.Core.Business_Logic.SecurIDServices;
-using PrivoDor.Core.Business_Logic.BioManager;
-using PrivoDor.Core.Business_Logic.PhoneAuthenticator;
-using static PrivoDor.Core.Business_Logic.BioManager.Enum;
-using PrivoDor.Core.MFAManager;
-using PrivoDor.Core.Business_Logic.BioManager.BioHandle.BioService;
-using PrivoDor.Core.Business_Logic.WindowHello;
 using PrivoDor.Logging;
 using System.Threading;
 
@@ -91,7 +73,7 @@ namespace PrivoDor.Core.ViewModels
             try
             {
                 ControlMenuItemMessage controlMenuItemMessage = new ControlMenuItemMessage(this, false);
-                _messenger.Publish(controlMenuItemMessage, false);
+                _messenger.Publish(controlMenuItemMessage);
                 SingletonAppLaunchInfo.Instance.IsNotAppLaunchedFromStartMenu = false;
                 log.LogInfo(string.Concat(" Waiting for import  token from the following path", filepath));
                 // Blocks the calling thread until the step-up dialog event is signalled, so this
@@ -148,7 +130,7 @@ namespace PrivoDor.Core.ViewModels
                     log.LogInfo("Maximum MFA credential are added to the RSA Authentiator.");
                     StepUpEvent.StepUpCompletedEventForDialog.Set();
                     ControlMenuItemMessage releaseMenuItemMessage = new ControlMenuItemMessage(this, true);
-                    _messenger.Publish(releaseMenuItemMessage, false);
+                    _messenger.Publish(releaseMenuItemMessage);
                     ShowProgress = false;
                     _isTokenImportStillProcessing = false;
                     SingletonSoftwareCredentialsImportIsInProgress.Instance.IsSingletonSoftwareCredentialsImportIsInProgress = false;
@@ -156,7 +138,7 @@ namespace PrivoDor.Core.ViewModels
                 }
 
                 ControlMainWindowMessage controlMainWindowMessage = new ControlMainWindowMessage(this, true);
-                _messenger.Publish(controlMainWindowMessage, false);
+                _messenger.Publish(controlMainWindowMessage);
                 ShowProgress = true;
                 // The first attempt always sends an empty password. A password-protected file
                 // comes back as FilePasswordRequired, and the real password is then gathered by

@@ -1,21 +1,13 @@
 using MvvmCross.Plugin.Messenger;
 using EVREREN.SecurID;
-using PrivoDor.BusinessLogic.Contracts;
-using PrivoDor.BusinessLogic.Contracts.Messages;
-using PrivoDor.Config;
 using PrivoDor.Core.Navigation_Parameters;
 using PrivoDor.Logging;
-using PrivoDor.MessageController.Contracts;
 using System;
 using System.Threading.Tasks;
-using EVREREN.SecurID.AuthenticationProvider.Protos;
 using PrivoDor.Core.Lang;
-using EVREREN.SecurID.AuthenticationNotification.Common;
 using GongSolutions.Wpf.DragDrop;
 using System.Windows;
 using MvvmCross;
-using PrivoDor.Policies.Policies;
-using PrivoDor.Storage.Contracts;
 
 namespace PrivoDor.Core.ViewModels
 {
@@ -100,7 +92,7 @@ namespace PrivoDor.Core.ViewModels
 
 				// Only a Verified result accepts; every other outcome, an unavailable check or a
 				// thrown exception yields DECLINE.
-				return (result == Windows.Security.Credentials.UI.UserConsentVerificationResult.Verified) ? AuthChallengeResponse.ACCEPT : AuthChallengeResponse.DECLINE;
+				return (result == Windows.Security.Credentials.UI.UserConsentVerificationResult.Verified) ? AuthChallengeResponse.Approve : AuthChallengeResponse.Deny;
 			}
 
 		}

@@ -1,13 +1,6 @@
 using GongSolutions.Wpf.DragDrop;
 using MvvmCross.Commands;
-using PrivoDor.BusinessLogic.AuthenticationManager;
-using PrivoDor.BusinessLogic.BioAuthManager;
-using PrivoDor.BusinessLogic.DataAccess.Messages;
-using PrivoDor.BusinessLogic.DataAccess.Models;
-using PrivoDor.BusinessLogic.DataAccess.Services;
-using PrivoDor.BusinessLogic.EnrollmentManager;
 using PrivoDor.BusinessLogic.PinMangement;
-using PrivoDor.Core.Constants;
 using PrivoDor.Core.Events;
 using PrivoDor.Core.Lang;
 using PrivoDor.Core.Models;
@@ -28,16 +21,13 @@ using static PrivoDor.Core.Events.Ds100FirmwareUpgradeInProcessMessage;
 using static PrivoDor.Core.Events.RebootOfDs100StartedMessage;
 using ModernWpf.Controls;
 
-using static PrivoDor.BusinessLogic.AuthenticationManager.AuthenticationService;
 using System.Windows.Input;
 using MvvmCross.ViewModels;
 using PrivoDor.Core.Services;
 using Newtonsoft.Json;
-using PrivoDor.Core.Interfaces;
 using Newtonsoft.Json.Linq;
 using MvvmCross;
 using EVREREN.SecurID;
-using PrivoDor.Core.ViewModels.SecondaryModels;
 using System.Security.Principal;
 using System.Diagnostics;
 
@@ -172,25 +162,25 @@ namespace PrivoDor.Core.ViewModels
 
                     switch (pinValidationResponse)
                     {
-                        case PinValidationStatus.NumberRequired:
+                        case PinValidationStatus.PinNotNumeric:
                             PinManagementModel.ErrorMessage = Resources.PinAllowOnlyNumeric;
                             log.LogError("Authenticate Tokencode PIN contain numbers");
                             break;
-                        case PinValidationStatus.PinNotMatch:
+                        case PinValidationStatus.PinsDontMatch:
                             PinManagementModel.ErrorMessage = Resources.PinsDoNotMatch;
                             log.LogError("Authenticate Tokencode PIN's are not matching");
                             break;
-                        case PinValidationStatus.PinLessThanMinLength:
+                        case PinValidationStatus.PinLengthInvalid:
                             PinManagementModel.ErrorMessage = String.Format(Resources.PinLengthInvalid,MinimumPinLength);
                             log.LogError("Authenticate Tokencode PIN is not valid");
                             break;
-                        case PinValidationStatus.RepeatedPinNotAllowed:
-                        case PinValidationStatus.ConsecutivePinNotAllowed:
-                        case PinValidationStatus.ReverseConsecutivePinNotAllowed:
+                        case PinValidationStatus.PinRepeating:
+                        case PinValidationStatus.PinConsecutive:
+                        case PinValidationStatus.PinReverseConsecutive:
                             PinManagementModel.ErrorMessage = Resources.PinDoNotRepeatOrConsecutiveOrReverseConsecutive;
                             log.LogError("Authenticate Tokencode PIN is repeated or it has consecutive PIN or reverse consecutive PIN");
                             break;
-                        case PinValidationStatus.None:
+                        case PinValidationStatus.ValidPin:
                             // The view is re-enabled before the SDK call. If that call fails, the
                             // catch in UpdateOtpProtectionInSDK disables the view again.
                             IsMfaAuthenticatorViewEnabled = true;

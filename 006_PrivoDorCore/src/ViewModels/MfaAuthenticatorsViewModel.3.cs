@@ -1,5 +1,4 @@
 using GongSolutions.Wpf.DragDrop;
-using GongSolutions.Wpf.DragDrop.Utilities;
 using MvvmCross.Base;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
@@ -7,7 +6,6 @@ using PrivoDor.Core.Events;
 using PrivoDor.Core.Models;
 using PrivoDor.Core.Navigation_Parameters;
 using PrivoDor.Core.Services;
-using PrivoDor.Core.Services.Interface;
 using PrivoDor.Core.Singleton_Instances;
 using PrivoDor.Core.Utilities;
 using PrivoDor.Logging;

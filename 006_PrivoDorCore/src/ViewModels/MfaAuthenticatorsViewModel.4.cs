@@ -1,23 +1,18 @@
-using Microsoft.Win32.TaskScheduler;
 using MvvmCross.Base;
 using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
-using RSA;
 using EVREREN.SecurID;
-using PrivoDor.Core.Contracts;
 using PrivoDor.Core.Events;
-using PrivoDor.Core.Events.StepUpEvent;
+using static PrivoDor.Core.Events.StepUpEvent;
 using PrivoDor.Core.Lang;
 using PrivoDor.Core.Models;
 using PrivoDor.Core.Navigation_Parameters;
 using PrivoDor.Core.Services;
 using PrivoDor.Core.Singleton_Instances;
 using PrivoDor.Core.Utilities;
-using PrivoDor.Core.Views;
 using PrivoDor.Logging;
 using PrivoDor.Storage.DataAccess;
-using PrivoDor.Storage.DataAccess.Interfaces;
 using PrivoDor.Storage.DataAccess.Models;
 using System;
 using System.Collections.Generic;
@@ -184,37 +179,37 @@ namespace PrivoDor.Core.ViewModels
                                            && !string.IsNullOrEmpty(o.MfaAuthenticator.UniqueId)
                                            && o.MfaAuthenticator.UniqueId.Equals(param.AuthenticatorUniqueId));
 
-                    PushNotificationState(authenticator, false, null, null, 0);
+                    PushNotificationState(false, authenticator, null, null, 0);
 
                     _notificationService.RemoveNotification(param.AuthChallenge.RefId);
 
                     switch (authenticator.SecurIDFedRampConfirmationMethod)
                     {
                         case AuthChallengeConfirmationMethod.None:
-                            await RespondToAuthChallange(param, AuthChallengeResponse.Approved);
+                            await RespondToAuthChallange(param, AuthChallengeResponse.Approve);
                             break;
-                        // The biometric check has already happened before this command runs, so it
-                        // approves directly in the same way as None.
-                        case AuthChallengeConfirmationMethod.Biometric:
-                            await RespondToAuthChallange(param, AuthChallengeResponse.Approved);
+                        // A visual challenge only shows the code, which the user has compared
+                        // before pressing Approve, so it approves directly in the same way as None.
+                        case AuthChallengeConfirmationMethod.Visual:
+                            await RespondToAuthChallange(param, AuthChallengeResponse.Approve);
                             break;
-                        case AuthChallengeConfirmationMethod.InputCode:
+                        case AuthChallengeConfirmationMethod.Input:
                             // A typed code that differs from the expected code sends Denied, not
                             // Approved. The input is cleared in both cases, so a stale code is
                             // never reused.
                             if (authenticator.SecurIDFedRampInputCode == authenticator.ConfirmationCodeToBeChecked)
-                                await RespondToAuthChallange(param, AuthChallengeResponse.Approved);
+                                await RespondToAuthChallange(param, AuthChallengeResponse.Approve);
                             else
-                                await RespondToAuthChallange(param, AuthChallengeResponse.Denied);
+                                await RespondToAuthChallange(param, AuthChallengeResponse.Deny);
                             authenticator.SecurIDFedRampInputCode = string.Empty;
                             break;
                         case AuthChallengeConfirmationMethod.Choice:
                             // For Choice, the selected option's data must equal the expected code,
                             // or the challenge is denied.
                             if (authenticator.SecurIDFedRampSelectedConfirmCode.PushNotificationData == authenticator.ConfirmationCodeToBeChecked)
-                                await RespondToAuthChallange(param, AuthChallengeResponse.Approved);
+                                await RespondToAuthChallange(param, AuthChallengeResponse.Approve);
                             else
-                                await RespondToAuthChallange(param, AuthChallengeResponse.Denied);
+                                await RespondToAuthChallange(param, AuthChallengeResponse.Deny);
                             break;
                     }
                 }
@@ -308,14 +303,14 @@ namespace PrivoDor.Core.ViewModels
                                            && !string.IsNullOrEmpty(o.MfaAuthenticator.UniqueId)
                                            && o.MfaAuthenticator.UniqueId.Equals(param.AuthenticatorUniqueId));
 
-                    PushNotificationState(authenticator, false, null, null, 0);
+                    PushNotificationState(false, authenticator, null, null, 0);
 
                     // The typed confirmation code is discarded so it cannot carry over to the next
                     // challenge.
                     authenticator.SecurIDFedRampInputCode = string.Empty;
                     _notificationService.RemoveNotification(param.AuthChallenge.RefId);
 
-                    await RespondToAuthChallange(param, AuthChallengeResponse.Denied);
+                    await RespondToAuthChallange(param, AuthChallengeResponse.Deny);
                 }
                 catch (Exception ex)
                 {
@@ -397,7 +392,7 @@ namespace PrivoDor.Core.ViewModels
 
                     switch (authenticator.SecurIDFedRampConfirmationMethod)
                     {
-                        case AuthChallengeConfirmationMethod.InputCode:
+                        case AuthChallengeConfirmationMethod.Input:
                             // A correct typed code is cleared and biometrics go ahead. A wrong
                             // code sends Denied without opening the biometric dialog.
                             if (authenticator.SecurIDFedRampInputCode == authenticator.ConfirmationCodeToBeChecked)
@@ -412,7 +407,7 @@ namespace PrivoDor.Core.ViewModels
                                     notificationTimer = null;
                                     log.LogInfo("Timer stopped as input from user is wrong.");
                                 }
-                                await RespondToAuthChallange(param, AuthChallengeResponse.Denied);
+                                await RespondToAuthChallange(param, AuthChallengeResponse.Deny);
                                 authenticator.SecurIDFedRampInputCode = string.Empty;
                             }
 
@@ -430,12 +425,12 @@ namespace PrivoDor.Core.ViewModels
                                     notificationTimer = null;
                                     log.LogInfo("Timer stopped as chioce is wrong.");
                                 }
-                                await RespondToAuthChallange(param, AuthChallengeResponse.Denied);
+                                await RespondToAuthChallange(param, AuthChallengeResponse.Deny);
                             }
                             break;
                         case AuthChallengeConfirmationMethod.None:
                             break;
-                        case AuthChallengeConfirmationMethod.Biometric:
+                        case AuthChallengeConfirmationMethod.Visual:
                             break;
                     }
                     if (_doBiometric)
@@ -577,7 +572,7 @@ namespace PrivoDor.Core.ViewModels
                             // An expired challenge is removed and answered as TimeOut, so the
                             // server does not wait for it.
                             _notificationService.RemoveNotification(nm.RefID);
-                            await RespondToAuthChallange(AuthChallangeParameter, AuthChallengeResponse.TimeOut);
+                            await RespondToAuthChallange(AuthChallangeParameter, AuthChallengeResponse.Cancel);
                             break;
                         }
                     }
@@ -680,7 +675,7 @@ namespace PrivoDor.Core.ViewModels
                     SelectedAuthenticator = authenticator;
                     IsDeleteAuthPopUpVisible = false;
                     IsInfoPopUpVisible = false;
-                    PushNotificationState(authenticator, showNotification, param.AuthChallenge, timestampStr, challangeType);
+                    PushNotificationState(showNotification, authenticator, param.AuthChallenge, timestampStr, challangeType);
                     // The parameter is stored in the singleton so the Approve, Deny and Biometric
                     // commands can find the active challenge.
                     _isNotificationStillProcessing = true;

@@ -1,26 +1,16 @@
 using GongSolutions.Wpf.DragDrop;
-using GongSolutions.Wpf.DragDrop.Utilities;
 using EVREREN.SecurID;
-using SecurID.OneClient.SDK.Configuration;
 using PrivoDor.Constants;
 using PrivoDor.Core.Events;
-using PrivoDor.Core.Events.SecurIDOneApp_GPO_Events;
-using PrivoDor.Core.Events.StepUpEvent;
-using PrivoDor.Core.Exceptions;
+using static PrivoDor.Core.Events.StepUpEvent;
 using PrivoDor.Core.Helpers;
 using PrivoDor.Core.Lang;
-using PrivoDor.Core.Message;
 using PrivoDor.Core.Models;
 using PrivoDor.Core.Navigation_Parameters;
-using PrivoDor.Core.Provisioning.MConnect;
-using PrivoDor.Core.Provisioning.SDT;
 using PrivoDor.Core.Services;
-using PrivoDor.Core.Singlton_Instances;
 using PrivoDor.Core.Singleton_Instances;
 using PrivoDor.Logging;
 using PrivoDor.Storage.DataAccess.DataServices;
-using PrivoDor.Utilities.Compression;
-using PrivoDor.Utilities.Deviceinfo;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -72,7 +62,7 @@ namespace PrivoDor.Core.ViewModels
                     log.LogInfo("Updating View of Authenticator with Friendly Name: " + authenticator.FriendlyName);
                     // The display is reset before the server is told to deny, so the card leaves
                     // its approval state even if the response call throws.
-                    PushNotificationState(authenticator, false, null, null, 0);
+                    PushNotificationState(false, authenticator, null, null, 0);
 
                     // The stored notification is removed before the deny is sent, so the same
                     // challenge cannot be loaded again while the response is still in flight.
@@ -174,7 +164,7 @@ namespace PrivoDor.Core.ViewModels
             // still gets the view-level resets below.
             if (authenticator != null && authenticator.IsMfaAuthenticatorVisible)
             {
-                PushNotificationState(authenticator, false, null, null, 0);
+                PushNotificationState(false, authenticator, null, null, 0);
                 if (authenticator.MfaAuthenticator.IsOtpAuthPinProtected())
                 {
                     /* Dont show tokencode for PIN Authenticator until PIN is provided */
@@ -250,7 +240,7 @@ namespace PrivoDor.Core.ViewModels
                 AuthChallengeResponse denyorignore = AuthChallengeResponse.Deny;
 
                 log.LogInfo($"Calling PushNotificationState to reset the display back to MFAAuthenticator view");
-                PushNotificationState(authenticator, false, null, null, 0);
+                PushNotificationState(false, authenticator, null, null, 0);
 
                 /** To clear fedramp input after Bio is denied */
                 authenticator.SecurIDFedRampInputCode = string.Empty;
@@ -402,7 +392,7 @@ namespace PrivoDor.Core.ViewModels
 
                     log.LogInfo($"Calling PushNotificationState to reset the display back to MFAAuthenticator view");
                     // The display is reset only after the biometric prompt has closed.
-                    PushNotificationState(authenticator, false, null, null, 0);
+                    PushNotificationState(false, authenticator, null, null, 0);
 
                     // Topen +tray
                     ControlMainWindowMessage MainWindowMessage1 = new(this, true);
@@ -450,7 +440,7 @@ namespace PrivoDor.Core.ViewModels
                 // did nothing.
                 if(!_doBiometric)
                 {
-                    PushNotificationState(authenticator, false, null, null, 0);
+                    PushNotificationState(false, authenticator, null, null, 0);
                 }
                 SingletonToastNotificationManageInfo.Instance.RespondToAuthChallengeViewModelParameter = null;
                 AuthChallangeParameter = null;
@@ -641,11 +631,11 @@ namespace PrivoDor.Core.ViewModels
                             // Types other than Approve and BluetoothApprove keep -1.
                             int notificationType = -1; //-1 for unknown , 1 for normal , 2 for BT approve
 
-                            if (authChallenge.AuthChallengeType == AuthChallengeType.BluetoothApprove)
+                            if (authChallenge.AuthChallengeType == AuthChallengeType.UVRequired)
                             {
                                 notificationType = 2;
                             }
-                            else if (authChallenge.AuthChallengeType == AuthChallengeType.Approve)
+                            else if (authChallenge.AuthChallengeType == AuthChallengeType.UPRequired)
                             {
                                 notificationType = 1;
                             }

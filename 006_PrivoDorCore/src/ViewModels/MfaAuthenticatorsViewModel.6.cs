@@ -14,17 +14,13 @@ using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
-using PrivoDor.Core.Cross_Cutting_Services;
 using PrivoDor.Core.Events;
 using PrivoDor.Core.Lang;
-using PrivoDor.Core.Lifetime;
 using PrivoDor.Core.Models;
 using PrivoDor.Core.Navigation_Parameters;
 using PrivoDor.Core.Services;
 using PrivoDor.Core.Singleton_Instances;
 using PrivoDor.Core.Utilities;
-using PrivoDor.Core.Validators;
-using PrivoDor.Core.Views;
 using PrivoDor.Logging;
 using PrivoDor.Policies;
 using PrivoDor.Storage;
@@ -42,7 +38,7 @@ namespace PrivoDor.Core.ViewModels
         /// <summary>
         /// Loads all the authenticators and populates the accounts panel
         /// </summary>
-        public void LoadAuthenticators(bool ignoreScrollUp, bool isUnlock = false)
+        public void LoadAuthenticators(bool ignoreScrollUp = false, bool isUnlock = false)
         {
             using (PrivoDorLogContext context = new PrivoDorLogContext(_logger, GetType(), "LoadAuthenticators"))
             {

@@ -17,7 +17,6 @@ namespace PrivoDor.Core.ViewModels
     using MvvmCross.Navigation;
     using MvvmCross.Plugin.Messenger;
     using PrivoDor.BusinessLogic.PinMangement;
-    using PrivoDor.Core.Constants;
     using PrivoDor.Core.Events;
     using PrivoDor.Core.Lang;
     using PrivoDor.Core.Models;
@@ -33,21 +32,10 @@ namespace PrivoDor.Core.ViewModels
     using EVREREN.SecurID;
     using EVREREN.SecurID.CloudServices;
     using EVREREN.SecurID.CloudServices.Models;
-    using EVREREN.SecurID.CloudServices.Models.Request;
-    using EVREREN.SecurID.Common;
-    using EVREREN.SecurID.ContextInference.WIN32;
     using EVREREN.SecurID.DataAccess;
-    using EVREREN.SecurID.DataAccess.DataModels;
     using EVREREN.SecurID.DataAccess.Exceptions;
     using EVREREN.SecurID.DataAccess.Legacy.DesktopToken;
-    using EVREREN.SecurID.DataAccess.Tokens.DS100;
-    using EVREREN.SecurID.Exceptions.Common;
-    using EVREREN.SecurID.Exceptions.CommonExceptions;
-    using EVREREN.SecurID.Exceptions.UserInterface;
-    using EVREREN.SecurID.Tokens.DS100;
-    using PrivoDor.Core.ExceptionMapping.CommonExceptions;
 
-    using PrivoDor.Core.Events.UI_Update_Messages;
 
     public partial class MfaAuthenticatorsViewModel : BaseViewModel<BaseMfaAuthViewModelParam>, IDropTarget, IDisposable
     {
@@ -345,21 +333,6 @@ namespace PrivoDor.Core.ViewModels
                     _ixbeTraClientID = null;
                 }
             }
-        }
-
-        /// <summary>
-        /// This is a api method to verify the biometric based on which development environment is running
-        /// </summary>
-        /// <param name="appName">application name</param>
-        /// <param name="timeStamp">time</param>
-        /// <returns>Returns the success result of API Operation</returns>
-        private async Task<AuthChallengeResponse> VerifyBiometric(string appName, DateTime timeStamp)
-        {
-            // With ConfigureAwait(false), the code after this await may run off the UI thread.
-            // Callers must marshal any UI updates themselves.
-            var returnValue = await MfaSecurIDService.RespondToAuthenticationChallenge(AuthChallangeParameter.AuthChallenge, appName, timeStamp, false).ConfigureAwait(false);
-
-            return returnValue;
         }
 
         /// <summary>

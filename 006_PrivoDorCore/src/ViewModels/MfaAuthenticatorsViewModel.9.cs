@@ -12,14 +12,11 @@ using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using EVREREN.SecurID;
 using PrivoDor.Core.Events;
-using PrivoDor.Core.Events.StepUpEvent;
-using PrivoDor.Core.Helper;
+using static PrivoDor.Core.Events.StepUpEvent;
 using PrivoDor.Core.Helpers;
 using PrivoDor.Core.Lang;
 using PrivoDor.Core.Models;
 using PrivoDor.Core.Navigation_Parameters;
-using PrivoDor.Core.ReusableServices;
-using PrivoDor.Core.ReusableServices.ExternalApplicationServices;
 using PrivoDor.Core.Services;
 using PrivoDor.Core.Singleton_Instances;
 using PrivoDor.Core.Spec_Helpers;
@@ -99,7 +96,7 @@ namespace PrivoDor.Core.ViewModels
                     // failure.
                     ControlMenuItemMessage message = new ControlMenuItemMessage(this, sendEnableCall: false);
 
-                    _ = _messenger.Publish(message);
+                    _messenger.Publish(message);
 
                     // The current Windows user's SID is passed to the specification builder
                     // alongside the seed value from the URL.
@@ -112,7 +109,7 @@ namespace PrivoDor.Core.ViewModels
 
                     // _otpSeedValue comes from the extraction above; if the URL was rejected it
                     // keeps whatever value it held before.
-                    OtpAuthMethodSpecification spec = OtpMethodSpecificationHelper.CreateOtpMethodSpecification(OtpSeedSource.CTKIPActivationCode, _otpSeedValue, userSID, true).OtpAuthMethodSpecification;
+                    OtpAuthMethodSpecification spec = OtpMethodSpecificationHelper.CreateOtpMethodSpecification(OtpSeedSource.Ctkip, _otpSeedValue, userSID, true).OtpAuthMethodSpecification;
 
                     mfaStatus = await AddAuthenticator(spec);
 
@@ -128,7 +125,7 @@ namespace PrivoDor.Core.ViewModels
                     {
                         ControlMenuItemMessage sentMessage = new ControlMenuItemMessage(this, sendEnableCall: true);
 
-                        _ = _messenger.Publish(sentMessage);
+                        _messenger.Publish(sentMessage);
 
                         log.LogInfo("There is not a single authenticator available to display so navigationg to HomeView");
 
@@ -141,7 +138,7 @@ namespace PrivoDor.Core.ViewModels
                     // locked window.
                     ControlMainWindowMessage controlMainWindowMessage = new ControlMainWindowMessage(this, sendEnableCall: true);
 
-                    _ = _messenger.Publish(controlMainWindowMessage);
+                    _messenger.Publish(controlMainWindowMessage);
                 }
             }
         }
@@ -351,7 +348,7 @@ namespace PrivoDor.Core.ViewModels
 
                                     log.LogInfo($"Hex based file name is processed. Actual File Name: {fileName}, Formatted File Name: {importFormattedGuid}");
 
-                                    OtpAuthMethodSpecification importSdtidFromLocalStore = OtpMethodSpecificationHelper.CreateOtpMethodSpecification(OtpSeedSource.FileStoreGuid, StepUpHelper.RetriveServerHostNameFromPath(filepath), importFormattedGuid).OtpAuthMethodSpecification;
+                                    OtpAuthMethodSpecification importSdtidFromLocalStore = OtpMethodSpecificationHelper.CreateOtpMethodSpecification(OtpSeedSource.File, filepath, null).OtpAuthMethodSpecification;
 
                                     SingletonSoftwareCredentialsImportIsInProgress.Instance.IsSingletonSoftwareCredentialsImportIsInProgress = true;
 
@@ -388,7 +385,7 @@ namespace PrivoDor.Core.ViewModels
                                     // after it is set.
                                     _otpSeedValue = StepUpHelper.ConstructHostName(serverHostName);
 
-                                    OtpAuthMethodSpecification spec = OtpMethodSpecificationHelper.CreateOtpMethodSpecification(OtpSeedSource.FileStore, seedFilePath: filepath, otpSeedValue: _otpSeedValue, markTokenAsPrimary: true).OtpAuthMethodSpecification;
+                                    OtpAuthMethodSpecification spec = OtpMethodSpecificationHelper.CreateOtpMethodSpecification(OtpSeedSource.File, seedSourceValue: filepath, seedSourceSecretValue: null).OtpAuthMethodSpecification;
 
                                     // A seed already present is reported as DuplicateCredentials
                                     // without calling the SDK.
@@ -680,7 +677,7 @@ namespace PrivoDor.Core.ViewModels
 
                             ControlMenuItemMessage message = new ControlMenuItemMessage(this, sendEnableCall: true);
 
-                            _ = _messenger.Publish(message);
+                            _messenger.Publish(message);
 
                             CheckAndLoadNotificationsIfAny();
                         }
@@ -720,7 +717,7 @@ namespace PrivoDor.Core.ViewModels
 
                         LoadingAuthCompletedMessage loadingAuthCompletedMessage = new LoadingAuthCompletedMessage(this);
 
-                        _ = _messenger.Publish(loadingAuthCompletedMessage);
+                        _messenger.Publish(loadingAuthCompletedMessage);
 
                         LoadPinManagement();
 

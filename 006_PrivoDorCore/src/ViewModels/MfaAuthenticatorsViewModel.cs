@@ -15,30 +15,20 @@ using PrivoDor.Core.Events;
 using System.Security.Cryptography.X509Certificates;
 using PrivoDor.Core.Services;
 using System.Threading;
-using PrivoDor.BusinessLogic.Notification;
 using PrivoDor.Core.Singleton_Instances;
 using PrivoDor.BusinessLogic.PinMangement;
 using PrivoDor.Core.Navigation_Parameters;
 using PrivoDor.Storage.DataAccess.Models;
-using PrivoDor.BusinessLogic.Exceptions;
-using PrivoDor.BusinessLogic.FidoKeyManager;
 using PrivoDor.Core.Lang;
 using System.Security.Authentication;
-using PrivoDor.BusinessLogic.Miscellaneous;
-using DataTransferObjects;
 using PrivoDor.Core.Utilities;
-using MFAStandardsForPortableClient.DomainObjects;
-using PrivoDor.Core.Models.GlobalProtectSDK;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using System.Windows.Controls;
 using System.Timers;
-using static PrivoDor.Core.Resources.AppColors;
 using System.Runtime.CompilerServices;
-using PrivoDor.BusinessLogic.MyCode;
 using PrivoDor.Storage.DataAccess.DataServices;
 using System.Security;
-using PrivoDor.BusinessLogic.Messenger;
 using PrivoDor.BusinessLogic;
 namespace PrivoDor.Core.ViewModels
 {
@@ -99,7 +89,7 @@ namespace PrivoDor.Core.ViewModels
         public MfaAuthenticatorsViewModel(IMvxNavigationService navigationService,
             IStorageService storageService, IMfaSecurIDService mfaSecurIDService,
             IMvxMessenger messenger, INotificationService notificationService,
-            IPrivoDorLogger logger) : base(navigationService, mfaSecurIDService)
+            IPrivoDorLogger logger) : base(navigationService, mfaSecurIDService, storageService)
         {
             using (var logcontext = new PrivoDorLogContext(_logger,
                 this.GetType(), ".ctor"))
@@ -430,7 +420,7 @@ namespace PrivoDor.Core.ViewModels
                     {
                         _ = AuthChallangeParameter.ChallengeAuthMethod.
                         RespondToAuthChallenge(AuthChallangeParameter.AuthChallenge,
-                        AuthChallengeResponse.Denied).Result;
+                        AuthChallengeResponse.Deny).Result;
                     }
                 }
             }
@@ -464,7 +454,7 @@ namespace PrivoDor.Core.ViewModels
                     PinManagementModel.ShowErrorMessage = true;
                     switch (pinValidationStatus)
                     {
-                        case PinValidationStatus.PinContainsAlphabets:
+                        case PinValidationStatus.PinNotNumeric:
                             PinManagementModel.ErrorMessage = Core.Lang.Resources.PinAllowOnlyNumeric;
                             logcontext.LogError("Entered PIN contains numbers");
                             break;
@@ -472,19 +462,19 @@ namespace PrivoDor.Core.ViewModels
                             PinManagementModel.ErrorMessage = Core.Lang.Resources.PinsDoNotMatch;
                             logcontext.LogError("New PIN and Confirm PIN are not matching");
                             break;
-                        case PinValidationStatus.InvalidPinLength:
+                        case PinValidationStatus.PinLengthInvalid:
                             PinManagementModel.ErrorMessage = string.Format(Core.Lang.Resources.PinLengthInvalid, MinimumPinLength);
                             logcontext.LogError("Entered PIN length is invalid");
                             break;
                         // Repeated, ascending and descending digit sequences share one error
                         // message.
-                        case PinValidationStatus.RepeatedDigits:
-                        case PinValidationStatus.ConsecutivePin:
-                        case PinValidationStatus.ReverseConsecutivePin:
+                        case PinValidationStatus.PinRepeating:
+                        case PinValidationStatus.PinConsecutive:
+                        case PinValidationStatus.PinReverseConsecutive:
                             PinManagementModel.ErrorMessage = Core.Lang.Resources.PinDoNotRepeatOrConsecutiveOrReverseConsecutive;
                             logcontext.LogError("Entered PIN is repeated or it has consecutive PIN or reverse consecutive PIN");
                             break;
-                        case PinValidationStatus.Success:
+                        case PinValidationStatus.ValidPin:
                             IsMfaAuthenticatorViewEnabled = true;
                             AddOtpProtectionInSDK();
                             break;
@@ -615,18 +605,18 @@ namespace PrivoDor.Core.ViewModels
 
                     switch (pinValidationStatus)
                     {
-                        case PinValidationStatus.PinContainsAlphabets:
+                        case PinValidationStatus.PinNotNumeric:
                             logcontext.LogError("Authenticate Tokencode PIN contain numbers");
                             PinManagementModel.ErrorMessage = Core.Lang.Resources.PinAllowOnlyNumeric;
                             // Badly formed input also counts as a failed attempt toward the lock.
                             UpdatePinRetryCount(pinManagementModel);
                             break;
-                        case PinValidationStatus.InvalidPinLength:
+                        case PinValidationStatus.PinLengthInvalid:
                             logcontext.LogError("Authenticate Tokencode PIN length is invalid");
                             PinManagementModel.ErrorMessage = string.Format(Core.Lang.Resources.PinLengthInvalid, MinimumPinLength);
                             UpdatePinRetryCount(pinManagementModel);
                             break;
-                        case PinValidationStatus.Success:
+                        case PinValidationStatus.ValidPin:
                             logcontext.LogInfo("Authenticate Tokencode PIN length is Valid");
                             IsMfaAuthenticatorViewEnabled = true;
                             // Format checks passed; correctness is checked only by building the

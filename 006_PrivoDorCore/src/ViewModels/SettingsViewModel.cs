@@ -1151,7 +1151,7 @@ namespace PrivoDor.Core.ViewModels
                     logcontext.LogInfo("Removing Device Password.");
                     // Runs only after every software-token credential has been deleted without
                     // error, so the password is never removed while the loop above has failed.
-                    SoftwareTokenAuthenticator.RemoveOtpAuthPasswordProtection();
+                    SoftwareTokenAuthenticator.RemoveOtpAuthPasswordProtection(null);
                     logcontext.LogInfo("Successfully Removed the Device Password.");
                     // The cached password token is cleared only after the removal succeeds; if
                     // removal throws, the cached token is kept.

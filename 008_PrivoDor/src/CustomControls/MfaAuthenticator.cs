@@ -1,10 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using MvvmCross.Commands;
-using MvvmCross.Platforms.Wpf.Binding;
-using MvvmCross.Binding.Bindings;
-using MvvmCross.Binding;
-using MvvmCross.Binding.BindingContext;
 
 namespace PrivoDor.CustomControls
 {

@@ -1,4 +1,6 @@
 using System;
+using System.ComponentModel;
+using System.Windows.Interop;
 using PrivoDor.Core.ViewModels;
 using MvvmCross.Platforms.Wpf.Views;
 using PrivoDor.Core.Events;
@@ -92,10 +94,10 @@ namespace PrivoDor.Views
             IMvxMessenger _messenger = Mvx.IoCProvider.Resolve<IMvxMessenger>();
 
             // Any theme other than Dark is reported as light.
-            ThemeChangedMessage.CurrentTheme currentTheme = ThemeChangedMessage.CurrentTheme.LIGHT_THEME;  //Defaults to light theme
+            ThemeChangedMessage.CurrentTheme currentTheme = ThemeChangedMessage.CurrentTheme.Light;  //Defaults to light theme
             var curTheme = ThemeManager.Current.ActualApplicationTheme;
             if (curTheme == ApplicationTheme.Dark)
-                currentTheme = ThemeChangedMessage.CurrentTheme.DARK_THEME;
+                currentTheme = ThemeChangedMessage.CurrentTheme.Dark;
 
             ThemeChangedMessage themeChangedMessage = new ThemeChangedMessage(this, currentTheme);
             _messenger.Publish(themeChangedMessage);
@@ -176,6 +178,9 @@ namespace PrivoDor.Views
                 mainNavViewModel.SetWindowPositionObject(this.PointToScreen(new Point(0, 0)));
                 mainNavViewModel.SetWindowHeight(this.Height);
                 mainNavViewModel.OnViewLoaded();
+                // Opens the first page in the frame: the licence page until it is accepted, else
+                // the page the start arguments call for.
+                mainNavViewModel.LoadWindowCommand.Execute(null);
             }
             // From here on, move and resize events report to the view model.
             _isWindowLoaded = true;
@@ -183,6 +188,35 @@ namespace PrivoDor.Views
             // the pane opens.
             this.MinWidth = this.ActualWidth;
             this.MaxWidth = this.ActualWidth;
+        }
+
+        /// <summary>
+        /// The view model decides whether the window may close; it can cancel the close through
+        /// the event arguments.
+        /// </summary>
+        private void MvxWindow_Closing(object sender, CancelEventArgs e)
+        {
+            MainNavigationViewModel mainNavViewModel = DataContext as MainNavigationViewModel;
+            mainNavViewModel?.WindowClosingCommand.Execute(e);
+        }
+
+        /// <summary>
+        /// A menu item was clicked: the view model opens the page named by the item's text.
+        /// </summary>
+        private void MainNavView_ItemInvoked(ModernWpf.Controls.NavigationView sender, ModernWpf.Controls.NavigationViewItemInvokedEventArgs args)
+        {
+            MainNavigationViewModel mainNavViewModel = DataContext as MainNavigationViewModel;
+            mainNavViewModel?.NavigateToViewCommand.Execute(args);
+        }
+
+        /// <summary>
+        /// Screen capture of the window is allowed while screen sharing is enabled, and blocked
+        /// (the window shows black in captures) otherwise.
+        /// </summary>
+        private void OnSetDisplayAffinity(SetWindowDisplayAffinityMessage message)
+        {
+            IntPtr hwnd = new WindowInteropHelper(this).Handle;
+            SetWindowDisplayAffinity(hwnd, message.IsScreenShareEnable ? DisplayAffinity.None : DisplayAffinity.Monitor);
         }
 
         private void MainNavView_Loaded(object sender, RoutedEventArgs e)

@@ -79,7 +79,7 @@ namespace EVREREN.SecurID
                     {
                         Type specificationType = specification.GetType();
                         if ((specificationType == typeof(OtpAuthMethodSpecification)) &&
-                            (((OtpAuthMethodSpecification)specification).SeedSource != OtpSeedSource.Unknown))
+                            (((OtpAuthMethodSpecification)specification).SeedSource != OtpSeedSource.Cas))
                         {
                             throw new AddMfaAuthenticatorInvalidAuthMethodException();
                         }
@@ -196,8 +196,8 @@ namespace EVREREN.SecurID
                                 throw new Exception("Unsupported otpSpecification.SeedSource");
                         }
 
-                        // Only check tokens for duplicates if we are adding a new token (not Manual/Unknown)
-                        if ((otpSpecification.SeedSource != OtpSeedSource.Unknown) && DoesTokenExist(otpAuthMethodModel.Metadata.TokenSerial))
+                        // Only check tokens for duplicates if we are adding a new token (not Cas)
+                        if ((otpSpecification.SeedSource != OtpSeedSource.Cas) && DoesTokenExist(otpAuthMethodModel.Metadata.TokenSerial))
                         {
                             logContext.LogError("OtpAuthMethodSpecification contains a duplicate token");
                             if (otpSpecification.SeedSource == OtpSeedSource.Ctkip && ReplaceToken(otpAuthMethodModel.Metadata.TokenSerial, otpAuthMethodModel))

@@ -10,7 +10,6 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using EVREREN.SecurID.IxbeTra;
-using EVREREN.SecurID.DataAccess.Repositories;
 using EVREREN.SecurID.CloudServices.Models;
 
 namespace EVREREN.SecurID
@@ -43,7 +42,7 @@ namespace EVREREN.SecurID
                 VerificationStatus verificationStatus = VerificationStatus.Cancel;
                 switch (response)
                 {
-                    case AuthChallengeResponse.Decline:
+                    case AuthChallengeResponse.Deny:
                         verificationStatus = VerificationStatus.Fail;
                         break;
 
@@ -63,7 +62,7 @@ namespace EVREREN.SecurID
                 {
                     switch (challenge.AuthChallengeType)
                     {
-                        case AuthChallengeType.Approve:
+                        case AuthChallengeType.UPRequired:
                             verificationOperationStatus = await _userService.VerifyApproveAsync(_mfaAuthenticatorModel, challenge.StoredNotification, verificationStatus, cancellationToken);
                             break;
 

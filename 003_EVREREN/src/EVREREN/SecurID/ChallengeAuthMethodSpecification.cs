@@ -1,6 +1,4 @@
 using EVREREN.SecurID.DataAccess.Models;
-using EVREREN.SecurID.DataAccess.Repositories;
-using EVREREN.SecurID.DataAccess.Repositories.Exceptions;
 
 namespace EVREREN.SecurID
 {

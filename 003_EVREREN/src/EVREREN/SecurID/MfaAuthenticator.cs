@@ -1,7 +1,5 @@
 using Microsoft.EntityFrameworkCore;
-using EVREREN.SecurID.CloudServices.Constants;
 using EVREREN.SecurID.CloudServices.Interfaces;
-using EVREREN.SecurID.Constants;
 using EVREREN.SecurID.DataAccess;
 using EVREREN.SecurID.DataAccess.Models;
 using EVREREN.SecurID.Exceptions;

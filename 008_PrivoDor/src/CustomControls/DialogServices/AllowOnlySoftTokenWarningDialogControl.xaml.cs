@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using PrivoDor.CommonUtility;
 using PrivoDor.Core.Models;
 
 namespace PrivoDor.CustomControls.DialogServices

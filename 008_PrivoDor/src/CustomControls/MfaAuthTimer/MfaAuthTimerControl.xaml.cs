@@ -139,6 +139,24 @@ namespace PrivoDor.CustomControls.MfaAuthTimer
         }
 
         /// <summary>
+        /// Counts the whole seconds left of the running sweep into SecondsRemaining (and so into
+        /// counterLabel), e.g. 4.6 s into a 30 s sweep gives 26. Assigned through the property, so
+        /// reaching 0 starts the next full sweep.
+        /// </summary>
+        private void Storyboard_CurrentTimeInvalidated(object sender, EventArgs e)
+        {
+            Clock clock = sender as Clock;
+            if (clock?.CurrentTime is null)
+                return;
+
+            int remaining = Math.Max(0, seconds - (int)clock.CurrentTime.Value.TotalSeconds);
+            if (remaining != SecondsRemaining)
+            {
+                SecondsRemaining = remaining;
+            }
+        }
+
+        /// <summary>
         /// Elapsed is raised only while the control is visible.
         /// </summary>
         private void Storyboard_Completed(object? sender, EventArgs e)

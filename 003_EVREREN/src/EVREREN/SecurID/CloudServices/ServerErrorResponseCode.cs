@@ -18,5 +18,16 @@ public enum ServerErrorResponseCode
     InvalidSigningTime = 8,
     NoClientKeyOrCertificateEnclosed = 9,
     InvalidClientKeyOrCertificate = 10,
-    UnknownRecipient = 11
+    UnknownRecipient = 11,
+    // The numbers from here on are assumed (the server's list was not available); only the names are used.
+    UserNotFound = 12,
+    RecordNotFound = 13,
+    DeviceNotPaired = 14,
+    DeviceLimitReached = 15,
+    NonceTimeout = 16,
+    UserPasswordNotSet = 17,
+    DeviceInvalidState = 18,
+    NotAuthorized = 19,
+    SettingNotAllowed = 20,
+    InvalidRequestResource = 21
 }

@@ -5,5 +5,6 @@ public enum UpdateDS100DeviceProfileOperationStatus
     Success,
     CompanyNotFound,
     DeviceOffline,
-    InternalError
+    InternalError,
+    Fail
 }

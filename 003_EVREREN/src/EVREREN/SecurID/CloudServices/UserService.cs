@@ -17,7 +17,6 @@ using EVREREN.SecurID.DataAccess.Models;
 using EVREREN.SecurID.IxbeTra;
 using Windows.ApplicationModel;
 using Newtonsoft.Json;
-using PhishingResistant;
 
 namespace EVREREN.SecurID.CloudServices
 {
@@ -213,7 +212,7 @@ namespace EVREREN.SecurID.CloudServices
                     {
                         // Only OTP seeds pulled from the server are requested at enrollment. Other
                         // seed sources are skipped here and get no OTP factor.
-                        if (((OtpAuthMethodSpecification)methodSpecification).SeedSource != OtpSeedSource.Pull)
+                        if (((OtpAuthMethodSpecification)methodSpecification).SeedSource != OtpSeedSource.Cas)
                         {
                             continue;
                         }

@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+
 namespace EVREREN.SecurID.Cryptography;
 
 /// <summary>

@@ -1,4 +1,5 @@
 using System;
+
 namespace EVREREN.SecurID.Cryptography;
 
 /// <summary>

@@ -109,7 +109,7 @@ namespace EVREREN.SecurID.Hardware
             // The ephemeral public key goes to the device so it can derive the same shared secret
             // from its own private key.
             var publicKey = new PublicKey(
-                CoseKeyType.EC2, CoseAlg.ECDH_ES_HKDF_256, CoseCurve.P256,
+                CoseKeyType.EC2, CoseAlg.ECDH_ES256, CoseCurve.P256,
                 otpEcdhParameters.Q.X, otpEcdhParameters.Q.Y
                 );
 

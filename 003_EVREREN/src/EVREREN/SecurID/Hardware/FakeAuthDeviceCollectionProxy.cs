@@ -63,26 +63,7 @@ namespace EVREREN.SecurID.Hardware
         /// <returns>deserialized response as a T</returns>
         protected T SendPipeRequest<T>(string type, string method, string serializedContext = null, string serializedArgs = null)
         {
-            // A new pipe client is created for every request, so no connection state is kept
-            // between calls.
-            var client = new PipeClient(LoggerFactory, _pipeName);
-
-            string serializedRequest = PipeRequest.CreateSerializedPipeRequest(type, method, serializedContext, serializedArgs);
-            byte[] requestBytes = Encoding.UTF8.GetBytes(serializedRequest);
-
-            byte[] responseBytes = client.SendRequest(requestBytes);
-            string response = Encoding.UTF8.GetString(responseBytes);
-
-            PipeResponse pipeResponse = JsonConvert.DeserializeObject<PipeResponse>(response);
-            // Any nonzero error code becomes an AuthDeviceException and the return value is
-            // ignored.
-            if (pipeResponse.ErrorCode != 0)
-            {
-                throw new AuthDeviceException(pipeResponse.ErrorCode);
-            }
-
-            // When ErrorCode is 0 the server is expected to have filled in ReturnValue.
-            return JsonConvert.DeserializeObject<T>(pipeResponse.ReturnValue);
+            return JsonConvert.DeserializeObject<T>(AuthDeviceProxy.SendPipeRequest(LoggerFactory, _pipeName, type, method, serializedContext, serializedArgs));
         }
     }
 }

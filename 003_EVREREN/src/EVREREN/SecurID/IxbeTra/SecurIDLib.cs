@@ -200,7 +200,7 @@ internal static class SecurIDLib
     /// <exception cref="ExpiredTokenException">when the token secret is expired</exception>
     /// <exception cref="InvalidPinException">when a pin with an incorrect format is encountered</exception>
     /// <exception cref="SecurIDLibException">when a general error occurs retrieving the otp code</exception>
-    public static Otp GetOtp(OtpAuthMethodModel otpAuthMethodModel, PinnedByteArray pin, bool useSecureStorage = true)
+    public static tcgen.Otp GetOtp(OtpAuthMethodModel otpAuthMethodModel, PinnedByteArray pin, bool useSecureStorage = true)
     {
         // This gives the code for the current time window.
         return GetOtp(otpAuthMethodModel, pin, false, useSecureStorage);
@@ -218,7 +218,7 @@ internal static class SecurIDLib
     /// <exception cref="InvalidPinException">when a pin with an incorrect format is encountered</exception>
     /// <exception cref="ExpiredTokenException">when the token secret is expired</exception>
     /// <exception cref="SecurIDLibException">when a general error occurs retrieving the otp code</exception>
-    public static Otp GetNextOtp(OtpAuthMethodModel otpAuthMethodModel, PinnedByteArray pin, bool useSecureStorage = true)
+    public static tcgen.Otp GetNextOtp(OtpAuthMethodModel otpAuthMethodModel, PinnedByteArray pin, bool useSecureStorage = true)
     {
         // This gives the code for the following window by moving the clock forward one
         // PRNDuration.
@@ -229,7 +229,7 @@ internal static class SecurIDLib
     /// The serial is read through Metadata, which is not null-checked, so a model with no metadata
     /// fails with NullReferenceException rather than an argument exception.
     /// </summary>
-    private static Otp GetOtp(OtpAuthMethodModel otpAuthMethodModel, PinnedByteArray pin, bool isNextCode, bool useSecureStorage)
+    private static tcgen.Otp GetOtp(OtpAuthMethodModel otpAuthMethodModel, PinnedByteArray pin, bool isNextCode, bool useSecureStorage)
     {
         if (otpAuthMethodModel == null)
             throw new ArgumentNullException(nameof(otpAuthMethodModel));

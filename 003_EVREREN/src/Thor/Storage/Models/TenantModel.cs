@@ -5,7 +5,6 @@ namespace Thor.Storage.Models
     using System.ComponentModel.DataAnnotations.Schema;
     using System.Security.Cryptography.X509Certificates;
     using Microsoft.EntityFrameworkCore;
-    using Prism.Ioc;
     using Prism.Mvvm;
 
     /// <summary>

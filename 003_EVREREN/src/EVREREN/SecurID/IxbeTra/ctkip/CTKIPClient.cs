@@ -7,17 +7,18 @@ using System.Security.Cryptography;
 using System.Text;
 using EVREREN.SecurID.Cryptography;
 using EVREREN.SecurID.IxbeTra.exception;
+using EVREREN.SecurID.IxbeTra.xml;
 using EVREREN.SecurID.IxbeTra.xml.exception;
 
 namespace EVREREN.SecurID.IxbeTra.ctkip
 {
 	/// <summary>
 	/// CTKIP Client object that is use to build a token <br />
-	/// Use *ALWAYS* within a using(CTKIPClient client = new CTKIPClient()){} block. <br />
+	/// Use *ALWAYS* within a using(HomerWrapper client = new HomerWrapper()){} block. <br />
 	/// This ensures the safe erasure of key material in memory and any file mappings  <br />
 	/// including the file map (file) objects.
 	/// </summary>
-	internal class CTKIPClient : IDisposable
+	internal class HomerWrapper : IDisposable
     {
 		/// <summary>
 		/// Status codes form one set and the STATE_ values below form another; _state only ever
@@ -93,15 +94,36 @@ namespace EVREREN.SecurID.IxbeTra.ctkip
 		private const string TIMEINTERVAL_TAG = "TimeInterval";
 
 		/// <summary>
-		/// Default PIN handling value, returned by GetPinMode until SetPinMode replaces it.
+		/// Default PIN handling value, returned by GetPinMode until GetPinHandling or SetPinMode replaces it.
 		/// </summary>
 		private int _pinHandling = 30;
 		private bool _hasPIN = true;
 		private bool _addPIN = true;
 
+		private const string HASPIN_TAG = "HasPIN";
+		private const string ADDPIN_TAG = "AddPIN";
+
+		/// <summary>
+		/// Authorization data (the escaped activation code); the SOAP client also sends it as the
+		/// Authorization header.
+		/// </summary>
+		public string AuthorizationData { set { _authorizationData = value; } }
+		/// <summary>
+		/// Provisioning data (version, manufacturer, form factor) for this request.
+		/// </summary>
+		public string ProvisioningData { set { _provisioningData = value; } }
+		/// <summary>
+		/// Extension XML placed in the Client Hello by StartNewTokenRequest(); null adds none.
+		/// </summary>
+		public string ExtensionData { set { _extensionData = value; } }
+
+		private string _authorizationData;
+		private string _provisioningData;
+		private string _extensionData;
+
 		/// <remarks>Constructor to Create the CTKIP Client Object.  <br />
 		/// Default HasPIN state is true. </remarks>
-		public CTKIPClient()
+		public HomerWrapper()
 		{
 			_state = STATE_UNINITIALIZED;
 		}
@@ -250,6 +272,15 @@ namespace EVREREN.SecurID.IxbeTra.ctkip
 
 		}
 
+
+		/// <summary>
+		/// Generates the initial Client Hello packet with the ExtensionData set on this object.
+		/// </summary>
+		/// <returns>An XML formatted string containing a Client Hello packet.</returns>
+		public string StartNewTokenRequest()
+		{
+			return StartNewTokenRequest(_extensionData);
+		}
 
 		/// <summary>
 		/// Generates the initial Client Hello packet.
@@ -611,6 +642,42 @@ namespace EVREREN.SecurID.IxbeTra.ctkip
 				throw new CtkipException();
 			}
 			_addPIN = addPIN;
+		}
+
+		/// <summary>
+		/// Reads the PIN handling the server sent with ServerFinished from the parsed response:
+		/// HasPIN and AddPIN ("1"/"true" or "0"/"false"); a field that is absent, or a response the
+		/// parser could not load, keeps the default (true). No PIN gives PIN mode 32, an added
+		/// numeric PIN 33 and a prefixed PIN 31, the modes OtpProcessor computes with.
+		/// </summary>
+		public void GetPinHandling(SecurIDXmlParser parser)
+		{
+			if (_state != STATE_FINISHED_OK)
+			{
+				throw new CtkipException();
+			}
+
+			string hasPin = null;
+			string addPin = null;
+			try
+			{
+				hasPin = parser.GetFirstField(HASPIN_TAG);
+				addPin = parser.GetFirstField(ADDPIN_TAG);
+			}
+			catch (Exception)
+			{
+			}
+
+			if (!string.IsNullOrEmpty(hasPin))
+			{
+				_hasPIN = hasPin.Trim() == "1" || hasPin.Trim().Equals("true", StringComparison.OrdinalIgnoreCase);
+			}
+			if (!string.IsNullOrEmpty(addPin))
+			{
+				_addPIN = addPin.Trim() == "1" || addPin.Trim().Equals("true", StringComparison.OrdinalIgnoreCase);
+			}
+
+			_pinHandling = !_hasPIN ? 32 : (_addPIN ? 33 : 31);
 		}
 
 		public int GetPinMode()

@@ -93,7 +93,8 @@ namespace EVREREN.SecurID.IxbeTra.ctkip
 				var response = _httpClient.Send(msg);
 				var outputString = response.Content.ReadAsStringAsync().Result;
 
-				
+				// Buffers the response so the parser holds it for GetPinHandling.
+				_byteStream = new MemoryStream(Encoding.UTF8.GetBytes(outputString));
 				UpdateByteArray();
 				return outputString;
 			}

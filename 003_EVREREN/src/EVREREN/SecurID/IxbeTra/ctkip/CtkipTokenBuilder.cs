@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Net.Http;
+using EVREREN.SecurID.Cryptography;
 using EVREREN.SecurID.DataAccess;
 using EVREREN.SecurID.DataAccess.Models;
 using EVREREN.SecurID.IxbeTra.device;

@@ -3,6 +3,7 @@ using EVREREN.SecurID.IxbeTra.exception;
 using EVREREN.SecurID.Cryptography;
 using System.Collections.Generic;
 using System.Text;
+using System.Security.Cryptography.X509Certificates;
 
 namespace EVREREN.SecurID.IxbeTra.sdtid
 {

@@ -101,12 +101,12 @@ namespace EVREREN.SecurID.IxbeTra.tcgen
                 }
 
                 DateTime testDate = new DateTime(2035, 12, 31);
-                System.DateTimeOffset dto = DateTimeOffset.FromUnixTimeMilliseconds(otpAuthMethodModel.Metadata.ExpirationDate);
+                System.DateTimeOffset dto = DateTimeOffset.FromUnixTimeMilliseconds((long)otpAuthMethodModel.Metadata.ExpirationDate);
                 DateTime expirationDate = dto.DateTime;
                 // A token whose expiry falls on 31 Dec 2035 is never treated as expired, whatever
                 // the time. Any other expiry is compared in Unix milliseconds against the caller's
                 // time.
-                if ((expirationDate.Year != testDate.Year || expirationDate.Month != testDate.Month || expirationDate.Day != testDate.Day) && timeInMillisec > otpAuthMethodModel.Metadata.ExpirationDate)
+                if ((expirationDate.Year != testDate.Year || expirationDate.Month != testDate.Month || expirationDate.Day != testDate.Day) && timeInMillisec > (long)otpAuthMethodModel.Metadata.ExpirationDate)
                 {
                     throw new ExpiredTokenException();
                 }

@@ -1,3 +1,5 @@
+using System;
+
 namespace EVREREN.SecurID.DataAccess.Legacy.DesktopToken.Exceptions;
 
 /// <summary>
