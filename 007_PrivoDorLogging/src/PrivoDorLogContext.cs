@@ -12,6 +12,25 @@ namespace PrivoDor.Logging
         private readonly IPrivoDorLogger _logger;
         private readonly PrivoDorLogData _logData;
 
+        private static long _transactionId;
+
+        /// <summary>
+        /// The id of the user action under way; every log line carries it, so the lines of one
+        /// action (e.g. a token file dropped on the window) can be told from those of the next.
+        /// </summary>
+        public static long TransactionId
+        {
+            get { return System.Threading.Interlocked.Read(ref _transactionId); }
+        }
+
+        /// <summary>
+        /// Starts a new transaction: the log lines written from here on carry the next id.
+        /// </summary>
+        public static void BumpTransactionId()
+        {
+            System.Threading.Interlocked.Increment(ref _transactionId);
+        }
+
         private bool Valid
         {
             // If construction failed, this stays false and every later log call does nothing.

@@ -51,8 +51,9 @@ namespace PrivoDor.Logging
 
             var processId = Environment.ProcessId;
             var managedThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
-            // Example: "2024-01-05 09:03:07.045 1234.5 [E] [Auth.Login] failed".
-            return $"{GetTimestamp()} {processId}.{managedThreadId} [{level}] " +
+            // Example: "2024-01-05 09:03:07.045 1234.5.2 [E] [Auth.Login] failed", where 2 is
+            // the transaction id of PrivoDorLogContext.
+            return $"{GetTimestamp()} {processId}.{managedThreadId}.{PrivoDorLogContext.TransactionId} [{level}] " +
                 $"[{this._typeName}.{this._methodName}] {Message}";
         }
 

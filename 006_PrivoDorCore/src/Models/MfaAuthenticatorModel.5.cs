@@ -268,13 +268,13 @@ namespace PrivoDor.Core.Models
                             // untranslated.
                             switch (dS100DeviceProfile.BatteryStatus)
                             {
-                                case DS100BatteryStatus.Level2:
+                                case DS100BatteryStatus.Good:
                                     FidoAuthenticatorModel.BatteryStatus = Lang.Resources.GoodBatteryStatus;
                                     break;
-                                case DS100BatteryStatus.Level1:
+                                case DS100BatteryStatus.Weak:
                                     FidoAuthenticatorModel.BatteryStatus = Lang.Resources.WeakBatteryStatus;
                                     break;
-                                case DS100BatteryStatus.Level0:
+                                case DS100BatteryStatus.Bad:
                                     FidoAuthenticatorModel.BatteryStatus = Lang.Resources.DeadBatteryStatus;
                                     break;
                                 default:

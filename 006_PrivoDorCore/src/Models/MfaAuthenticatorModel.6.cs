@@ -100,7 +100,7 @@ namespace PrivoDor.Core.Models
 
                         break;
 
-                    case MfaStatus.UserCancelled:
+                    case MfaStatus.OperationCanceled:
                         log.LogError($"User Cancelled the Firwmare Update Operation.");
                         Ds100AuthenticatorModel.IsDs100UpdateInProgressViewVisible = false;
                         Ds100AuthenticatorModel.IsDs100RebootInProgressViewVisible = false;

@@ -23,5 +23,9 @@ namespace PrivoDor.Core.Navigation_Parameters
 		public bool isSoftwareTokenFileBasedImport { get; set; }
 		public bool IsMfaApproveTimeout { set; get; }
         public bool IsResetErrorOccurred { set; get; }
+        /// <summary>
+        /// Set when a credential was just added: the accounts page selects and highlights its card.
+        /// </summary>
+        public bool SetSelectedItem { get; set; }
     }
 }

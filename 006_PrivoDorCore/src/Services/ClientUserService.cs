@@ -64,7 +64,7 @@ namespace PrivoDor.Core.Services
                     _messenger = Mvx.IoCProvider.Resolve<IMvxMessenger>();
                     // Starts as Failed so that a skipped time-gated refresh is handled by the
                     // Failed branch and its upgrade fallback.
-                    MfaStatus resAuthenticators = MfaStatus.Failed;
+                    MfaStatus resAuthenticators = MfaStatus.Fail;
                     DbUpdatePolicyModel policyUpdate = _ixbeTraClientID.GetLastPolicyUpdate();
                     Authenticator[] authenticators = _mfaSecurIDService.GetAuthenticators();
                     List<string> userOrDeviceRemoved = new List<string>();
@@ -99,7 +99,7 @@ namespace PrivoDor.Core.Services
                                         UpdatePinPolicy(policyUpdate, mfaAuthenticator, _authenticatorPinPolicy);
                                         isRefreshPolicySuccess = true;
                                         break;
-                                    case MfaStatus.UserNotFound:
+                                    case MfaStatus.UserOrDeviceRemoved:
                                         log.LogInfo("User has been removed in the server " + mfaAuthenticator.UserAccount.Email);
                                         // Emails and authenticators are collected so that one
                                         // DeviceRemovedMessage is published after the loop instead
@@ -109,7 +109,7 @@ namespace PrivoDor.Core.Services
                                         await _mfaSecurIDService.DeleteAuthenticator(mfaAuthenticator);
                                         DeleteEntryFromTheStorage(mfaAuthenticator.UniqueId);
                                         break;
-                                    case MfaStatus.Failed:
+                                    case MfaStatus.Fail:
                                         log.LogInfo("Refresh Pin policy is fail for the account " + mfaAuthenticator.UserAccount.Email);
                                         // A stored minimum length of zero while the policy
                                         // requires a PIN points to a fresh or upgraded database;

@@ -32,7 +32,7 @@ namespace PrivoDor.Core.Spec_Helpers
         }
 
         /// <summary>
-        /// Returns MfaStatus.error for any registration type not listed below and for any
+        /// Returns MfaStatus.Fail for any registration type not listed below and for any
         /// exception. Exceptions are logged and not rethrown.
         /// </summary>
         public async Task<MfaStatus> AddAmAuthenticatorAsync(
@@ -48,7 +48,7 @@ namespace PrivoDor.Core.Spec_Helpers
             {
                 try
                 {
-                    var _mfaStatus = MfaStatus.error; // default error
+                    var _mfaStatus = MfaStatus.Fail; // default error
 
                     OtpAuthMethodSpecification mfaCTFSpecification = null;
 
@@ -90,7 +90,7 @@ namespace PrivoDor.Core.Spec_Helpers
                 }
             }
 
-            return MfaStatus.error; // default error
+            return MfaStatus.Fail; // default error
         }
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace PrivoDor.Core.Spec_Helpers
                 catch (Exception ex)
                 {
                     log.LogError("Caught Exception : " + ex.Message);
-                    return MfaStatus.error;
+                    return MfaStatus.Fail;
                 }
             }
         }

@@ -46,7 +46,7 @@ namespace PrivoDor.Core.ViewModels
                     // Starts as UnknownError so that if an inner catch swallows an exception,
                     // ProcessMfaStatus later still runs and shows the UnknownError message instead
                     // of acting on a stale value.
-                    var status = MfaStatus.UnknownError;
+                    var status = MfaStatus.Fail;
                     UserAccount userAccount = null;
                     IsError = false;
                     IsMultipleError = false;
@@ -125,7 +125,7 @@ namespace PrivoDor.Core.ViewModels
                                 status = await amAuthenticatorHelper.AddAmAuthenticatorAsync(_isUserAcceptforOverwriteSoftwareToken,
                                     RegCode, AmTokenRegistrationType.CtkipWithActivationCode, OtpSeedValue, OtpSeedSecret,
                                     ImportCredentialsOnLaunchConfigurationsModel, IsAcceptUntrustCert);
-                                if (status == MfaStatus.TransportError
+                                if (status == MfaStatus.CtkipCommunicationError
                                     && SingletonCtkipImportInfo.Instance.IsSchemaProgrammaticallyAppended
                                     && !SingletonCtkipImportInfo.Instance.IsHttpSecureProtocolRequestCompleted)
                                 {
@@ -190,7 +190,7 @@ namespace PrivoDor.Core.ViewModels
                             this.IsAddAccountViewControlsEnabled = true;
                             // The token file needs a password. A dialog opens with an empty secure
                             // string, and its Submit and Cancel commands carry the flow forward.
-                            if (status == MfaStatus.UserAuthPasswordRequired)
+                            if (status == MfaStatus.CtfPasswordIncorrect)
                             {
                                 IsSpinnerVisible = false;
                                 PasswordManagementModel = new PasswordManagementModel
@@ -206,7 +206,7 @@ namespace PrivoDor.Core.ViewModels
 
                             // This is handled here directly, so the user is asked to trust the
                             // server before any status processing.
-                            if (status == MfaStatus.UntrustedSsl)
+                            if (status == MfaStatus.CtkipUntrustedCertError)
                             {
                                 IsSpinnerVisible = false;
                                 IsAcceptServerCertDialogVisible = true;
@@ -489,49 +489,49 @@ namespace PrivoDor.Core.ViewModels
                             Result = Resources.Add_Account_Reg_Failed;
                             BringErrorCloseButtonToFocus();
                             break;
-                        case MfaStatus.OrganizationNotFound:
+                        case MfaStatus.CompanyNotFound:
                             log.LogError($"Adding credential is unsuccessful since Organization ID is NOT found. Reason: {mfaStatus}");
                             _isUserAcceptforOverwriteSoftwareToken = false;
                             IsMultipleError = false;
                             Result = Resources.Add_Account_Reg_Failed;
                             BringErrorCloseButtonToFocus();
                             break;
-                        case MfaStatus.NotMobileUser:
+                        case MfaStatus.UnsuccessfulAuth:
                             log.LogError($"Adding credential is unsuccessful due to wrong Inputs from the user. Reason: {mfaStatus}");
                             _isUserAcceptforOverwriteSoftwareToken = false;
                             IsMultipleError = false;
                             Result = Resources.Add_Account_Reg_Failed;
                             BringErrorCloseButtonToFocus();
                             break;
-                        case MfaStatus.DeviceNotAllowed:
+                        case MfaStatus.EnrollmentDeniedByPolicy:
                             log.LogError($"Adding credential is unsuccessful. Reason: {mfaStatus}");
                             _isUserAcceptforOverwriteSoftwareToken = false;
                             IsMultipleError = false;
                             Result = Resources.Add_Account_EnrollDeniedByPolicy;
                             BringErrorCloseButtonToFocus();
                             break;
-                        case MfaStatus.ConnectionFailed:
+                        case MfaStatus.DeviceOffline:
                             log.LogError($"Adding credential is unsuccessful. Reason: {mfaStatus}");
                             _isUserAcceptforOverwriteSoftwareToken = false;
                             IsMultipleError = false;
                             Result = Resources.Internet_Conn_Not_Found;
                             BringErrorCloseButtonToFocus();
                             break;
-                        case MfaStatus.DeviceAlreadyRegistered:
+                        case MfaStatus.DeviceAlreadyEnrolledToCompanyAndUser:
                             log.LogError($"Adding credential is unsuccessful. Reason: {mfaStatus}");
                             _isUserAcceptforOverwriteSoftwareToken = false;
                             IsMultipleError = false;
                             BringErrorCloseButtonToFocus();
                             Result = Resources.Add_Account_DeviceAlreadyRegistered;
                             break;
-                        case MfaStatus.MaxDevicesEnrolled:
+                        case MfaStatus.MaximumNumberOfDevicesEnrolled:
                             log.LogError($"Adding credential is unsuccessful. Reason: {mfaStatus}");
                             _isUserAcceptforOverwriteSoftwareToken = false;
                             IsMultipleError = false;
                             BringErrorCloseButtonToFocus();
                             Result = Resources.Add_Account_MaxDevicesEnrolled;
                             break;
-                        case MfaStatus.Timeout:
+                        case MfaStatus.OperationCanceled:
                             log.LogError($"Adding credential is unsuccessful. Reason: {mfaStatus}");
                             _isUserAcceptforOverwriteSoftwareToken = false;
                             IsMultipleError = false;
@@ -540,7 +540,7 @@ namespace PrivoDor.Core.ViewModels
                         // The error flags are cleared because this is a prompt, not a failure. The
                         // flag set below makes the next AddAuthenticatorUsingOneSDK call reuse the
                         // entered activation code once the server is trusted.
-                        case MfaStatus.UntrustedSsl:
+                        case MfaStatus.CtkipUntrustedCertError:
                             IsError = false;
                             IsMultipleError = false;
                             IsSpinnerVisible = false;
@@ -551,17 +551,17 @@ namespace PrivoDor.Core.ViewModels
                             break;                            
                         // Transport errors use the connection timed out message and keep the
                         // multiple-error layout.
-                        case MfaStatus.TransportError:
+                        case MfaStatus.CtkipCommunicationError:
                             log.LogError($"Adding credential is unsuccessful. Reason: {mfaStatus}");
                             _isUserAcceptforOverwriteSoftwareToken = false;
                             Result = Resources.Conn_Timed_Out;
                             break;
-                        case MfaStatus.StorageLimitForAuthPasswordProtectedTokensReached:
+                        case MfaStatus.InvalidDeviceBindingError:
                             log.LogError($"Adding credential is unsuccessful. Reason: {mfaStatus}");
                             _isUserAcceptforOverwriteSoftwareToken = false;
                             Result = Resources.SoftTokenImportFailedInvalidDeviceBinding;
                             break;
-                        case MfaStatus.UserAcceptanceRequired:
+                        case MfaStatus.NotPermitted:
                             log.LogError($"Adding credential is unsuccessful. Reason: {mfaStatus}");
                             _isUserAcceptforOverwriteSoftwareToken = false;
                             Result = Resources.Add_Account_Reg_Failed;
@@ -569,7 +569,7 @@ namespace PrivoDor.Core.ViewModels
                         // When the failure came from a CTKIP link without an activation code, a
                         // dedicated message is shown and the CTKIP error flag is set. Otherwise
                         // the generic failure message is shown.
-                        case MfaStatus.UnknownError:
+                        case MfaStatus.Fail:
                             _isUserAcceptforOverwriteSoftwareToken = false;
                             log.LogError($"Adding credential is unsuccessful. Reason: {mfaStatus}");
                             if (IsOtpMethodRegistration

@@ -738,7 +738,7 @@ namespace PrivoDor.Core.ViewModels
             }
 
 
-            MfaStatus mfaStatus = MfaStatus.Failure;
+            MfaStatus mfaStatus = MfaStatus.Fail;
             IsError = false;
             IsCtkipUrlError = false;
             IsStMultipleError = false;
@@ -784,7 +784,7 @@ namespace PrivoDor.Core.ViewModels
                 // For a password-protected file, the method returns before
                 // ImportTokenFromFileStatus. The password dialog then continues through
                 // OnFileProtectedPasswordSubmitted, using _filepath.
-                if (mfaStatus == MfaStatus.FileProtected)
+                if (mfaStatus == MfaStatus.SdtidPasswordIncorrect)
                 {
                     IsAddAccountViewControlsEnabled = false;
                     PasswordManagementModel = new PasswordManagementModel()

@@ -624,7 +624,7 @@ namespace PrivoDor.Core.ViewModels
 
                         // When the credential quota is exceeded, the key's existing OTP
                         // credentials are listed so the user can delete one before trying again.
-                        case MfaSdk.MfaStatus.ServerSkuQuotaExceeded:
+                        case MfaSdk.MfaStatus.DS100OtpCredentialMaxLimit:
 
                             // Tenant Credential Limit Reached Case
                             this.UpdateDs100CredentialsList(this.GetListOfHwOtpAuthMethods());

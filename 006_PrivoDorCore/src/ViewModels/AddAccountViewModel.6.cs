@@ -112,7 +112,7 @@ namespace PrivoDor.Core.ViewModels
                         _isUserSelectedDs100CredToDelete = false;
                         return;
                     }
-                    else if (deleteStatus == MfaStatus.NetworkUnreachable)
+                    else if (deleteStatus == MfaStatus.DeviceOffline)
                     {
                         PromptForNetworkUnreachableDialog();
                         return;

@@ -82,7 +82,7 @@ namespace PrivoDor.Core.ViewModels
                 OtpAuthMethodSpecification otpAuthMethodSpecification = OtpMethodSpecificationHelper.CreateOtpMethodSpecification(OtpSeedSource.File, _filepath, StringUtils.SecureStringToString(fileProtectedPassword), false).OtpAuthMethodSpecification;
                 var authMethodSpecifications = new List<AuthMethodSpecification>();
                 authMethodSpecifications.Add(otpAuthMethodSpecification);
-                mfaStatus = MfaStatus.Failure;
+                mfaStatus = MfaStatus.Fail;
                 // The request carries exactly one OTP specification built from the chosen file.
                 var addAuthenticatorRequest = new AddAuthenticatorRequest(authMethodSpecifications.ToArray());
 
@@ -107,7 +107,7 @@ namespace PrivoDor.Core.ViewModels
                     // A wrong container password does not end the import. The password dialog
                     // opens again with the error already shown, and _filepath is kept so the
                     // submit handler can retry the same file.
-                    if (mfaStatus == MfaStatus.ContainerPasswordIncorrect)
+                    if (mfaStatus == MfaStatus.SdtidPasswordIncorrect)
                     {
                         PasswordManagementModel = new PasswordManagementModel
                         {
@@ -222,7 +222,7 @@ namespace PrivoDor.Core.ViewModels
                                                 log.LogInfo("storageService object is null");
                                             }
                                         }
-                                        else if (deleteStatus == MfaStatus.Offline)
+                                        else if (deleteStatus == MfaStatus.DeviceOffline)
                                         {
                                             log.LogError("Device is in offline, check your internet connection");
                                         }
@@ -250,7 +250,7 @@ namespace PrivoDor.Core.ViewModels
                             // after it returns.
                             await ShowDialog(dialogNavigateParameter);
                             break;
-                        case MfaStatus.Offline:
+                        case MfaStatus.DeviceOffline:
                             log.LogError($"Token import failed. Device is offline. MfaStatus: {mfaStatus}");
                             _isUserAcceptforOverwriteSoftwareToken = false;
                             Result = Lang.Resources.Internet_Conn_Not_Found;
@@ -258,29 +258,28 @@ namespace PrivoDor.Core.ViewModels
                             // an empty bar.
                             ProgressProvider.Report(0);
                             break;
-                        case MfaStatus.AlreadyRegistered:
+                        case MfaStatus.DuplicateToken:
                             log.LogError($"Token import failed. Token already registered. MfaStatus: {mfaStatus}");
                             _isUserAcceptforOverwriteSoftwareToken = false;
                             Result = Lang.Resources.SoftTokenImportFailedDuplicateToken;
                             ProgressProvider.Report(0);
                             break;
-                        case MfaStatus.TokenExpired:
+                        case MfaStatus.ExpiredToken:
                             log.LogError($"Token import failed. Token is expired. MfaStatus: {mfaStatus}");
                             _isUserAcceptforOverwriteSoftwareToken = false;
                             Result = Lang.Resources.SoftTokenImportFailedExpiredToken;
                             ProgressProvider.Report(0);
                             break;
-                        case MfaStatus.Failure:
+                        case MfaStatus.Fail:
                             log.LogError($"Token import failed. MfaStatus: {mfaStatus}");
                             _isUserAcceptforOverwriteSoftwareToken = false;
                             Result = Lang.Resources.Add_Account_Reg_Failed;
                             ProgressProvider.Report(0);
                             break;
-                        case MfaStatus.Unknown:
+                        case MfaStatus.Undefined:
                         case MfaStatus.InternalError:
-                        case MfaStatus.Cancelled:
-                        case MfaStatus.ServerError:
-                        case MfaStatus.StorageError:
+                        case MfaStatus.OperationCanceled:
+                        case MfaStatus.TokenImportFailure:
                             log.LogError($"Token import failed. MfaStatus: {mfaStatus}");
                             _isUserAcceptforOverwriteSoftwareToken = false;
                             Result = Lang.Resources.Add_Account_Reg_Failed;
@@ -298,7 +297,7 @@ namespace PrivoDor.Core.ViewModels
                             Result = Lang.Resources.SoftTokenImportFailedInvalidParameter;
                             ProgressProvider.Report(0);
                             break;
-                        case MfaStatus.MaxDevicesReached:
+                        case MfaStatus.MaxAuthenicatorsLimitReached:
                             // Maximum device count reached. Only the shown message changes, and
                             // consent and progress are reset as in the other failures.
                             log.LogError($"Token import failed. Maximum Software Tokenncode limit has been reached. MfaStatus: {mfaStatus}");
@@ -306,7 +305,7 @@ namespace PrivoDor.Core.ViewModels
                             Result = Lang.Resources.Add_Account_MaxDevicesEnrolled;
                             ProgressProvider.Report(0);
                             break;
-                        case MfaStatus.InvalidPassword:
+                        case MfaStatus.CtfPasswordIncorrect:
                             log.LogError($"Token import failed. Invalid password. MfaStatus: {mfaStatus}");
                             _isUserAcceptforOverwriteSoftwareToken = false;
                             // An invalid password reported as a status gets the unknown-reason
@@ -314,13 +313,13 @@ namespace PrivoDor.Core.ViewModels
                             Result = Lang.Resources.SoftTokenImportFailedUnknownReason;
                             ProgressProvider.Report(0);
                             break;
-                        case MfaStatus.ReplaceTokenFailed:
+                        case MfaStatus.ReplacedToken:
                             log.LogError($"Token import failed. MfaStatus: {mfaStatus}");
                             _isUserAcceptforOverwriteSoftwareToken = false;
                             Result = Lang.Resources.SoftTokenImportFailedReplaceToken;
                             ProgressProvider.Report(0);
                             break;
-                        case MfaStatus.InvalidDeviceBinding:
+                        case MfaStatus.InvalidDeviceBindingError:
                             log.LogError($"Token import failed. Device intended for this token not found. Connect the device or contact your administrator. MfaStatus: {mfaStatus}");
                             _isUserAcceptforOverwriteSoftwareToken = false;
                             Result = Lang.Resources.SoftTokenImportFailedInvalidDeviceBinding;
@@ -381,7 +380,7 @@ namespace PrivoDor.Core.ViewModels
 
                     // IsCtfImport is true here so the shared submit and cancel handlers can tell a
                     // device password retry for a link import from a file password retry.
-                    if (status == MfaStatus.DevicePasswordIncorrect)
+                    if (status == MfaStatus.CtfPasswordIncorrect)
                     {
                         PasswordManagementModel = new PasswordManagementModel
                         {

@@ -178,7 +178,7 @@ namespace PrivoDor.Core.ViewModels
                 // This recomputes whether the Continue/Confirm button is enabled on every
                 // keystroke or paste, including when the text is cleared to null or empty.
                 CheckIfConfirmOrNextBtnisEnabled();
-                CheckIfSubmitBtnEnabled();
+                CheckIfSubmitBtnBeEnabled();
             }
         }
         private string _pasteOrImportBtnName;
@@ -692,11 +692,6 @@ namespace PrivoDor.Core.ViewModels
         #region Private Fields
 
 
-        /// <summary>
-        /// This callback is kept as a field so the QR-code detection registration can be referenced
-        /// later for removal or reuse.
-        /// </summary>
-        private BaseCallBack _qrCodeDetectedCallBack;
         private MvxCommand _browseLinkClickedCommand;
         private IMvxCommand _removeSelectedTokensCommand;
         private IMvxCommand _removeSelectedTokensFromListViewCommand;

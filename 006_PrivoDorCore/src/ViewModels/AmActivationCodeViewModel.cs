@@ -342,7 +342,7 @@ namespace PrivoDor.Core.ViewModels
                 await Task.Delay(500);
                 // This starts as Failure, so an exception thrown before AddAuthenticator returns
                 // is treated as a failed add.
-                MfaStatus mfaStatus = MfaStatus.Failure;
+                MfaStatus mfaStatus = MfaStatus.Fail;
                 AddAmAuthenticatorHelper addAmAuthenticatorHelper = new AddAmAuthenticatorHelper(mvxNavigationService, mfaSecurID);
                 try
                 {
@@ -351,7 +351,7 @@ namespace PrivoDor.Core.ViewModels
                     // This is a one-time fallback state. It applies only when the scheme was
                     // appended by the app and the secure-protocol attempt is not yet marked done.
                     // Both flags are flipped so the condition can be true at most once.
-                    if (mfaStatus == MfaStatus.ServerConnectionError && SingletonCtkipImportInfo.Instance.IsSchemaProgrammaticallyAppended && !SingletonCtkipImportInfo.Instance.IsHttpSecureProtocolRequestCompleted)
+                    if (mfaStatus == MfaStatus.CtkipCommunicationError && SingletonCtkipImportInfo.Instance.IsSchemaProgrammaticallyAppended && !SingletonCtkipImportInfo.Instance.IsHttpSecureProtocolRequestCompleted)
                     {
                         SingletonCtkipImportInfo.Instance.IsHttpSecureProtocolRequestCompleted = true;
                         SingletonCtkipImportInfo.Instance.IsSchemaProgrammaticallyAppended = false;

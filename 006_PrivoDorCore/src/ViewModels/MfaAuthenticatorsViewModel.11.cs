@@ -423,7 +423,7 @@ namespace PrivoDor.Core.ViewModels
                     return;
                 }
 
-                var mfaStatus = EVREREN.SecurID.MfaStatus.ERROR_UNSPECIFIED;
+                var mfaStatus = EVREREN.SecurID.MfaStatus.Fail;
                 var Otpspec = OtpMethodSpecificationHelper.CreateOtpMethodSpecification(
                     EVREREN.SecurID.OtpSeedSource.File, filepath, string.Empty, false);
 
@@ -434,7 +434,7 @@ namespace PrivoDor.Core.ViewModels
                 {
                     mfaStatus = await MfaSecurIDService.AddAuthenticator(params1);
 
-                    if (mfaStatus == EVREREN.SecurID.MfaStatus.PASSWORD_PROTECTED)
+                    if (mfaStatus == EVREREN.SecurID.MfaStatus.SdtidPasswordIncorrect)
                     {
                         IsMfaAuthenticatorViewEnabled = false;
                         System.IO.Path.GetFileName(filepath);
@@ -462,7 +462,7 @@ namespace PrivoDor.Core.ViewModels
                     ReleaseMenuViewControls();
                     // The source file is deleted only when the import returns OK. On any other
                     // status it stays on disk.
-                    if (mfaStatus == EVREREN.SecurID.MfaStatus.OK)
+                    if (mfaStatus == EVREREN.SecurID.MfaStatus.Success)
                     {
                         DeleteSDTIDFile(filepath);
                         log.LogInfo("Deleted STDID file from the following location " + filepath + ".");
@@ -618,7 +618,7 @@ namespace PrivoDor.Core.ViewModels
 
                     var newAuthenticatorSpec = new List<EVREREN.SecurID.AuthMethodSpecification>();
                     newAuthenticatorSpec.Add(Otpspec.OtpAuthMethodSpecification);
-                    var mfaStatus = EVREREN.SecurID.MfaStatus.ERROR_UNSPECIFIED;
+                    var mfaStatus = EVREREN.SecurID.MfaStatus.Fail;
                     var params1 = new EVREREN.SecurID.AddAuthenticatorRequest(newAuthenticatorSpec.ToArray(), null);
 
                     try
@@ -627,7 +627,7 @@ namespace PrivoDor.Core.ViewModels
                         // PASSWORD_PROTECTED at this point means the password was rejected. The
                         // dialog is rebuilt with the error message and tooltip, and the file is
                         // not counted yet.
-                        if (mfaStatus == EVREREN.SecurID.MfaStatus.PASSWORD_PROTECTED)
+                        if (mfaStatus == EVREREN.SecurID.MfaStatus.SdtidPasswordIncorrect)
                         {
                             IsMfaAuthenticatorViewEnabled = false;
                             System.IO.Path.GetFileName(filepath);
@@ -652,7 +652,7 @@ namespace PrivoDor.Core.ViewModels
 
                         _tokensImportProcessedCount++;
                         ReleaseMenuViewControls();
-                        if (mfaStatus == EVREREN.SecurID.MfaStatus.OK)
+                        if (mfaStatus == EVREREN.SecurID.MfaStatus.Success)
                         {
                             DeleteSDTIDFile(filepath);
                             log.LogInfo("Deleted STDID file from the following location " + filepath + ".");

@@ -157,7 +157,7 @@ namespace PrivoDor.Core.ViewModels
                     // without incrementing the processed count or releasing the menu. The submit
                     // and cancel handlers carry on the import from _filepath, which is why the
                     // path was stored in a field earlier.
-                    if (mfaStatus == MfaStatus.FilePasswordRequired)
+                    if (mfaStatus == MfaStatus.SdtidPasswordIncorrect)
                     {
                         IsMfaAuthenticatorViewEnabled = false;
                         log.LogInfo(string.Concat(Path.GetFileName(filepath), " file is protected with Password."));
@@ -182,7 +182,7 @@ namespace PrivoDor.Core.ViewModels
                     ReleaseMenuViewControls();
                     // The token file is deleted only when the import reports OK. On any other
                     // status the file stays on disk.
-                    if (mfaStatus == MfaStatus.OK)
+                    if (mfaStatus == MfaStatus.Success)
                     {
                         DeleteSDTIDFile(filepath);
                         log.LogInfo(string.Concat("Deleted STDID file from the following location ", filepath, "."));
@@ -230,7 +230,7 @@ namespace PrivoDor.Core.ViewModels
         {
             switch (mfaStatus)
             {
-                case MfaStatus.OK:
+                case MfaStatus.Success:
                     // This iterates over the token list that was read before the import ran. Each
                     // entry is matched by UniqueId against the freshly refreshed model list.
                     foreach (Authenticator authenticator in _listOfAuthenticators)

@@ -85,7 +85,7 @@ namespace PrivoDor.Core.ViewModels
                                         // failure keeps both the card and its storage entry.
                                         DeleteEntryFromTheStorage(authenticator.UniqueId);
                                     }
-                                    else if (DeleteStatus == MfaStatus.Offlineerror)
+                                    else if (DeleteStatus == MfaStatus.DeviceOffline)
                                     {
                                         log.LogError("Device is in offline, check your internet connection");
                                     }
@@ -143,61 +143,58 @@ namespace PrivoDor.Core.ViewModels
                         }
                         break;
 
-                    case MfaStatus.Offlineerror:
+                    case MfaStatus.DeviceOffline:
                         log.LogError("Token import failed. Device is offline.");
                         _isUserAcceptforOverwriteSoftwareToken = false;
                         DialogNavigateParameter = new DialogNavigateParameter() { Title = Resources.ErrorDialogHeader, Message = Resources.Internet_Conn_Not_Found, IsDialogVisible = true };
                         UpdateDialogText(DialogNavigateParameter);
                         break;
 
-                    case MfaStatus.DuplicateTokenCode:
+                    case MfaStatus.DuplicateToken:
                         log.LogError("Token import failed. Token already registered.");
                         _isUserAcceptforOverwriteSoftwareToken = false;
                         DialogNavigateParameter = new DialogNavigateParameter() { Title = Resources.ErrorDialogHeader, Message = Resources.SoftTokenImportFailedDuplicateToken, IsDialogVisible = true };
                         UpdateDialogText(DialogNavigateParameter);
                         break;
 
-                    case MfaStatus.ExpiredTokencode:
+                    case MfaStatus.ExpiredToken:
                         log.LogError("Token import failed. Token is expired.");
                         _isUserAcceptforOverwriteSoftwareToken = false;
                         DialogNavigateParameter = new DialogNavigateParameter() { Title = Resources.ErrorDialogHeader, Message = Resources.SoftTokenImportFailedExpiredToken, IsDialogVisible = true };
                         UpdateDialogText(DialogNavigateParameter);
                         break;
 
-                    case MfaStatus.Failure:
-                    case MfaStatus.Unknownerror:
-                    case MfaStatus.Httperror:
-                    case MfaStatus.HttpPostError:
-                    case MfaStatus.HttpGETError:
-                    case MfaStatus.DatastoreError:
+                    case MfaStatus.Fail:
+                    case MfaStatus.Undefined:
+                    case MfaStatus.CtkipCommunicationError:
                         log.LogError("Token import failed");
                         _isUserAcceptforOverwriteSoftwareToken = false;
                         DialogNavigateParameter = new DialogNavigateParameter() { Title = Resources.ErrorDialogHeader, Message = Resources.Add_Account_Reg_Failed, IsDialogVisible = true };
                         UpdateDialogText(DialogNavigateParameter);
                         break;
 
-                    case MfaStatus.InvalidFileformat:
+                    case MfaStatus.InvalidFileFormat:
                         log.LogError("Token import failed");
                         _isUserAcceptforOverwriteSoftwareToken = false;
                         DialogNavigateParameter = new DialogNavigateParameter() { Title = Resources.ErrorDialogHeader, Message = Resources.SoftTokenImportFailedInvalidFileFormat, IsDialogVisible = true };
                         UpdateDialogText(DialogNavigateParameter);
                         break;
 
-                    case MfaStatus.InvalidParameterError:
+                    case MfaStatus.InvalidParameter:
                         log.LogError("Token import failed");
                         _isUserAcceptforOverwriteSoftwareToken = false;
                         DialogNavigateParameter = new DialogNavigateParameter() { Title = Resources.ErrorDialogHeader, Message = Resources.SoftTokenImportFailedInvalidParameter, IsDialogVisible = true };
                         UpdateDialogText(DialogNavigateParameter);
                         break;
 
-                    case MfaStatus.MaxTokencodeEnrolledError:
+                    case MfaStatus.MaxAuthenicatorsLimitReached:
                         log.LogError("Token import failed. Maximum Software Tokenncode limit has been reached");
                         _isUserAcceptforOverwriteSoftwareToken = false;
                         DialogNavigateParameter = new DialogNavigateParameter() { Title = Resources.ErrorDialogHeader, Message = Resources.Add_Account_MaxDevicesEnrolled, IsDialogVisible = true };
                         UpdateDialogText(DialogNavigateParameter);
                         break;
 
-                    case MfaStatus.InvalidPassword:
+                    case MfaStatus.CtfPasswordIncorrect:
                         log.LogError("Token import failed. Invalid password");
                         _isUserAcceptforOverwriteSoftwareToken = false;
                         // A wrong password shows the generic unknown-reason message, not a
@@ -206,26 +203,26 @@ namespace PrivoDor.Core.ViewModels
                         UpdateDialogText(DialogNavigateParameter);
                         break;
 
-                    case MfaStatus.ReplaceAToken:
+                    case MfaStatus.ReplacedToken:
                         _isUserAcceptforOverwriteSoftwareToken = false;
                         DialogNavigateParameter = new DialogNavigateParameter() { Title = Resources.ErrorDialogHeader, Message = Resources.SoftTokenImportFailedReplaceToken, IsDialogVisible = true };
                         UpdateDialogText(DialogNavigateParameter);
                         break;
 
-                    case MfaStatus.PasswordProtectedButPasswordIsNull:
+                    case MfaStatus.SdtidPasswordIncorrect:
                         _isUserAcceptforOverwriteSoftwareToken = false;
                         DialogNavigateParameter = new DialogNavigateParameter() { Title = Resources.ErrorDialogHeader, Message = Resources.FileProtectedPasswordWrongMessage, IsDialogVisible = true };
                         UpdateDialogText(DialogNavigateParameter);
                         break;
 
-                    case MfaStatus.InvalidDeviceBinding:
+                    case MfaStatus.InvalidDeviceBindingError:
                         log.LogError("Token import failed. Device intended for this token not found. Connect the device or contact your administrator");
                         _isUserAcceptforOverwriteSoftwareToken = false;
                         DialogNavigateParameter = new DialogNavigateParameter() { Title = Resources.ErrorDialogHeader, Message = Resources.SoftTokenImportFailedInvalidDeviceBinding, IsDialogVisible = true };
                         UpdateDialogText(DialogNavigateParameter);
                         break;
 
-                    case MfaStatus.SslHandshakeFailed:
+                    case MfaStatus.CtkipUntrustedCertError:
                         // SSL handshake failures are shown as a connection timeout.
                         log.LogError("Adding credential is unsuccessful. Reason: " + mfaStatus.ToString());
                         _isUserAcceptforOverwriteSoftwareToken = false;
@@ -233,14 +230,13 @@ namespace PrivoDor.Core.ViewModels
                         UpdateDialogText(DialogNavigateParameter);
                         break;
 
-                    case MfaStatus.InvalidInput:
+                    case MfaStatus.InvalidCtfFormat:
                         log.LogError("Adding credential is unsuccessful. Reason: " + mfaStatus.ToString());
                         _isUserAcceptforOverwriteSoftwareToken = false;
                         DialogNavigateParameter = new DialogNavigateParameter() { Title = Resources.ErrorDialogHeader, Message = Resources.Add_Account_Reg_Failed, IsDialogVisible = true };
                         UpdateDialogText(DialogNavigateParameter);
                         break;
 
-                    case MfaStatus.Failed:
                     // Any status without its own case, including ones added to MfaStatus later,
                     // lands here with the generic registration-failed message.
                     default:

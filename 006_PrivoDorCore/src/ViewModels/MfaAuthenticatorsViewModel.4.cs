@@ -603,7 +603,7 @@ namespace PrivoDor.Core.ViewModels
 
                     logger.LogInfo("Sending response for RefID " + param.AuthChallenge.RefId + " and response is : " + Enum.GetName(typeof(AuthChallengeResponse), response));
                     var result = await param.ChallengeAuthMethod.RespondToAuthChallenge(param.AuthChallenge, response);
-                    if (result == MfaStatus.FailToConnectBLS)
+                    if (result == MfaStatus.DeviceOffline)
                     {
                         DialogNavigateParameter dialogNavigateParam = new DialogNavigateParameter
                         {

@@ -251,7 +251,7 @@ namespace PrivoDor.Core.ViewModels
 
                 // InitializationRequired is treated as a lost connection: the processing flag
                 // stays set and an error dialog is shown instead of releasing the event.
-                if (await parameter.ChallengeAuthMethod.RespondToAuthChallenge(parameter.AuthChallenge, denyorignore) == MfaStatus.InitializationRequired)
+                if (await parameter.ChallengeAuthMethod.RespondToAuthChallenge(parameter.AuthChallenge, denyorignore) == MfaStatus.DeviceOffline)
                 {
                     _isNotificationStillProcessing = true;
                     DialogNavigateParameter dialogParam = new()
@@ -398,7 +398,7 @@ namespace PrivoDor.Core.ViewModels
                     ControlMainWindowMessage MainWindowMessage1 = new(this, true);
                     _messenger.Publish(MainWindowMessage1);
 
-                    if (await param.ChallengeAuthMethod.RespondToAuthChallenge(param.AuthChallenge, response) == MfaStatus.InitializationRequired)
+                    if (await param.ChallengeAuthMethod.RespondToAuthChallenge(param.AuthChallenge, response) == MfaStatus.DeviceOffline)
                     {
                         _isNotificationStillProcessing = true;
                         DialogNavigateParameter dialogParam = new()

@@ -217,7 +217,7 @@ namespace PrivoDor.Core.ViewModels
                 IsMfaAuthenticatorViewEnabled = true;
                 ShowProgress = false;
 
-                if (result == MfaStatus.OK)
+                if (result == MfaStatus.Success)
                 {
                     mfaAuthenticatorModel.IsDialogServiceWithActionVisible = false;
                     MfaAuthenticators.Remove(mfaAuthenticatorModel);
@@ -238,7 +238,7 @@ namespace PrivoDor.Core.ViewModels
                     });
 
                 }
-                else if (result == MfaStatus.ESDI_ERROR_OFFLINE)
+                else if (result == MfaStatus.DeviceOffline)
                 {
                     log.LogError("Device is in offline, check your internet connection");
                     mfaAuthenticatorModel.IsDialogServiceWithActionVisible = false;
@@ -492,7 +492,7 @@ namespace PrivoDor.Core.ViewModels
                             // The expiration text embeds the name, so it is rewritten only after
                             // the SDK accepts the rename. Replace swaps every occurrence of the
                             // old name.
-                            if (result == MfaStatus.OK && !string.IsNullOrEmpty(SelectedAuthenticator.TokenExpirationDescription))
+                            if (result == MfaStatus.Success && !string.IsNullOrEmpty(SelectedAuthenticator.TokenExpirationDescription))
                             {
                                 string tokenExpirationDescription = SelectedAuthenticator.TokenExpirationDescription.
                                                                         Replace(SelectedAuthenticator._oldSTFriendlyName, SelectedAuthenticator.STFriendlyName);
@@ -648,7 +648,7 @@ namespace PrivoDor.Core.ViewModels
         /// </summary>
         public async Task<MfaStatus> UpdateFriendlyNameInSDK(string FriendlyName, EVREREN.SecurID.Authenticator authenticator)
         {
-            MfaStatus mfaStatus = MfaStatus.ERROR;
+            MfaStatus mfaStatus = MfaStatus.Fail;
 
             try
             {

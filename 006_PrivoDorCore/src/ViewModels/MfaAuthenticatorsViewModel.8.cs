@@ -875,6 +875,12 @@ namespace PrivoDor.Core.ViewModels
                                     _isDSTMigrationCompleted = true;
                                 }
                                 UpdateDialogText(dialogNavigationParameter);
+                                // Opened for a credential just added: its card is selected once
+                                // the cards are loaded.
+                                if (dialogNavigationParameter.SetSelectedItem)
+                                {
+                                    _checkForNewCred = true;
+                                }
                             }
                         }
                     }

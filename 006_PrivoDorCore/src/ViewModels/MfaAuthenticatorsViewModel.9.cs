@@ -102,7 +102,7 @@ namespace PrivoDor.Core.ViewModels
                     // alongside the seed value from the URL.
                     string userSID = WindowsIdentity.GetCurrent().User.ToString();
 
-                    MfaStatus mfaStatus = MfaStatus.InvalidOperation;
+                    MfaStatus mfaStatus = MfaStatus.Fail;
 
                     /* Extract Data From CTKIP-URL*/
                     CheckAndExtractCtkipUrlData(ctkipurl);
@@ -277,7 +277,7 @@ namespace PrivoDor.Core.ViewModels
 
                     // Any exception from the service is reported as InvalidOperation rather than
                     // thrown, so callers always receive a status.
-                    return MfaStatus.InvalidOperation;
+                    return MfaStatus.Fail;
                 }
             }
         }
@@ -328,7 +328,7 @@ namespace PrivoDor.Core.ViewModels
                         // any order.
                         _ = Task.Run(async () =>
                         {
-                            MfaStatus mfaStatus = MfaStatus.InvalidOperation;
+                            MfaStatus mfaStatus = MfaStatus.Fail;
 
                             string fileName = Path.GetFileNameWithoutExtension(filepath);
 
@@ -393,7 +393,7 @@ namespace PrivoDor.Core.ViewModels
                                     {
                                         SingletonSoftwareCredentialsImportIsInProgress.Instance.IsSingletonSoftwareCredentialsImportIsInProgress = false;
 
-                                        ProcessFileBasedImportMfaStatus(log, MfaStatus.DuplicateCredentials);
+                                        ProcessFileBasedImportMfaStatus(log, MfaStatus.DuplicateToken);
                                     }
                                     else
                                     {
