@@ -1757,6 +1757,12 @@ namespace PrivoDor.Core.Lang {
             }
         }
         
+        internal static string Success {
+            get {
+                return ResourceManager.GetString("Success", resourceCulture);
+            }
+        }
+        
         internal static string Success_Dialog_Header {
             get {
                 return ResourceManager.GetString("Success_Dialog_Header", resourceCulture);

@@ -24,7 +24,7 @@ namespace PrivoDor.Core.Services
         Task<MfaStatus> UpdateAuthenticator(Authenticator authenticator, UpdateAuthenticatorRequest request, CancellationToken cancellationToken = default(CancellationToken));
         Task<MfaStatus> DeleteAuthenticator(Authenticator authenticator, CancellationToken cancellation = default(CancellationToken));
         Authenticator[] GetAuthenticators();
-        T[] GetAuthenticators<T>();
+        T[] GetAuthenticators<T>() where T : Authenticator;
         MfaAuthenticator GetAuthenticator(UserAccount userAccount);
         MfaAuthenticator GetAuthenticatorByUserId(string userId);
         List<Authenticator> GetListOfSoftwareTokensFromSDK(bool tokencodelistExceptRecentlyAddedToken = false);
@@ -42,5 +42,10 @@ namespace PrivoDor.Core.Services
         bool DoesDuplicateSoftwareCredentialExists(byte[] seedBytes);
         Task<MfaStatus> AddFileProtectedAuthenticator(string filePath, SecureString password, IProgress<int> progress);
         string GetMfaStatus(MfaStatus mfaStatus, ActivateOptions activateOptions);
+
+        void DeleteSettingInformationFromStorageLocation();
+        void AddHwAuthenticator(Authenticator authenticator, bool addOnTop, CStorageLocationInfo storageLocationInfo);
+        void AddCTFAuthenticator(Authenticator authenticator, bool addOnTop, CStorageLocationInfo storageLocationInfo, SecureString password);
+        void AddAuthenticator(Authenticator authenticator, bool addOnTop, bool replaceExisting, CStorageLocationInfo storageLocationInfo);
     }
 }

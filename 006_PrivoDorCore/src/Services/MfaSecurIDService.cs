@@ -5,9 +5,15 @@ using PrivoDor.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security;
+using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 using EVREREN.SecurID.DataAccess.Legacy.DesktopToken;
+using PrivoDor.Core.Lang;
+using PrivoDor.Core.Utilities;
+using PrivoDor.Storage.DataAccess.DataServices;
+using PrivoDor.Storage.DataAccess.Models;
 
 namespace PrivoDor.Core.Services
 {
@@ -39,10 +45,11 @@ namespace PrivoDor.Core.Services
         }
 
         /// <summary>
-        /// The logger argument is never used; the SDK keeps whatever logger it already had.
+        /// The SDK logs through the given logger from here on.
         /// </summary>
         public MfaSecurIDService(ILogger logger)
         {
+            MfaSecurID.SetLogger(logger);
             _mfaSecurID = MfaSecurID.GetInstance();
         }
 
@@ -278,5 +285,191 @@ namespace PrivoDor.Core.Services
         {
             return _mfaSecurID.TryGetFidoManagementServiceVersion(out version);
         }
+
+        #region Token files
+
+        /// <summary>
+        /// SHA-256 of the seed files checked for import in this run of the app. A file already
+        /// seen is a duplicate; a token imported in an earlier run is caught by the SDK, which
+        /// refuses a second token of the same serial number (DuplicateToken).
+        /// </summary>
+        private static readonly HashSet<string> _importedSeedHashes = new HashSet<string>();
+
+        /// <summary>
+        /// True when the same seed file was already checked for import; the seed is recorded
+        /// otherwise, so the next check of the same seed finds it.
+        /// </summary>
+        public bool DoesDuplicateSoftwareCredentialExists(byte[] seedBytes)
+        {
+            if (seedBytes == null || seedBytes.Length == 0)
+            {
+                return false;
+            }
+            string seedHash = Convert.ToHexString(SHA256.HashData(seedBytes));
+            lock (_importedSeedHashes)
+            {
+                return !_importedSeedHashes.Add(seedHash);
+            }
+        }
+
+        /// <summary>
+        /// Imports the token of a password-protected .sdtid file into the SDK.
+        /// </summary>
+        public Task<MfaStatus> AddFileProtectedAuthenticator(string filePath, SecureString password, IProgress<int> progress)
+        {
+            string filePassword = password == null ? string.Empty : password.SecureStringToString();
+            var request = new AddAuthenticatorRequest(new AuthMethodSpecification[] { OtpAuthMethodSpecification.CreateFromFile(filePath, filePassword) });
+            return AddAuthenticator(request, progress);
+        }
+
+        /// <summary>
+        /// The text shown for the outcome of a token activation: Resources.Success on success,
+        /// otherwise the reason, with the generic failure text chosen by how the token was being
+        /// activated.
+        /// </summary>
+        public string GetMfaStatus(MfaStatus mfaStatus, ActivateOptions activateOptions)
+        {
+            switch (mfaStatus)
+            {
+                case MfaStatus.Success:
+                    return Resources.Success;
+                case MfaStatus.DeviceOffline:
+                    return Resources.Internet_Conn_Not_Found;
+                case MfaStatus.CtkipCommunicationError:
+                    return Resources.Conn_Timed_Out;
+                case MfaStatus.DuplicateToken:
+                    return Resources.SoftTokenImportFailedDuplicateToken;
+                case MfaStatus.ExpiredToken:
+                    return Resources.SoftTokenImportFailedExpiredToken;
+                case MfaStatus.ReplacedToken:
+                    return Resources.SoftTokenImportFailedReplaceToken;
+                case MfaStatus.InvalidFileFormat:
+                    return Resources.SoftTokenImportFailedInvalidFileFormat;
+                case MfaStatus.InvalidParameter:
+                    return Resources.SoftTokenImportFailedInvalidParameter;
+                case MfaStatus.InvalidDeviceBindingError:
+                    return Resources.SoftTokenImportFailedInvalidDeviceBinding;
+                case MfaStatus.SdtidPasswordIncorrect:
+                case MfaStatus.CtfPasswordIncorrect:
+                    return Resources.FileProtectedPasswordWrongMessage;
+                case MfaStatus.MaxAuthenicatorsLimitReached:
+                    return Resources.SoftTokenMaxRegLimitReachedErrorMessage;
+                case MfaStatus.CtkipInvalidUrl:
+                case MfaStatus.CtkipInvalidUrlLength:
+                    return Resources.SoftTokenCtKipInvalidURL;
+                default:
+                    return activateOptions == ActivateOptions.ActivationCode
+                        ? Resources.SoftTokenAddCredFailedDuringCtkipAndActCode
+                        : Resources.SoftTokenImportFailedUnknownReason;
+            }
+        }
+
+        #endregion
+
+        #region Storage location of the imported tokens
+
+        /// <summary>
+        /// Drops from the stored tile order the authenticators the SDK no longer holds, so a token
+        /// imported next is not placed after stale entries.
+        /// </summary>
+        public void DeleteSettingInformationFromStorageLocation()
+        {
+            using (var log = new PrivoDorLogContext(_logger, GetType(), nameof(DeleteSettingInformationFromStorageLocation)))
+            {
+                SecurIDAccessClientDb db = new SecurIDAccessClientDb();
+                try
+                {
+                    db.Initialize();
+                    AuthenticatorsListModel authenticatorsList = db.GetAuthenticatorsList();
+                    HashSet<string> uniqueIds = new HashSet<string>(GetAuthenticators().Select(a => a.UniqueId));
+                    List<string> kept = (authenticatorsList.ListOfAuthenticators ?? string.Empty)
+                        .Split(',', StringSplitOptions.RemoveEmptyEntries)
+                        .Where(uniqueIds.Contains)
+                        .ToList();
+                    authenticatorsList.ListOfAuthenticators = string.Join(",", kept);
+                    db.SetAuthenticatorsList(authenticatorsList);
+                    log.LogInfo("Stored tile order keeps " + kept.Count + " authenticators");
+                }
+                finally
+                {
+                    db.Dispose();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Places an imported hardware token in the stored tile order.
+        /// </summary>
+        public void AddHwAuthenticator(Authenticator authenticator, bool addOnTop, CStorageLocationInfo storageLocationInfo)
+        {
+            StoreInTileOrder(authenticator, addOnTop, storageLocationInfo);
+        }
+
+        /// <summary>
+        /// Places an imported password-protected (CTF) software token in the stored tile order and
+        /// names it after its serial number when it has no name. The file password was used by the
+        /// import itself and is not kept.
+        /// </summary>
+        public void AddCTFAuthenticator(Authenticator authenticator, bool addOnTop, CStorageLocationInfo storageLocationInfo, SecureString password)
+        {
+            AddAuthenticator(authenticator, addOnTop, false, storageLocationInfo);
+        }
+
+        /// <summary>
+        /// Places an imported software token in the stored tile order and names it after its
+        /// serial number when it has no name. With replaceExisting, the other software tokens are
+        /// deleted (the one-software-credential rule).
+        /// </summary>
+        public void AddAuthenticator(Authenticator authenticator, bool addOnTop, bool replaceExisting, CStorageLocationInfo storageLocationInfo)
+        {
+            using (var log = new PrivoDorLogContext(_logger, GetType(), nameof(AddAuthenticator)))
+            {
+                if (replaceExisting)
+                {
+                    foreach (Authenticator other in GetListOfSoftwareTokensFromSDK().Where(a => a.UniqueId != authenticator.UniqueId))
+                    {
+                        MfaStatus deleteStatus = DeleteAuthenticator(other).GetAwaiter().GetResult();
+                        log.LogInfo("Replaced software token " + other.UniqueId + " deleted: " + deleteStatus);
+                    }
+                }
+                if (string.IsNullOrEmpty(authenticator.FriendlyName))
+                {
+                    UpdateFriendlyName(new List<Authenticator> { authenticator }).GetAwaiter().GetResult();
+                }
+                StoreInTileOrder(authenticator, addOnTop, storageLocationInfo);
+            }
+        }
+
+        /// <summary>
+        /// Adds the authenticator to the stored tile order, on top or at the bottom, unless the
+        /// storage location already lists it.
+        /// </summary>
+        private void StoreInTileOrder(Authenticator authenticator, bool addOnTop, CStorageLocationInfo storageLocationInfo)
+        {
+            if (storageLocationInfo != null && storageLocationInfo.TileOrder.Contains(authenticator.UniqueId))
+            {
+                return;
+            }
+            SecurIDAccessClientDb db = new SecurIDAccessClientDb();
+            try
+            {
+                db.Initialize();
+                if (addOnTop)
+                {
+                    db.UpdateStorageToAddOnTop(authenticator.UniqueId);
+                }
+                else
+                {
+                    db.UpdateStorageToAddOnBottom(authenticator.UniqueId);
+                }
+            }
+            finally
+            {
+                db.Dispose();
+            }
+            storageLocationInfo?.TileOrder.Add(authenticator.UniqueId);
+        }
+
+        #endregion
     }
 }

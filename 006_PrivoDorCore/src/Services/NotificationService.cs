@@ -79,6 +79,8 @@ namespace PrivoDor.Core.Services
         {
             MfaSecurIDService = mfaSecurIDService;
             NavigationService = navigationService;
+            // The service logs through the logger it is given; without one it keeps its own.
+            _logger = logger ?? _logger;
             using PrivoDorLogContext log = new PrivoDorLogContext(_logger, "NotificationService", "NotificationService ctor");
 
             _securIDClientDb = new SecurIDAccessClientDb();

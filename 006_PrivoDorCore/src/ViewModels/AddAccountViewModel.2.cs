@@ -26,7 +26,6 @@ using EVREREN.SecurID;
 using System.Security.Principal;
 using Windows.Foundation.Collections;
 using System.Security.Cryptography;
-using EVREREN.SecurID.CTF3;
 using Windows.Security.ExchangeActiveSyncProvisioning;
 
 namespace PrivoDor.Core.ViewModels

@@ -536,7 +536,7 @@ namespace PrivoDor.Core.ViewModels
                     // way.
                     switch (hardwareAccessibility)
                     {
-                        case Hardware.HardwareAccessibility.NotAccessibleByUser:
+                        case Hardware.HardwareAccessibility.AccessDenied:
                             {
                                 this.UpdateElevatedPrevilegesModel();
                                 this.ElevatedPrevilegesModel.InstructUserToLaunchHelperWithAdminPrevilegesBtnText = Resources.ElevateAdminPermissionBtnText;
@@ -552,7 +552,7 @@ namespace PrivoDor.Core.ViewModels
                                 break;
                             }
 
-                        case Hardware.HardwareAccessibility.NotAccessibleByAnyUser:
+                        case Hardware.HardwareAccessibility.AccessDisabled:
                             {
                                 this.UpdateElevatedPrevilegesModel();
                                 this.ElevatedPrevilegesModel.IsStandardUserElevation = false;
@@ -567,7 +567,7 @@ namespace PrivoDor.Core.ViewModels
                                 break;
                             }
 
-                        case Hardware.HardwareAccessibility.AccessibleByUser: break;
+                        case Hardware.HardwareAccessibility.AccessPossible: break;
 
                         default:
                             log.LogError($"HardwareAccessibiity is {hardwareAccessibility}, which is unexpected"); break;

@@ -438,10 +438,10 @@ namespace PrivoDor.Core.ViewModels
             // If access is refused, or is not required, nothing more happens here.
             switch (hardwareAccessibility)
             {
-                case HardwareAccessibility.NotRequired:
+                case HardwareAccessibility.AccessAllowed:
                     break;
-                case HardwareAccessibility.NeedAccess:
-                case HardwareAccessibility.NoAccess:
+                case HardwareAccessibility.AccessPossible:
+                case HardwareAccessibility.AccessDenied:
                     // On failure there is no retry. The user is left on the page with the controls
                     // enabled.
                     if (MfaSecurIDService.ObtainHardwareAccess())

@@ -236,7 +236,7 @@ namespace PrivoDor.Core.ViewModels
                 {
                     // For a standard user, the dialog offers an elevation button and hides the
                     // admin-credentials instructions.
-                    case HardwareAccessibility.HardwareAccessibilityDenied:
+                    case HardwareAccessibility.AccessDenied:
                         // user is a standard user
                         IsMfaAuthenticatorViewEnabled = false;
                         // Hide the existing glass content and display no tiles and a call in the middle asking user to change privilege
@@ -273,7 +273,7 @@ namespace PrivoDor.Core.ViewModels
                     // Here the dialog shows the admin-credentials instructions and a link command
                     // instead of the plain elevation path. It still wires the same OK and Cancel
                     // commands.
-                    case HardwareAccessibility.HardwareAccessibilityBlocked:
+                    case HardwareAccessibility.AccessDisabled:
                         // block the App View, Prompt that they need IT Admin Privileges to even use the WPF
                         IsMfaAuthenticatorViewEnabled = false;
                         if (ElevatedPrevilegesModel == null)
@@ -307,7 +307,7 @@ namespace PrivoDor.Core.ViewModels
                         break;
                     // Nothing is changed for an admin user, so the view keeps whatever enabled
                     // state it had.
-                    case HardwareAccessibility.HardwareAccessibilityAllowed:
+                    case HardwareAccessibility.AccessPossible:
                         // user is an Admin user
                         break;
                     default:
@@ -417,12 +417,12 @@ namespace PrivoDor.Core.ViewModels
             var hardwareAccessibilityCurrentValue = hardwareAccessibility;
             switch (hardwareAccessibilityCurrentValue)
             {
-                case HardwareAccessibility.HardwareAccessibilityAllowed:
+                case HardwareAccessibility.AccessPossible:
                     // user is an Admin user
                     break;
                 // Denied and Blocked both try to obtain hardware access the same way.
-                case HardwareAccessibility.HardwareAccessibilityDenied:
-                case HardwareAccessibility.HardwareAccessibilityBlocked:
+                case HardwareAccessibility.AccessDenied:
+                case HardwareAccessibility.AccessDisabled:
                     // user is a standard user
                     if (MfaSecurIDService.ObtainHardwareAccess())
                     {

@@ -672,7 +672,11 @@ namespace PrivoDor.Core.ViewModels
                     {
                         timestampStr = param.AuthChallenge.Timestamp.ToLocalTime().ToString("dd MMM, yyyy | hh:mm tt");
                     }
+                    // The selection moves to the card of the notification. While it moves, the
+                    // selection handler leaves the card's edit and delete buttons alone.
+                    SingletonToastNotificationManageInfo.Instance.IsNotificationScrollInProgress = true;
                     SelectedAuthenticator = authenticator;
+                    SingletonToastNotificationManageInfo.Instance.IsNotificationScrollInProgress = false;
                     IsDeleteAuthPopUpVisible = false;
                     IsInfoPopUpVisible = false;
                     PushNotificationState(showNotification, authenticator, param.AuthChallenge, timestampStr, challangeType);

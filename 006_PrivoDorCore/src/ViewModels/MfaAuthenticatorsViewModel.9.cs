@@ -348,7 +348,7 @@ namespace PrivoDor.Core.ViewModels
 
                                     log.LogInfo($"Hex based file name is processed. Actual File Name: {fileName}, Formatted File Name: {importFormattedGuid}");
 
-                                    OtpAuthMethodSpecification importSdtidFromLocalStore = OtpMethodSpecificationHelper.CreateOtpMethodSpecification(OtpSeedSource.File, filepath, null).OtpAuthMethodSpecification;
+                                    OtpAuthMethodSpecification importSdtidFromLocalStore = OtpMethodSpecificationHelper.CreateOtpMethodSpecification(OtpSeedSource.File, filepath, string.Empty).OtpAuthMethodSpecification;
 
                                     SingletonSoftwareCredentialsImportIsInProgress.Instance.IsSingletonSoftwareCredentialsImportIsInProgress = true;
 
@@ -385,7 +385,7 @@ namespace PrivoDor.Core.ViewModels
                                     // after it is set.
                                     _otpSeedValue = StepUpHelper.ConstructHostName(serverHostName);
 
-                                    OtpAuthMethodSpecification spec = OtpMethodSpecificationHelper.CreateOtpMethodSpecification(OtpSeedSource.File, seedSourceValue: filepath, seedSourceSecretValue: null).OtpAuthMethodSpecification;
+                                    OtpAuthMethodSpecification spec = OtpMethodSpecificationHelper.CreateOtpMethodSpecification(OtpSeedSource.File, seedSourceValue: filepath, seedSourceSecretValue: string.Empty).OtpAuthMethodSpecification;
 
                                     // A seed already present is reported as DuplicateCredentials
                                     // without calling the SDK.

@@ -86,8 +86,6 @@ namespace PrivoDor.Storage.DataAccess.DataServices
             {
                 SqliteConnection.ClearPool(connection);
             }
-
-            GC.SuppressFinalize(this);
         }
 
         private SecurIDAccessClientDbContext OpenContext()
