@@ -628,8 +628,9 @@ namespace PrivoDor.Core.ViewModels
                             // Each challenge is stored with 60 seconds left to answer.
                             _notificationService.AddAuthChallangeAndSecondsRemaining(authChallenge.RefId, authChallenge, 60);
 
-                            // Types other than Approve and BluetoothApprove keep -1.
-                            int notificationType = -1; //-1 for unknown , 1 for normal , 2 for BT approve
+                            // 1 asks for a plain approval (user presence), 2 for one confirmed with
+                            // Windows Hello (user verification), as stored notifications are typed.
+                            int notificationType = -1; //-1 for unknown , 1 for normal , 2 for biometric
 
                             if (authChallenge.AuthChallengeType == AuthChallengeType.UVRequired)
                             {
