@@ -19,12 +19,12 @@ namespace PrivoDor.Core.Services
         private readonly SecurIDAccessClientDb _ixbeTraClientID;
         private IPrivoDorLogger _logger = new PrivoDorLoggerFactory().GetLogger();
         /// <summary>
-        /// The logger path argument is ignored, and the database and SDK fields are never assigned
-        /// here.
+        /// The logger path argument is ignored; the order is kept in the client database.
         /// </summary>
         public StorageService(string loggerFilePath)
         {
-            
+            _ixbeTraClientID = new SecurIDAccessClientDb();
+            _ixbeTraClientID.Initialize();
         }
 
         /// <summary>
