@@ -94,7 +94,13 @@ namespace MvvmCross.Platforms.Wpf.Views
             set => DataContext = value;
         }
     }
+}
 
+namespace MvvmCross.ViewModels
+{
+    /// <summary>
+    /// Names the view model a view is for (MvvmCross keeps it in MvvmCross.ViewModels).
+    /// </summary>
     [AttributeUsage(AttributeTargets.Class)]
     public class MvxViewForAttribute : Attribute
     {
