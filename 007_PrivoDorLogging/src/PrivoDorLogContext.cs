@@ -18,7 +18,7 @@ namespace PrivoDor.Logging
         /// The id of the user action under way; every log line carries it, so the lines of one
         /// action (e.g. a token file dropped on the window) can be told from those of the next.
         /// </summary>
-        public static long TransactionId
+        internal static long TransactionId
         {
             get { return System.Threading.Interlocked.Read(ref _transactionId); }
         }

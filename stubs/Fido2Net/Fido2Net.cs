@@ -8,26 +8,10 @@ using System.Collections.Generic;
 namespace Fido2Net
 {
     /// <summary>
-    /// CTAP status codes (CTAP 2 specification, section "Status codes"); positive numbers.
+    /// CTAP status codes (positive numbers); PrivoDor only casts error codes to it.
     /// </summary>
     public enum CtapStatus
     {
-        Success = 0x00,
-        InvalidCommand = 0x01,
-        InvalidParameter = 0x02,
-        InvalidLength = 0x03,
-        Timeout = 0x05,
-        ChannelBusy = 0x06,
-        OperationDenied = 0x27,
-        NotAllowed = 0x30,
-        PinInvalid = 0x31,
-        PinBlocked = 0x32,
-        PinAuthInvalid = 0x33,
-        PinAuthBlocked = 0x34,
-        PinNotSet = 0x35,
-        PinRequired = 0x36,
-        PinPolicyViolation = 0x37,
-        Other = 0x7F
     }
 
     /// <summary>
@@ -35,29 +19,16 @@ namespace Fido2Net
     /// </summary>
     public enum FidoStatus
     {
-        Ok = 0,
-        Tx = -1,
-        Rx = -2,
-        RxNotCbor = -3,
-        RxInvalidCbor = -4,
-        InvalidParam = -5,
-        InvalidSig = -6,
         InvalidArgument = -7,
-        UserPresenceRequired = -8,
-        Internal = -9,
-        NotFound = -10
+        Internal = -9
     }
 
     /// <summary>
-    /// CTAPHID capability flags of a device.
+    /// CTAPHID capability flags of a device; PrivoDor only casts them to a byte.
     /// </summary>
     [Flags]
     public enum FidoCapabilities : byte
     {
-        None = 0x00,
-        Wink = 0x01,
-        Cbor = 0x04,
-        NoMsg = 0x08
     }
 
     public class CtapException : Exception

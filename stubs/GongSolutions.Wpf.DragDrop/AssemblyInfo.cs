@@ -2,4 +2,3 @@
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("urn:gong-wpf-dragdrop", "GongSolutions.Wpf.DragDrop")]
-[assembly: XmlnsPrefix("urn:gong-wpf-dragdrop", "dd")]

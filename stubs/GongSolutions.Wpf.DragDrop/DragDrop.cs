@@ -31,9 +31,7 @@ namespace GongSolutions.Wpf.DragDrop
         private static DragInfo _dragInfo;
         private static DropTargetAdorner _adorner;
 
-        public static bool GetIsDragSource(DependencyObject target) => (bool)target.GetValue(IsDragSourceProperty);
         public static void SetIsDragSource(DependencyObject target, bool value) => target.SetValue(IsDragSourceProperty, value);
-        public static bool GetIsDropTarget(DependencyObject target) => (bool)target.GetValue(IsDropTargetProperty);
         public static void SetIsDropTarget(DependencyObject target, bool value) => target.SetValue(IsDropTargetProperty, value);
         public static IDropTarget GetDropHandler(DependencyObject target) => (IDropTarget)target.GetValue(DropHandlerProperty);
         public static void SetDropHandler(DependencyObject target, IDropTarget value) => target.SetValue(DropHandlerProperty, value);
@@ -81,7 +79,7 @@ namespace GongSolutions.Wpf.DragDrop
 
             try
             {
-                var data = new DataObject(DataFormatName, dragInfo.Data);
+                var data = new DataObject(DataFormatName, dragInfo.SourceItem);
                 System.Windows.DragDrop.DoDragDrop(dragInfo.VisualSource, data, DragDropEffects.Copy | DragDropEffects.Move);
             }
             finally
@@ -190,20 +188,18 @@ namespace GongSolutions.Wpf.DragDrop
         #endregion
     }
 
-    public class DragInfo : IDragInfo
+    internal class DragInfo : IDragInfo
     {
         public DragInfo(UIElement visualSource, IEnumerable sourceCollection, object sourceItem)
         {
             VisualSource = visualSource;
             SourceCollection = sourceCollection;
             SourceItem = sourceItem;
-            Data = sourceItem;
         }
 
-        public DragDropKeyStates DragDropCopyKeyState { get; set; } = DragDropKeyStates.ControlKey;
+        public DragDropKeyStates DragDropCopyKeyState => DragDropKeyStates.ControlKey;
         public IEnumerable SourceCollection { get; }
         public object SourceItem { get; }
-        public object Data { get; }
         public UIElement VisualSource { get; }
     }
 
@@ -211,7 +207,7 @@ namespace GongSolutions.Wpf.DragDrop
     /// Where a drag is over a drop target: for an ItemsControl, the item under the mouse and the
     /// index before or after it, by the half of the item the mouse is in.
     /// </summary>
-    public class DropInfo : IDropInfo
+    internal class DropInfo : IDropInfo
     {
         public DropInfo(UIElement visualTarget, DragEventArgs e, object data, IDragInfo dragInfo)
         {
@@ -230,7 +226,6 @@ namespace GongSolutions.Wpf.DragDrop
             if (hit != null && ItemsControl.ContainerFromElement(itemsControl, hit) is FrameworkElement container)
             {
                 VisualTargetItem = container;
-                TargetItem = itemsControl.ItemContainerGenerator.ItemFromContainer(container);
                 int index = itemsControl.ItemContainerGenerator.IndexFromContainer(container);
 
                 bool horizontal = VisualTreeHelper.GetParent(container) is StackPanel { Orientation: Orientation.Horizontal }
@@ -274,7 +269,6 @@ namespace GongSolutions.Wpf.DragDrop
         public int InsertIndex { get; }
         public int UnfilteredInsertIndex { get; }
         public IEnumerable TargetCollection { get; }
-        public object TargetItem { get; }
         public UIElement VisualTarget { get; }
         public UIElement VisualTargetItem { get; }
         public RelativeInsertPosition InsertPosition { get; }

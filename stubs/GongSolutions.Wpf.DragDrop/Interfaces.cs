@@ -21,8 +21,6 @@ namespace GongSolutions.Wpf.DragDrop
         DragDropKeyStates DragDropCopyKeyState { get; }
         IEnumerable SourceCollection { get; }
         object SourceItem { get; }
-        object Data { get; }
-        UIElement VisualSource { get; }
     }
 
     public interface IDropInfo
@@ -37,7 +35,6 @@ namespace GongSolutions.Wpf.DragDrop
         /// <summary>InsertIndex in TargetCollection itself, where the view sorts or filters it.</summary>
         int UnfilteredInsertIndex { get; }
         IEnumerable TargetCollection { get; }
-        object TargetItem { get; }
         UIElement VisualTarget { get; }
         UIElement VisualTargetItem { get; }
         RelativeInsertPosition InsertPosition { get; }

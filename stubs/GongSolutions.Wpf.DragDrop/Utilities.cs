@@ -24,14 +24,7 @@ namespace GongSolutions.Wpf.DragDrop.Utilities
         public static void SetSelectedItem(this ItemsControl itemsControl, object item)
         {
             if (itemsControl is Selector selector)
-            {
                 selector.SelectedItem = item;
-            }
-            else if (itemsControl is TreeView treeView
-                     && treeView.ItemContainerGenerator.ContainerFromItem(item) is TreeViewItem treeViewItem)
-            {
-                treeViewItem.IsSelected = true;
-            }
         }
     }
 }

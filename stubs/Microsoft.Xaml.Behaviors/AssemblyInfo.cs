@@ -2,4 +2,3 @@
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://schemas.microsoft.com/xaml/behaviors", "Microsoft.Xaml.Behaviors")]
-[assembly: XmlnsPrefix("http://schemas.microsoft.com/xaml/behaviors", "i")]

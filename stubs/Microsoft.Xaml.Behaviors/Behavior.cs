@@ -9,25 +9,10 @@ namespace Microsoft.Xaml.Behaviors
     /// </summary>
     public abstract class Behavior : Freezable, IAttachedObject
     {
-        private readonly Type _associatedType;
-
-        protected Behavior(Type associatedType)
-        {
-            _associatedType = associatedType;
-        }
-
         protected DependencyObject AssociatedObject { get; private set; }
-
-        DependencyObject IAttachedObject.AssociatedObject => AssociatedObject;
 
         public void Attach(DependencyObject dependencyObject)
         {
-            if (dependencyObject == AssociatedObject)
-                return;
-            if (AssociatedObject != null)
-                throw new InvalidOperationException("A behavior is attached to one element only");
-            if (dependencyObject != null && !_associatedType.IsInstanceOfType(dependencyObject))
-                throw new InvalidOperationException($"{GetType().Name} can only be attached to a {_associatedType.Name}");
             AssociatedObject = dependencyObject;
             OnAttached();
         }
@@ -51,10 +36,6 @@ namespace Microsoft.Xaml.Behaviors
 
     public abstract class Behavior<T> : Behavior where T : DependencyObject
     {
-        protected Behavior() : base(typeof(T))
-        {
-        }
-
         protected new T AssociatedObject => (T)base.AssociatedObject;
     }
 }

@@ -9,7 +9,6 @@ namespace Microsoft.Xaml.Behaviors
 {
     public interface IAttachedObject
     {
-        DependencyObject AssociatedObject { get; }
         void Attach(DependencyObject dependencyObject);
         void Detach();
     }
@@ -64,7 +63,7 @@ namespace Microsoft.Xaml.Behaviors
             ((INotifyCollectionChanged)this).CollectionChanged += OnCollectionChanged;
         }
 
-        public DependencyObject AssociatedObject { get; private set; }
+        private DependencyObject AssociatedObject { get; set; }
 
         public void Attach(DependencyObject dependencyObject)
         {

@@ -5,4 +5,3 @@ using System.Windows.Markup;
 [assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
 [assembly: XmlnsDefinition("http://schemas.modernwpf.com/2019", "ModernWpf")]
 [assembly: XmlnsDefinition("http://schemas.modernwpf.com/2019", "ModernWpf.Controls")]
-[assembly: XmlnsPrefix("http://schemas.modernwpf.com/2019", "ui")]

@@ -11,8 +11,8 @@ namespace ModernWpf.Controls
 {
     /// <summary>
     /// A left pane (toggle button and menu items) beside the content. The pane is
-    /// OpenPaneLength wide when open and CompactPaneLength wide when closed; PaneOpening and
-    /// PaneClosing are raised as IsPaneOpen changes. Clicking a menu item raises ItemInvoked.
+    /// OpenPaneLength wide when open and 40 wide when closed; the toggle button opens and closes
+    /// it and raises PaneOpening and PaneClosing. Clicking a menu item raises ItemInvoked.
     /// </summary>
     [TemplatePart(Name = "PART_TogglePaneButton", Type = typeof(ButtonBase))]
     [TemplatePart(Name = "PART_Pane", Type = typeof(FrameworkElement))]
@@ -22,15 +22,12 @@ namespace ModernWpf.Controls
         public static readonly DependencyProperty OpenPaneLengthProperty = DependencyProperty.Register(
             nameof(OpenPaneLength), typeof(double), typeof(NavigationView), new PropertyMetadata(320.0, OnPaneLengthChanged));
 
-        public static readonly DependencyProperty CompactPaneLengthProperty = DependencyProperty.Register(
-            nameof(CompactPaneLength), typeof(double), typeof(NavigationView), new PropertyMetadata(40.0, OnPaneLengthChanged));
-
-        public static readonly DependencyProperty IsPaneOpenProperty = DependencyProperty.Register(
-            nameof(IsPaneOpen), typeof(bool), typeof(NavigationView), new PropertyMetadata(false, OnIsPaneOpenChanged));
-
         public static readonly DependencyProperty IsPaneVisibleProperty = DependencyProperty.Register(
             nameof(IsPaneVisible), typeof(bool), typeof(NavigationView), new PropertyMetadata(true, OnPaneLengthChanged));
 
+        private const double CompactPaneLength = 40;
+
+        private bool _isPaneOpen;
         private ButtonBase _toggleButton;
         private FrameworkElement _pane;
         private ItemsControl _menuItemsHost;
@@ -55,18 +52,6 @@ namespace ModernWpf.Controls
         {
             get => (double)GetValue(OpenPaneLengthProperty);
             set => SetValue(OpenPaneLengthProperty, value);
-        }
-
-        public double CompactPaneLength
-        {
-            get => (double)GetValue(CompactPaneLengthProperty);
-            set => SetValue(CompactPaneLengthProperty, value);
-        }
-
-        public bool IsPaneOpen
-        {
-            get => (bool)GetValue(IsPaneOpenProperty);
-            set => SetValue(IsPaneOpenProperty, value);
         }
 
         public bool IsPaneVisible
@@ -100,7 +85,12 @@ namespace ModernWpf.Controls
 
         private void OnToggleButtonClick(object sender, RoutedEventArgs e)
         {
-            IsPaneOpen = !IsPaneOpen;
+            _isPaneOpen = !_isPaneOpen;
+            if (_isPaneOpen)
+                PaneOpening?.Invoke(this, null);
+            else
+                PaneClosing?.Invoke(this, new NavigationViewPaneClosingEventArgs());
+            UpdatePane();
         }
 
         private void OnMenuItemsHostMouseUp(object sender, MouseButtonEventArgs e)
@@ -110,17 +100,7 @@ namespace ModernWpf.Controls
                 current = current is Visual ? VisualTreeHelper.GetParent(current) : LogicalTreeHelper.GetParent(current);
 
             if (current is ListBoxItem container && container.IsEnabled)
-                ItemInvoked?.Invoke(this, new NavigationViewItemInvokedEventArgs(container.Content, container));
-        }
-
-        private static void OnIsPaneOpenChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            var navigationView = (NavigationView)d;
-            if ((bool)e.NewValue)
-                navigationView.PaneOpening?.Invoke(navigationView, null);
-            else
-                navigationView.PaneClosing?.Invoke(navigationView, new NavigationViewPaneClosingEventArgs());
-            navigationView.UpdatePane();
+                ItemInvoked?.Invoke(this, new NavigationViewItemInvokedEventArgs(container.Content));
         }
 
         private static void OnPaneLengthChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -133,7 +113,7 @@ namespace ModernWpf.Controls
             if (_pane == null)
                 return;
             _pane.Visibility = IsPaneVisible ? Visibility.Visible : Visibility.Collapsed;
-            _pane.Width = IsPaneOpen ? OpenPaneLength : CompactPaneLength;
+            _pane.Width = _isPaneOpen ? OpenPaneLength : CompactPaneLength;
         }
     }
 
@@ -159,16 +139,13 @@ namespace ModernWpf.Controls
 
     public class NavigationViewItemInvokedEventArgs : EventArgs
     {
-        public NavigationViewItemInvokedEventArgs(object invokedItem, FrameworkElement invokedItemContainer)
+        public NavigationViewItemInvokedEventArgs(object invokedItem)
         {
             InvokedItem = invokedItem;
-            InvokedItemContainer = invokedItemContainer;
         }
 
         /// <summary>The content of the invoked menu item.</summary>
         public object InvokedItem { get; }
-
-        public FrameworkElement InvokedItemContainer { get; }
     }
 
     public class NavigationViewPaneClosingEventArgs : EventArgs

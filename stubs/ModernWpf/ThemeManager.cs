@@ -22,7 +22,7 @@ namespace ModernWpf
     {
         private const string PersonalizeKey = @"Software\Microsoft\Windows\CurrentVersion\Themes\Personalize";
 
-        public static readonly RoutedEvent ActualThemeChangedEvent = EventManager.RegisterRoutedEvent(
+        private static readonly RoutedEvent ActualThemeChangedEvent = EventManager.RegisterRoutedEvent(
             "ActualThemeChanged", RoutingStrategy.Direct, typeof(RoutedEventHandler), typeof(ThemeManager));
 
         private static readonly Lazy<ThemeManager> _current = new Lazy<ThemeManager>(() => new ThemeManager());

@@ -19,9 +19,10 @@ namespace MvvmCross.Platforms.Wpf.Presenters
     /// the class named like the view model with "ViewModel" replaced by "View". A window view is
     /// opened as a window with Identifier = its type name. A content view
     /// ([MvxContentPresentation]) goes into the window whose Identifier is WindowIdentifier: into
-    /// the first Frame in that window's visual tree, or, without a Frame, as the window's Content.
+    /// the first Frame in that window's visual tree (MainNavigationView's contentFrame), so the
+    /// window's menu stays.
     /// </summary>
-    public class MvxWpfViewPresenter : IMvxViewPresenter
+    internal class MvxWpfViewPresenter : IMvxViewPresenter
     {
         private readonly Dictionary<Type, Type> _viewTypes = new Dictionary<Type, Type>();
 
@@ -33,7 +34,7 @@ namespace MvvmCross.Platforms.Wpf.Presenters
 
             if (view is Window window)
             {
-                if (window is MvxWindow mvxWindow && string.IsNullOrEmpty(mvxWindow.Identifier))
+                if (window is MvxWindow mvxWindow)
                     mvxWindow.Identifier = viewType.Name;
                 window.Show();
                 return Task.FromResult(true);
@@ -45,30 +46,24 @@ namespace MvvmCross.Platforms.Wpf.Presenters
                 return Task.FromResult(false);
 
             bool keepBackEntries = presentation?.StackNavigation ?? true;
-            if (!PutIntoFrame(host, view, keepBackEntries))
+            if (host.IsLoaded)
+                return Task.FromResult(PutIntoFrame(host, view, keepBackEntries));
+
+            // The frame sits in the window's data template and exists only once the window is loaded.
+            RoutedEventHandler onLoaded = null;
+            onLoaded = (sender, e) =>
             {
-                if (host.IsLoaded)
-                    host.Content = view;
-                else
-                {
-                    // The frame of a templated window exists only once the window is loaded.
-                    RoutedEventHandler onLoaded = null;
-                    onLoaded = (sender, e) =>
-                    {
-                        host.Loaded -= onLoaded;
-                        if (!PutIntoFrame(host, view, keepBackEntries))
-                            host.Content = view;
-                    };
-                    host.Loaded += onLoaded;
-                }
-            }
+                host.Loaded -= onLoaded;
+                PutIntoFrame(host, view, keepBackEntries);
+            };
+            host.Loaded += onLoaded;
             return Task.FromResult(true);
         }
 
         private static bool PutIntoFrame(Window host, FrameworkElement view, bool keepBackEntries)
         {
             Frame frame = FindChild<Frame>(host);
-            if (frame == null && host.IsLoaded)
+            if (frame == null)
             {
                 host.UpdateLayout();
                 frame = FindChild<Frame>(host);
@@ -122,16 +117,14 @@ namespace MvvmCross.Platforms.Wpf.Presenters
                     return known;
             }
 
-            List<Type> candidates = ViewAssemblies()
-                .SelectMany(LoadableTypes)
+            List<Type> candidates = Application.Current.GetType().Assembly.GetTypes()
                 .Where(t => typeof(FrameworkElement).IsAssignableFrom(t) && !t.IsAbstract)
                 .ToList();
             Type viewType = candidates.FirstOrDefault(t => t.GetCustomAttribute<MvxViewForAttribute>()?.ViewModel == viewModelType);
             if (viewType == null)
             {
-                string viewName = viewModelType.Name.EndsWith("ViewModel", StringComparison.Ordinal)
-                    ? viewModelType.Name.Substring(0, viewModelType.Name.Length - "Model".Length)
-                    : viewModelType.Name + "View";
+                // MainNavigationViewModel -> MainNavigationView
+                string viewName = viewModelType.Name.Substring(0, viewModelType.Name.Length - "Model".Length);
                 viewType = candidates.FirstOrDefault(t => t.Name == viewName);
             }
             if (viewType == null)
@@ -142,29 +135,6 @@ namespace MvvmCross.Platforms.Wpf.Presenters
                 _viewTypes[viewModelType] = viewType;
             }
             return viewType;
-        }
-
-        private static IEnumerable<Assembly> ViewAssemblies()
-        {
-            var assemblies = new List<Assembly>();
-            if (Application.Current != null)
-                assemblies.Add(Application.Current.GetType().Assembly);
-            Assembly entry = Assembly.GetEntryAssembly();
-            if (entry != null && !assemblies.Contains(entry))
-                assemblies.Add(entry);
-            return assemblies;
-        }
-
-        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
-        {
-            try
-            {
-                return assembly.GetTypes();
-            }
-            catch (ReflectionTypeLoadException e)
-            {
-                return e.Types.Where(t => t != null);
-            }
         }
     }
 }

@@ -29,7 +29,7 @@ namespace MvvmCross.Platforms.Wpf
     /// <summary>
     /// Runs inline on the UI thread, and through Dispatcher.Invoke from any other thread.
     /// </summary>
-    public class MvxWpfMainThreadDispatcher : IMvxMainThreadAsyncDispatcher
+    internal class MvxWpfMainThreadDispatcher : IMvxMainThreadAsyncDispatcher
     {
         private readonly Dispatcher _dispatcher;
 
@@ -38,11 +38,9 @@ namespace MvvmCross.Platforms.Wpf
             _dispatcher = dispatcher;
         }
 
-        public bool IsOnMainThread => _dispatcher.CheckAccess();
-
         public Task ExecuteOnMainThreadAsync(Action action)
         {
-            if (IsOnMainThread)
+            if (_dispatcher.CheckAccess())
                 action();
             else
                 _dispatcher.Invoke(action);
@@ -51,7 +49,7 @@ namespace MvvmCross.Platforms.Wpf
 
         public Task ExecuteOnMainThreadAsync(Func<Task> action)
         {
-            if (IsOnMainThread)
+            if (_dispatcher.CheckAccess())
                 return action();
             return _dispatcher.Invoke(action);
         }

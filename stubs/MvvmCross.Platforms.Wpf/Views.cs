@@ -29,7 +29,7 @@ namespace MvvmCross.Platforms.Wpf.Views
             return hint;
         }
 
-        public void ApplicationInitialized()
+        internal void ApplicationInitialized()
         {
             if (_isStarted)
                 return;
@@ -53,21 +53,15 @@ namespace MvvmCross.Platforms.Wpf.Views
     {
         public MvxWindow()
         {
-            Loaded += (sender, e) => ViewModel?.ViewAppearing();
-            Closed += (sender, e) => ViewModel?.ViewDisappearing();
-        }
-
-        public IMvxViewModel ViewModel
-        {
-            get => DataContext as IMvxViewModel;
-            set => DataContext = value;
+            Loaded += (sender, e) => (DataContext as IMvxViewModel)?.ViewAppearing();
+            Closed += (sender, e) => (DataContext as IMvxViewModel)?.ViewDisappearing();
         }
 
         /// <summary>
         /// The name content views give as WindowIdentifier; the presenter sets it to the view's
         /// type name.
         /// </summary>
-        public string Identifier { get; set; }
+        internal string Identifier { get; set; }
 
         protected override void OnInitialized(EventArgs e)
         {
@@ -84,14 +78,8 @@ namespace MvvmCross.Platforms.Wpf.Views
     {
         public MvxWpfView()
         {
-            Loaded += (sender, e) => ViewModel?.ViewAppearing();
-            Unloaded += (sender, e) => ViewModel?.ViewDisappearing();
-        }
-
-        public IMvxViewModel ViewModel
-        {
-            get => DataContext as IMvxViewModel;
-            set => DataContext = value;
+            Loaded += (sender, e) => (DataContext as IMvxViewModel)?.ViewAppearing();
+            Unloaded += (sender, e) => (DataContext as IMvxViewModel)?.ViewDisappearing();
         }
     }
 }

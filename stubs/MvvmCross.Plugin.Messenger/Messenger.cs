@@ -18,28 +18,27 @@ namespace MvvmCross.Plugin.Messenger
 
     public enum MvxReference
     {
-        Weak,
-        Strong
+        Weak
     }
 
     /// <summary>
-    /// Handed out by Subscribe. It keeps a weakly held handler alive; disposing it ends the
+    /// Handed out by Subscribe. It keeps the weakly held handler alive; disposing it ends the
     /// subscription.
     /// </summary>
     public sealed class MvxSubscriptionToken : IDisposable
     {
         private Action _unsubscribe;
-        // Holds the handler so that a weak subscription lives as long as its token.
+        // Holds the handler so that the weak subscription lives as long as its token.
         private readonly object _handler;
 
-        public MvxSubscriptionToken(Guid id, Action unsubscribe, object handler)
+        internal MvxSubscriptionToken(Guid id, Action unsubscribe, object handler)
         {
             Id = id;
             _unsubscribe = unsubscribe;
             _handler = handler;
         }
 
-        public Guid Id { get; }
+        internal Guid Id { get; }
 
         public void Dispose()
         {
@@ -54,51 +53,38 @@ namespace MvvmCross.Plugin.Messenger
         MvxSubscriptionToken SubscribeOnMainThread<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null, bool isSticky = false) where TMessage : MvxMessage;
         void Unsubscribe<TMessage>(MvxSubscriptionToken subscriptionToken) where TMessage : MvxMessage;
         void Publish<TMessage>(TMessage message) where TMessage : MvxMessage;
-        void Publish(MvxMessage message);
         void RequestPurgeAll();
     }
 
     /// <summary>
     /// Delivers a published message to the subscriptions of its exact type: Subscribe on the
-    /// publisher's thread, SubscribeOnMainThread through the main-thread dispatcher. A sticky
-    /// subscription is also handed the last message of its type published before it subscribed.
+    /// publisher's thread, SubscribeOnMainThread through the main-thread dispatcher. Handlers are
+    /// held weakly (their token keeps them). PrivoDor subscribes with no tag and never sticky, so
+    /// both are taken and not used.
     /// </summary>
-    public class MvxMessengerHub : IMvxMessenger
+    internal class MvxMessengerHub : IMvxMessenger
     {
         private sealed class Subscription
         {
             public Guid Id;
-            public Type MessageType;
             public bool OnMainThread;
-            public Action<object> StrongHandler;
-            public WeakReference<Action<object>> WeakHandler;
-
-            public Action<object> Handler
-            {
-                get
-                {
-                    if (StrongHandler != null)
-                        return StrongHandler;
-                    return WeakHandler.TryGetTarget(out Action<object> handler) ? handler : null;
-                }
-            }
+            public WeakReference<Action<object>> Handler;
         }
 
         private readonly object _lock = new object();
         private readonly Dictionary<Type, List<Subscription>> _subscriptions = new Dictionary<Type, List<Subscription>>();
-        private readonly Dictionary<Type, MvxMessage> _lastMessages = new Dictionary<Type, MvxMessage>();
 
         public MvxSubscriptionToken Subscribe<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null, bool isSticky = false) where TMessage : MvxMessage
         {
-            return Add(deliveryAction, reference, tag, isSticky, false);
+            return Add(deliveryAction, false);
         }
 
         public MvxSubscriptionToken SubscribeOnMainThread<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null, bool isSticky = false) where TMessage : MvxMessage
         {
-            return Add(deliveryAction, reference, tag, isSticky, true);
+            return Add(deliveryAction, true);
         }
 
-        private MvxSubscriptionToken Add<TMessage>(Action<TMessage> deliveryAction, MvxReference reference, string tag, bool isSticky, bool onMainThread) where TMessage : MvxMessage
+        private MvxSubscriptionToken Add<TMessage>(Action<TMessage> deliveryAction, bool onMainThread) where TMessage : MvxMessage
         {
             if (deliveryAction == null)
                 throw new ArgumentNullException(nameof(deliveryAction));
@@ -107,25 +93,16 @@ namespace MvvmCross.Plugin.Messenger
             var subscription = new Subscription
             {
                 Id = Guid.NewGuid(),
-                MessageType = typeof(TMessage),
                 OnMainThread = onMainThread,
+                Handler = new WeakReference<Action<object>>(handler),
             };
-            if (reference == MvxReference.Strong)
-                subscription.StrongHandler = handler;
-            else
-                subscription.WeakHandler = new WeakReference<Action<object>>(handler);
 
-            MvxMessage last;
             lock (_lock)
             {
                 if (!_subscriptions.TryGetValue(typeof(TMessage), out List<Subscription> list))
                     _subscriptions[typeof(TMessage)] = list = new List<Subscription>();
                 list.Add(subscription);
-                _lastMessages.TryGetValue(typeof(TMessage), out last);
             }
-
-            if (isSticky && last != null)
-                Deliver(subscription, handler, last);
 
             return new MvxSubscriptionToken(subscription.Id, () => Remove(typeof(TMessage), subscription.Id), handler);
         }
@@ -147,11 +124,6 @@ namespace MvvmCross.Plugin.Messenger
 
         public void Publish<TMessage>(TMessage message) where TMessage : MvxMessage
         {
-            Publish((MvxMessage)message);
-        }
-
-        public void Publish(MvxMessage message)
-        {
             if (message == null)
                 throw new ArgumentNullException(nameof(message));
 
@@ -159,7 +131,6 @@ namespace MvvmCross.Plugin.Messenger
             List<Subscription> targets;
             lock (_lock)
             {
-                _lastMessages[messageType] = message;
                 targets = _subscriptions.TryGetValue(messageType, out List<Subscription> list)
                     ? list.ToList()
                     : new List<Subscription>();
@@ -167,25 +138,17 @@ namespace MvvmCross.Plugin.Messenger
 
             foreach (Subscription subscription in targets)
             {
-                Action<object> handler = subscription.Handler;
-                if (handler == null)
+                if (!subscription.Handler.TryGetTarget(out Action<object> handler))
                 {
                     // The token was collected: the weak subscription is gone.
                     Remove(messageType, subscription.Id);
                     continue;
                 }
-                Deliver(subscription, handler, message);
+                if (subscription.OnMainThread)
+                    Mvx.IoCProvider.Resolve<IMvxMainThreadAsyncDispatcher>().ExecuteOnMainThreadAsync(() => handler(message));
+                else
+                    handler(message);
             }
-        }
-
-        private static void Deliver(Subscription subscription, Action<object> handler, MvxMessage message)
-        {
-            if (subscription.OnMainThread && Mvx.IoCProvider.CanResolve<IMvxMainThreadAsyncDispatcher>())
-            {
-                Mvx.IoCProvider.Resolve<IMvxMainThreadAsyncDispatcher>().ExecuteOnMainThreadAsync(() => handler(message));
-                return;
-            }
-            handler(message);
         }
 
         /// <summary>
@@ -196,7 +159,7 @@ namespace MvvmCross.Plugin.Messenger
             lock (_lock)
             {
                 foreach (List<Subscription> list in _subscriptions.Values)
-                    list.RemoveAll(s => s.Handler == null);
+                    list.RemoveAll(s => !s.Handler.TryGetTarget(out _));
             }
         }
     }

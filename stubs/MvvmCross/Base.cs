@@ -9,7 +9,6 @@ namespace MvvmCross.Base
     /// </summary>
     public interface IMvxMainThreadAsyncDispatcher
     {
-        bool IsOnMainThread { get; }
         Task ExecuteOnMainThreadAsync(Action action);
         Task ExecuteOnMainThreadAsync(Func<Task> action);
     }

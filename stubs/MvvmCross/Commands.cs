@@ -15,7 +15,6 @@ namespace MvvmCross.Commands
 
     public interface IMvxAsyncCommand : IMvxCommand
     {
-        Task ExecuteAsync(object parameter = null);
     }
 
     /// <summary>
@@ -67,8 +66,6 @@ namespace MvvmCross.Commands
 
         public bool CanExecute(object parameter) => true;
 
-        public async void Execute(object parameter) => await ExecuteAsync(parameter);
-
-        public Task ExecuteAsync(object parameter = null) => _execute();
+        public async void Execute(object parameter) => await _execute();
     }
 }

@@ -61,7 +61,7 @@ namespace MvvmCross.Core
             Initialize();
         }
 
-        protected virtual void Initialize()
+        private void Initialize()
         {
             IMvxIoCProvider iocProvider = Mvx.IoCProvider;
 

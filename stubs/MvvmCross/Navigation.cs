@@ -16,7 +16,7 @@ namespace MvvmCross.Navigation
     /// Builds the view model from the registered singletons, prepares it, starts Initialize
     /// without waiting for it and hands the view model to the view presenter on the UI thread.
     /// </summary>
-    public class MvxNavigationService : IMvxNavigationService
+    internal class MvxNavigationService : IMvxNavigationService
     {
         public Task<bool> Navigate<TViewModel>() where TViewModel : IMvxViewModel
         {
@@ -39,14 +39,10 @@ namespace MvvmCross.Navigation
             _ = viewModel.Initialize();
 
             IMvxViewPresenter presenter = Mvx.IoCProvider.Resolve<IMvxViewPresenter>();
-            if (Mvx.IoCProvider.CanResolve<IMvxMainThreadAsyncDispatcher>())
-            {
-                bool shown = false;
-                await Mvx.IoCProvider.Resolve<IMvxMainThreadAsyncDispatcher>()
-                    .ExecuteOnMainThreadAsync(async () => shown = await presenter.Show(viewModel));
-                return shown;
-            }
-            return await presenter.Show(viewModel);
+            bool shown = false;
+            await Mvx.IoCProvider.Resolve<IMvxMainThreadAsyncDispatcher>()
+                .ExecuteOnMainThreadAsync(async () => shown = await presenter.Show(viewModel));
+            return shown;
         }
     }
 }

@@ -18,7 +18,7 @@ namespace MvvmCross.Plugin
     /// <summary>
     /// Loads each plugin type once.
     /// </summary>
-    public class MvxPluginManager : IMvxPluginManager
+    internal class MvxPluginManager : IMvxPluginManager
     {
         private readonly HashSet<Type> _loaded = new HashSet<Type>();
 

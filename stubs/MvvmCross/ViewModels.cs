@@ -23,7 +23,11 @@ namespace MvvmCross.ViewModels
         void Prepare(TParameter parameter);
     }
 
-    public abstract class MvxNotifyPropertyChanged : INotifyPropertyChanged
+    /// <summary>
+    /// Lifecycle: built by the IoC container, then Prepare, Prepare(parameter) and Initialize
+    /// (run by the navigation service); the views raise ViewAppearing and ViewDisappearing.
+    /// </summary>
+    public abstract class MvxViewModel : IMvxViewModel
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -37,7 +41,7 @@ namespace MvvmCross.ViewModels
             return RaisePropertyChanged(member.Member.Name);
         }
 
-        public Task RaisePropertyChanged([CallerMemberName] string propertyName = null)
+        private Task RaisePropertyChanged(string propertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
             return Task.CompletedTask;
@@ -51,14 +55,7 @@ namespace MvvmCross.ViewModels
             RaisePropertyChanged(propertyName);
             return true;
         }
-    }
 
-    /// <summary>
-    /// Lifecycle: built by the IoC container, then Prepare, Prepare(parameter) and Initialize
-    /// (run by the navigation service); the views raise ViewAppearing and ViewDisappearing.
-    /// </summary>
-    public abstract class MvxViewModel : MvxNotifyPropertyChanged, IMvxViewModel
-    {
         public virtual void Prepare()
         {
         }
@@ -91,7 +88,6 @@ namespace MvvmCross.ViewModels
     public interface IMvxAppStart
     {
         Task StartAsync(object hint = null);
-        bool IsStarted { get; }
     }
 
     public abstract class MvxApplication : IMvxApplication
@@ -101,31 +97,26 @@ namespace MvvmCross.ViewModels
         }
 
         /// <summary>
-        /// The app start is built from the registered singletons when it is first resolved.
+        /// The app start is built from the registered singletons.
         /// </summary>
         protected void RegisterCustomAppStart<TMvxAppStart>() where TMvxAppStart : class, IMvxAppStart
         {
-            Mvx.IoCProvider.RegisterSingleton<IMvxAppStart>(() => Mvx.IoCProvider.IoCConstruct<TMvxAppStart>());
+            Mvx.IoCProvider.RegisterSingleton((IMvxAppStart)Mvx.IoCProvider.IoCConstruct(typeof(TMvxAppStart)));
         }
     }
 
     public class MvxAppStart<TViewModel> : IMvxAppStart where TViewModel : IMvxViewModel
     {
-        protected readonly IMvxApplication Application;
         protected readonly IMvxNavigationService NavigationService;
 
         public MvxAppStart(IMvxApplication application, IMvxNavigationService navigationService)
         {
-            Application = application;
             NavigationService = navigationService;
         }
 
-        public bool IsStarted { get; private set; }
-
-        public async Task StartAsync(object hint = null)
+        public Task StartAsync(object hint = null)
         {
-            IsStarted = true;
-            await NavigateToFirstViewModel(hint);
+            return NavigateToFirstViewModel(hint);
         }
 
         protected virtual Task NavigateToFirstViewModel(object hint = null)

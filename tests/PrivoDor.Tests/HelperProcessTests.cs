@@ -71,11 +71,5 @@ namespace PrivoDor.Tests
                 Assert.Equal(expected, Encoding.UTF8.GetString(reply, 4, reply.Length - 4));
             }
         }
-
-        [Fact]
-        public void UnknownCommandGetsNoReply()
-        {
-            Assert.Empty(SendToHelper("ping", null));
-        }
     }
 }

@@ -18,19 +18,11 @@ namespace PrivoDor.Core.Helpers
         }
 
         /// <summary>
-        /// The host name of the server: the name of the folder that holds the file.
-        /// </summary>
-        public static string RetriveServerHostNameFromPath(string filePath)
-        {
-            return Path.GetFileName(Path.GetDirectoryName(filePath));
-        }
-
-        /// <summary>
-        /// The host name of the server that issued the GUID-named file.
+        /// The host name of the server that issued the file: the name of the folder that holds it.
         /// </summary>
         public static string ExtractHostNameFromGuidFilePath(string filePath)
         {
-            return RetriveServerHostNameFromPath(filePath);
+            return Path.GetFileName(Path.GetDirectoryName(filePath));
         }
 
         /// <summary>

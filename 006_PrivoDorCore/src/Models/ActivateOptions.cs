@@ -1,14 +1,11 @@
 namespace PrivoDor.Core.Models
 {
     /// <summary>
-    /// How a software token is being activated; chooses the text MfaSecurIDService.GetMfaStatus
-    /// gives for a failure.
+    /// How a software token is being activated, as the file-password import names it to
+    /// MfaSecurIDService.GetMfaStatus.
     /// </summary>
     public enum ActivateOptions
     {
-        /// <summary>From a CTKIP link and its activation code.</summary>
-        ActivationCode,
-        /// <summary>From a token file (.sdtid), with or without its password.</summary>
-        File
+        ActivationCode
     }
 }

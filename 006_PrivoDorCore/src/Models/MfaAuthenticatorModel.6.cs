@@ -69,7 +69,7 @@ namespace PrivoDor.Core.Models
                 var updateReqeust = new UpdateFirmwareRequest(File.ReadAllBytes(Ds100AuthenticatorModel.Ds100UpdateFilePathEnteredByUser));
                 // Progress is reported through the shared provider, and the token lets
                 // CancelUpdatingOfFirmware stop the transfer. Cancellation is expected to come
-                // back as UserCancelled.
+                // back as OperationCanceled.
                 MfaStatus updateStatus = await MfaSecurID.GetInstance().UpdateAuthenticator(DS100Authenticator, updateReqeust, Ds100AuthenticatorModel.ProgressProvider, _cancelTokenForUpdateFirmware.Token);
 
                 // The DS100's ID is captured before the switch, so the reboot message names the

@@ -34,7 +34,6 @@ namespace PrivoDor.Core.Services
         public bool Succeeded { get; set; }
         public AuthenticatorManager.ReCode ResultCode { get; set; }
         public string ResultMessage { get; set; }
-        public MfaStatus MfaStatus { get; set; }
     }
 
     /// <summary>
@@ -74,16 +73,16 @@ namespace PrivoDor.Core.Services
         {
             if (passwordProtected && (password == null || password.Length == 0))
             {
-                return new object[] { new AuthenticatorImportResult { Succeeded = false, ResultCode = ReCode.USERABORTED, MfaStatus = MfaStatus.OperationCanceled }, null };
+                return new object[] { new AuthenticatorImportResult { Succeeded = false, ResultCode = ReCode.USERABORTED }, null };
             }
 
             IMfaSecurIDService mfaSecurIDService = Mvx.IoCProvider.Resolve<IMfaSecurIDService>();
             HashSet<string> before = new HashSet<string>(mfaSecurIDService.GetAuthenticators().Select(a => a.UniqueId));
             MfaStatus mfaStatus = mfaSecurIDService.AddFileProtectedAuthenticator(path, password, progress).GetAwaiter().GetResult();
-            string message = mfaSecurIDService.GetMfaStatus(mfaStatus, ActivateOptions.File);
+            string message = mfaSecurIDService.GetMfaStatus(mfaStatus, ActivateOptions.ActivationCode);
             if (mfaStatus != MfaStatus.Success)
             {
-                return new object[] { new AuthenticatorImportResult { Succeeded = false, ResultCode = ReCode.FAILED, ResultMessage = message, MfaStatus = mfaStatus }, null };
+                return new object[] { new AuthenticatorImportResult { Succeeded = false, ResultCode = ReCode.FAILED, ResultMessage = message }, null };
             }
 
             Authenticator authenticator = mfaSecurIDService.GetAuthenticators().FirstOrDefault(a => !before.Contains(a.UniqueId));
@@ -96,7 +95,7 @@ namespace PrivoDor.Core.Services
                         : (password != null && password.Length > 0 ? AuthenticatorType.CTF : AuthenticatorType.SOFTWARE);
                 }
             }
-            return new object[] { new AuthenticatorImportResult { Succeeded = true, ResultCode = ReCode.SUCCESS, ResultMessage = message, MfaStatus = mfaStatus }, authenticator };
+            return new object[] { new AuthenticatorImportResult { Succeeded = true, ResultCode = ReCode.SUCCESS, ResultMessage = message }, authenticator };
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using EVREREN.SecurID;
+using MvvmCross;
 using PrivoDor.Core.Models;
 using PrivoDor.Core.Singleton_Instances;
 using PrivoDor.Logging;
@@ -13,7 +14,6 @@ using EVREREN.SecurID.DataAccess.Legacy.DesktopToken;
 using PrivoDor.Core.Lang;
 using PrivoDor.Core.Utilities;
 using PrivoDor.Storage.DataAccess.DataServices;
-using PrivoDor.Storage.DataAccess.Models;
 
 namespace PrivoDor.Core.Services
 {
@@ -323,9 +323,8 @@ namespace PrivoDor.Core.Services
         }
 
         /// <summary>
-        /// The text shown for the outcome of a token activation: Resources.Success on success,
-        /// otherwise the reason, with the generic failure text chosen by how the token was being
-        /// activated.
+        /// The text shown for the outcome of a token file import: Resources.Success on success,
+        /// otherwise the reason, in the words the file import of the add-credential page uses.
         /// </summary>
         public string GetMfaStatus(MfaStatus mfaStatus, ActivateOptions activateOptions)
         {
@@ -335,32 +334,30 @@ namespace PrivoDor.Core.Services
                     return Resources.Success;
                 case MfaStatus.DeviceOffline:
                     return Resources.Internet_Conn_Not_Found;
-                case MfaStatus.CtkipCommunicationError:
-                    return Resources.Conn_Timed_Out;
                 case MfaStatus.DuplicateToken:
                     return Resources.SoftTokenImportFailedDuplicateToken;
                 case MfaStatus.ExpiredToken:
                     return Resources.SoftTokenImportFailedExpiredToken;
-                case MfaStatus.ReplacedToken:
-                    return Resources.SoftTokenImportFailedReplaceToken;
+                case MfaStatus.Fail:
+                case MfaStatus.Undefined:
+                case MfaStatus.InternalError:
+                case MfaStatus.OperationCanceled:
+                case MfaStatus.TokenImportFailure:
+                    return Resources.Add_Account_Reg_Failed;
                 case MfaStatus.InvalidFileFormat:
                     return Resources.SoftTokenImportFailedInvalidFileFormat;
                 case MfaStatus.InvalidParameter:
                     return Resources.SoftTokenImportFailedInvalidParameter;
+                case MfaStatus.MaxAuthenicatorsLimitReached:
+                    return Resources.Add_Account_MaxDevicesEnrolled;
+                case MfaStatus.ReplacedToken:
+                    return Resources.SoftTokenImportFailedReplaceToken;
                 case MfaStatus.InvalidDeviceBindingError:
                     return Resources.SoftTokenImportFailedInvalidDeviceBinding;
                 case MfaStatus.SdtidPasswordIncorrect:
-                case MfaStatus.CtfPasswordIncorrect:
                     return Resources.FileProtectedPasswordWrongMessage;
-                case MfaStatus.MaxAuthenicatorsLimitReached:
-                    return Resources.SoftTokenMaxRegLimitReachedErrorMessage;
-                case MfaStatus.CtkipInvalidUrl:
-                case MfaStatus.CtkipInvalidUrlLength:
-                    return Resources.SoftTokenCtKipInvalidURL;
                 default:
-                    return activateOptions == ActivateOptions.ActivationCode
-                        ? Resources.SoftTokenAddCredFailedDuringCtkipAndActCode
-                        : Resources.SoftTokenImportFailedUnknownReason;
+                    return Resources.SoftTokenImportFailedUnknownReason;
             }
         }
 
@@ -374,27 +371,7 @@ namespace PrivoDor.Core.Services
         /// </summary>
         public void DeleteSettingInformationFromStorageLocation()
         {
-            using (var log = new PrivoDorLogContext(_logger, GetType(), nameof(DeleteSettingInformationFromStorageLocation)))
-            {
-                SecurIDAccessClientDb db = new SecurIDAccessClientDb();
-                try
-                {
-                    db.Initialize();
-                    AuthenticatorsListModel authenticatorsList = db.GetAuthenticatorsList();
-                    HashSet<string> uniqueIds = new HashSet<string>(GetAuthenticators().Select(a => a.UniqueId));
-                    List<string> kept = (authenticatorsList.ListOfAuthenticators ?? string.Empty)
-                        .Split(',', StringSplitOptions.RemoveEmptyEntries)
-                        .Where(uniqueIds.Contains)
-                        .ToList();
-                    authenticatorsList.ListOfAuthenticators = string.Join(",", kept);
-                    db.SetAuthenticatorsList(authenticatorsList);
-                    log.LogInfo("Stored tile order keeps " + kept.Count + " authenticators");
-                }
-                finally
-                {
-                    db.Dispose();
-                }
-            }
+            Mvx.IoCProvider.Resolve<IStorageService>().CheckAndRemoveNonExistingKeys(GetAuthenticators().Select(a => a.UniqueId).ToList());
         }
 
         /// <summary>
@@ -417,27 +394,15 @@ namespace PrivoDor.Core.Services
 
         /// <summary>
         /// Places an imported software token in the stored tile order and names it after its
-        /// serial number when it has no name. With replaceExisting, the other software tokens are
-        /// deleted (the one-software-credential rule).
+        /// serial number when it has no name.
         /// </summary>
         public void AddAuthenticator(Authenticator authenticator, bool addOnTop, bool replaceExisting, CStorageLocationInfo storageLocationInfo)
         {
-            using (var log = new PrivoDorLogContext(_logger, GetType(), nameof(AddAuthenticator)))
+            if (string.IsNullOrEmpty(authenticator.FriendlyName))
             {
-                if (replaceExisting)
-                {
-                    foreach (Authenticator other in GetListOfSoftwareTokensFromSDK().Where(a => a.UniqueId != authenticator.UniqueId))
-                    {
-                        MfaStatus deleteStatus = DeleteAuthenticator(other).GetAwaiter().GetResult();
-                        log.LogInfo("Replaced software token " + other.UniqueId + " deleted: " + deleteStatus);
-                    }
-                }
-                if (string.IsNullOrEmpty(authenticator.FriendlyName))
-                {
-                    UpdateFriendlyName(new List<Authenticator> { authenticator }).GetAwaiter().GetResult();
-                }
-                StoreInTileOrder(authenticator, addOnTop, storageLocationInfo);
+                UpdateFriendlyName(new List<Authenticator> { authenticator }).GetAwaiter().GetResult();
             }
+            StoreInTileOrder(authenticator, addOnTop, storageLocationInfo);
         }
 
         /// <summary>

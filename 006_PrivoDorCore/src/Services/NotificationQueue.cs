@@ -89,7 +89,7 @@ namespace PrivoDor.Core.Services
                         // Resetting to now restarts the expiry window from the moment of the
                         // refresh, not from the challenge time.
                         notification.Timestamp = DateTime.UtcNow;
-                        // Same mapping as for a new entry: ACCESS_ONLY becomes 1 and every other
+                        // Same mapping as for a new entry: UPRequired becomes 1 and every other
                         // type becomes 2.
                         notification.ChallangeType = authChallange.AuthChallengeType == AuthChallengeType.UPRequired ? 1 : 2;
                     }

@@ -817,7 +817,7 @@ namespace PrivoDor.Core.ViewModels
                 EnableorDisableAddAccountPage(true);
             }
 
-            // Set on every non-FileProtected outcome, including success. The displayed Result
+            // Set on every non-SdtidPasswordIncorrect outcome, including success. The displayed Result
             // decides what the user actually sees.
             IsError = true;
             IsStMultipleError = true;

@@ -141,7 +141,7 @@ namespace PrivoDor.Core.ViewModels
                 _messenger.Publish(controlMainWindowMessage);
                 ShowProgress = true;
                 // The first attempt always sends an empty password. A password-protected file
-                // comes back as FilePasswordRequired, and the real password is then gathered by
+                // comes back as SdtidPasswordIncorrect, and the real password is then gathered by
                 // the dialog below.
                 string password = string.Empty;
                 log.LogInfo(string.Concat("Creating Otp method specification for ", Path.GetFileName(filepath)));

@@ -275,7 +275,7 @@ namespace PrivoDor.Core.ViewModels
                 {
                     log.LogError($"Caught Exception : {ex.Message}");
 
-                    // Any exception from the service is reported as InvalidOperation rather than
+                    // Any exception from the service is reported as Fail rather than
                     // thrown, so callers always receive a status.
                     return MfaStatus.Fail;
                 }
@@ -387,7 +387,7 @@ namespace PrivoDor.Core.ViewModels
 
                                     OtpAuthMethodSpecification spec = OtpMethodSpecificationHelper.CreateOtpMethodSpecification(OtpSeedSource.File, seedSourceValue: filepath, seedSourceSecretValue: string.Empty).OtpAuthMethodSpecification;
 
-                                    // A seed already present is reported as DuplicateCredentials
+                                    // A seed already present is reported as DuplicateToken
                                     // without calling the SDK.
                                     if (MfaSecurIDService.DoesDuplicateSoftwareCredentialExists(seedBytes))
                                     {

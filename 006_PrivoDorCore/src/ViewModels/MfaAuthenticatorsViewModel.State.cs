@@ -487,22 +487,6 @@ namespace PrivoDor.Core.ViewModels
         }
 
         /// <summary>
-        /// The highlighted part of the dialog text.
-        /// </summary>
-        public string HighlightedDialogContent
-        {
-            get
-            {
-                return _highlightedDialogContent;
-            }
-            set
-            {
-                _highlightedDialogContent = value;
-                RaisePropertyChanged(() => HighlightedDialogContent);
-            }
-        }
-
-        /// <summary>
         /// Text of the dialog.
         /// </summary>
         public string DialogContent
@@ -611,38 +595,6 @@ namespace PrivoDor.Core.ViewModels
             {
                 maxSoftwareCredentialReachedInforPartA = value;
                 RaisePropertyChanged(() => MaxSoftwareCredentialReachedInforPartA);
-            }
-        }
-
-        /// <summary>
-        /// Second part of the migration limit explanation.
-        /// </summary>
-        public string MaxSoftwareCredentialReachedInforPartB
-        {
-            get
-            {
-                return maxSoftwareCredentialReachedInforPartB;
-            }
-            set
-            {
-                maxSoftwareCredentialReachedInforPartB = value;
-                RaisePropertyChanged(() => MaxSoftwareCredentialReachedInforPartB);
-            }
-        }
-
-        /// <summary>
-        /// Third part of the migration limit explanation.
-        /// </summary>
-        public string MaxSoftwareCredentialReachedInforPartC
-        {
-            get
-            {
-                return maxSoftwareCredentialReachedInforPartC;
-            }
-            set
-            {
-                maxSoftwareCredentialReachedInforPartC = value;
-                RaisePropertyChanged(() => MaxSoftwareCredentialReachedInforPartC);
             }
         }
 
@@ -999,6 +951,7 @@ namespace PrivoDor.Core.ViewModels
         public IMvxCommand GetNotificationfromserverCommand { get; set; }
         public IMvxCommand CloseErrorDialogCommand { get; set; }
         public IMvxCommand CloseStMigrationSuccessDialogCommand { get; set; }
+        public IMvxCommand MaxCredentialReachedOkayCommand { get; set; }
 
         #endregion
 
@@ -1027,12 +980,11 @@ namespace PrivoDor.Core.ViewModels
         #region File-based import
 
         /// <summary>
-        /// Closes the error dialog of the FIDO key reset and gives the page back to the user.
+        /// Bound to the reset-error dialog's OK button; clearing the flag hides that dialog.
         /// </summary>
         private void CloseResetErrorDialog()
         {
             FidoResetManageModel.IsResetFidoError = false;
-            IsMfaAuthenticatorViewEnabled = true;
         }
 
         /// <summary>

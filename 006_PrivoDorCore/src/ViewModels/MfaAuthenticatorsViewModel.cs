@@ -117,6 +117,7 @@ namespace PrivoDor.Core.ViewModels
                 CancelButtonCommand = new MvxCommand(OnCancelButtonClick);
                 SettingsDialogCommand = new MvxCommand(ActionDialog);
                 GetNotificationfromserverCommand = new MvxCommand(CheckAndLoadNotificationsIfAny);
+                MaxCredentialReachedOkayCommand = new MvxCommand(MaxCredentialReachedOkayButton);
 
                 //start listening for messages
                 _messangerToken = messenger.SubscribeOnMainThread<DeviceRemovedMessage>(OnDeviceRemovedMessage);

@@ -2,16 +2,14 @@ using System.Security;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Media;
 
 namespace PrivoDor.CustomControls.PasswordBoxControl
 {
     /// <summary>
-    /// The masked entry shared by the PIN and password controls of the dialogs: a PasswordBox with
-    /// an eye button that shows the entry in a plain TextBox, as in SoftwareTokenPINControl. The
+    /// The masked entry shared by the PIN and password controls of the dialogs: a PasswordBox whose
     /// entry is exposed as the SecureString Password, which binds two-way by default. Input is not
     /// filtered: the view models validate it and show the errors. Keyboard.Focus on the control
-    /// moves the focus into the entry box.
+    /// moves the focus into the PasswordBox.
     /// </summary>
     public abstract class PasswordControlBase : UserControl
     {
@@ -20,8 +18,6 @@ namespace PrivoDor.CustomControls.PasswordBoxControl
                 new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, PasswordPropertyChanged));
 
         private readonly PasswordBox _passwordBox = new PasswordBox();
-        private readonly TextBox _plainTextBox = new TextBox { Visibility = Visibility.Collapsed };
-        private readonly Button _eyeButton = new Button { FontFamily = new FontFamily("Segoe MDL2 Assets"), Content = "\uE7B3" };
 
         /// <summary>
         /// Set while the PasswordBox pushes its value into Password, so the change callback does not
@@ -33,21 +29,9 @@ namespace PrivoDor.CustomControls.PasswordBoxControl
         {
             Focusable = true;
             IsTabStop = false;
-
-            Grid grid = new Grid();
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-            Grid.SetColumn(_eyeButton, 1);
-            grid.Children.Add(_passwordBox);
-            grid.Children.Add(_plainTextBox);
-            grid.Children.Add(_eyeButton);
-            Content = grid;
+            Content = _passwordBox;
 
             _passwordBox.PasswordChanged += PasswordBox_PasswordChanged;
-            _plainTextBox.TextChanged += PlainTextBox_TextChanged;
-            // While the entry is shown in plain text, it never reaches the clipboard.
-            CommandManager.AddPreviewExecutedHandler(_plainTextBox, PlainTextBox_PreviewExecuted);
-            _eyeButton.Click += EyeButton_Click;
         }
 
         public SecureString Password
@@ -76,51 +60,11 @@ namespace PrivoDor.CustomControls.PasswordBoxControl
             _isPasswordChanging = false;
         }
 
-        private void PlainTextBox_TextChanged(object sender, TextChangedEventArgs e)
-        {
-            if (_plainTextBox.Visibility == Visibility.Visible)
-                _passwordBox.Password = _plainTextBox.Text;
-        }
-
-        private void PlainTextBox_PreviewExecuted(object sender, ExecutedRoutedEventArgs e)
-        {
-            if (e.Command == ApplicationCommands.Copy || e.Command == ApplicationCommands.Cut)
-                e.Handled = true;
-        }
-
-        /// <summary>
-        /// Swaps between the masked box and the plain box, carrying the entry over.
-        /// </summary>
-        private void EyeButton_Click(object sender, RoutedEventArgs e)
-        {
-            if (_plainTextBox.Visibility == Visibility.Visible)
-            {
-                _passwordBox.Password = _plainTextBox.Text;
-                _plainTextBox.Visibility = Visibility.Collapsed;
-                _passwordBox.Visibility = Visibility.Visible;
-                _eyeButton.Content = "\uE7B3";
-                _passwordBox.Focus();
-            }
-            else
-            {
-                _plainTextBox.Text = _passwordBox.Password;
-                _passwordBox.Visibility = Visibility.Collapsed;
-                _plainTextBox.Visibility = Visibility.Visible;
-                _eyeButton.Content = "\uED1A";
-                _plainTextBox.Focus();
-            }
-        }
-
         protected override void OnGotKeyboardFocus(KeyboardFocusChangedEventArgs e)
         {
             base.OnGotKeyboardFocus(e);
             if (ReferenceEquals(e.NewFocus, this))
-            {
-                if (_plainTextBox.Visibility == Visibility.Visible)
-                    _plainTextBox.Focus();
-                else
-                    _passwordBox.Focus();
-            }
+                _passwordBox.Focus();
         }
     }
 }

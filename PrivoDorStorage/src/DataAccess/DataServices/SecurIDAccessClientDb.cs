@@ -21,11 +21,6 @@ namespace PrivoDor.Storage.DataAccess.DataServices
 
         internal const string DbFileName = "SecurIDAccessClient.sqlite";
 
-        /// <summary>
-        /// Stored push notifications older than this are expired (the rule NotificationQueue uses).
-        /// </summary>
-        private static readonly TimeSpan NotificationLifetime = TimeSpan.FromMinutes(5);
-
         private readonly string _connectionString;
         private bool _isInitialized;
 
@@ -111,11 +106,6 @@ namespace PrivoDor.Storage.DataAccess.DataServices
 
         public void SetAuthenticatorsList(AuthenticatorsListModel authenticatorsListModel)
         {
-            if (authenticatorsListModel == null)
-            {
-                throw new ArgumentNullException(nameof(authenticatorsListModel));
-            }
-
             using (var context = OpenContext())
             {
                 var existing = context.AuthenticatorsList.FirstOrDefault();
@@ -150,11 +140,6 @@ namespace PrivoDor.Storage.DataAccess.DataServices
 
         private void AddToAuthenticatorsList(string uniqueId, bool onTop)
         {
-            if (string.IsNullOrEmpty(uniqueId))
-            {
-                throw new ArgumentNullException(nameof(uniqueId));
-            }
-
             var authenticatorsListModel = GetAuthenticatorsList();
             var uniqueIds = (authenticatorsListModel.ListOfAuthenticators ?? string.Empty)
                 .Split(',', StringSplitOptions.RemoveEmptyEntries).ToList();
@@ -190,11 +175,6 @@ namespace PrivoDor.Storage.DataAccess.DataServices
 
         public void SetEulaSettings(EulaModel eulaModel)
         {
-            if (eulaModel == null)
-            {
-                throw new ArgumentNullException(nameof(eulaModel));
-            }
-
             using (var context = OpenContext())
             {
                 var existing = context.EulaSettings.FirstOrDefault();
@@ -228,11 +208,6 @@ namespace PrivoDor.Storage.DataAccess.DataServices
 
         public void SetLastPolicyUpdateTime(DbUpdatePolicyModel dbUpdatePolicyModel)
         {
-            if (dbUpdatePolicyModel == null)
-            {
-                throw new ArgumentNullException(nameof(dbUpdatePolicyModel));
-            }
-
             using (var context = OpenContext())
             {
                 var existing = context.LastPolicyUpdate.FirstOrDefault();
@@ -254,11 +229,6 @@ namespace PrivoDor.Storage.DataAccess.DataServices
         /// </summary>
         public void RemoveLastPolicyUpdateTime(DbUpdatePolicyModel dbUpdatePolicyModel)
         {
-            if (dbUpdatePolicyModel == null)
-            {
-                throw new ArgumentNullException(nameof(dbUpdatePolicyModel));
-            }
-
             using (var context = OpenContext())
             {
                 var stored = context.LastPolicyUpdate.Where(x => x.UniqueId == dbUpdatePolicyModel.UniqueId).ToList();
@@ -277,11 +247,6 @@ namespace PrivoDor.Storage.DataAccess.DataServices
 
         public void SetDbPinManagementModel(DbPinManagementModel dbPinManagementModel)
         {
-            if (dbPinManagementModel == null)
-            {
-                throw new ArgumentNullException(nameof(dbPinManagementModel));
-            }
-
             using (var context = OpenContext())
             {
                 var existing = context.PinManagement.FirstOrDefault();
@@ -315,11 +280,6 @@ namespace PrivoDor.Storage.DataAccess.DataServices
 
         public void SetPushNotificationChannel(PushNotificationChannelModel pushNotificationChannelModel)
         {
-            if (pushNotificationChannelModel == null)
-            {
-                throw new ArgumentNullException(nameof(pushNotificationChannelModel));
-            }
-
             using (var context = OpenContext())
             {
                 var existing = context.PushNotificationChannel.FirstOrDefault();
@@ -365,23 +325,14 @@ namespace PrivoDor.Storage.DataAccess.DataServices
         }
 
         /// <summary>
-        /// Returns the stored notifications, oldest first. With removeExpired, those older than
-        /// five minutes are deleted and left out.
+        /// Returns the stored notifications, oldest first. Expiry is decided by NotificationQueue,
+        /// the only caller, which asks without removeExpired.
         /// </summary>
         public IEnumerable<NotificationModel> GetNotifications(bool removeExpired)
         {
             using (var context = OpenContext())
             {
-                var notifications = context.Notifications.OrderBy(n => n.Id).ToList();
-                if (removeExpired)
-                {
-                    var expired = notifications.Where(n => DateTime.UtcNow > n.Timestamp + NotificationLifetime).ToList();
-                    context.Notifications.RemoveRange(expired);
-                    context.SaveChanges();
-                    notifications = notifications.Except(expired).ToList();
-                }
-
-                return notifications;
+                return context.Notifications.AsNoTracking().OrderBy(n => n.Id).ToList();
             }
         }
 
@@ -390,11 +341,6 @@ namespace PrivoDor.Storage.DataAccess.DataServices
         /// </summary>
         public void AddOrUpdateNotifications(NotificationModel notificationModel)
         {
-            if (notificationModel == null)
-            {
-                throw new ArgumentNullException(nameof(notificationModel));
-            }
-
             using (var context = OpenContext())
             {
                 var existing = context.Notifications.FirstOrDefault(n => n.RefID == notificationModel.RefID);
@@ -427,11 +373,6 @@ namespace PrivoDor.Storage.DataAccess.DataServices
         /// </summary>
         public void RemoveNotifications(NotificationModel notificationModel)
         {
-            if (notificationModel == null)
-            {
-                throw new ArgumentNullException(nameof(notificationModel));
-            }
-
             using (var context = OpenContext())
             {
                 var stored = context.Notifications.Where(n => n.RefID == notificationModel.RefID).ToList();

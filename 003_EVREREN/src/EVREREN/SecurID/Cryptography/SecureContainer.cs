@@ -1,5 +1,3 @@
-using System;
-
 namespace EVREREN.SecurID.Cryptography;
 
 /// <summary>
@@ -17,11 +15,6 @@ internal class SecureContainer
     /// <param name="data">the secret to hold</param>
     public SecureContainer(PinnedByteArray data)
     {
-        if (data == null)
-        {
-            throw new ArgumentNullException(nameof(data));
-        }
-
         _data = new PinnedByteArray(data);
     }
 

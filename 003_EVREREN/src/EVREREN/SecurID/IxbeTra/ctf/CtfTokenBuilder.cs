@@ -26,7 +26,7 @@ namespace EVREREN.SecurID.IxbeTra.ctf
     /// </summary>
     internal static class CtfTokenBuilder
     {
-        internal const int CTF_LENGTH = 81;
+        private const int CTF_LENGTH = 81;
         private const int SERIAL_DIGITS = 12;
         private const int PAYLOAD_DIGITS = 64;
         private const int CHECKSUM_DIGITS = 5;
@@ -189,7 +189,7 @@ namespace EVREREN.SecurID.IxbeTra.ctf
         /// <summary>
         /// The first two bytes of AesHash128 over the ASCII digits, as a zero-padded 5-digit number.
         /// </summary>
-        internal static string ComputeTypoChecksum(string digits)
+        private static string ComputeTypoChecksum(string digits)
         {
             using (PinnedByteArray hash = new AesHash128().Hash(Encoding.ASCII.GetBytes(digits)))
             {
@@ -200,7 +200,7 @@ namespace EVREREN.SecurID.IxbeTra.ctf
         /// <summary>
         /// AesHash128 of the password bytes followed by the ASCII serial number.
         /// </summary>
-        internal static PinnedByteArray DeriveSeedKey(SecureContainer pwd, string serialNumber)
+        private static PinnedByteArray DeriveSeedKey(SecureContainer pwd, string serialNumber)
         {
             using (PinnedByteArray password = pwd.GetData())
             using (PinnedByteArray keyInput = new PinnedByteArray(new byte[password.Value.Length + serialNumber.Length]))
