@@ -39,10 +39,6 @@ namespace PrivoDor.Core
             notificationService.OpenPushNotificationChannelIfNecessary();
             Mvx.IoCProvider.RegisterSingleton(notificationService);
 
-            // Refreshes the factor and PIN policies; 008 resolves it at start-up.
-            IClientUserService clientUserService = new ClientUserService();
-            Mvx.IoCProvider.RegisterSingleton(clientUserService);
-
             // Replaces the default app start so that startup goes through AppStart.
             RegisterCustomAppStart<AppStart<MainNavigationViewModel>>();
         }

@@ -193,7 +193,7 @@ namespace PrivoDor
                     ctx.LogError("Exception " + ex.StackTrace);
                 }
             }
-            else if (arg.StartsWith("lanvenexauthenticator") || arg.StartsWith("rsaauthenticator"))
+            else if (arg.StartsWith("securidauthenticator") || arg.StartsWith("rsaauthenticator"))
             {
                 try
                 {
@@ -473,20 +473,20 @@ namespace PrivoDor
         {
             try
             {
-                // Query to listen for registry changes related to LanveNex settings
+                // Query to listen for changes of the software token policies under the key RegistryConfig reads
                 var query = new WqlEventQuery(@"SELECT * FROM RegistryValueChangeEvent WHERE Hive = 'HKEY_LOCAL_MACHINE'" +
-                                              @"AND ((KeyPath = 'SOFTWARE\\Policies\\LanveNex\\LanveNex Authenticator\\Software Token Settings' AND ValueName = 'CTKIPURL')" +
-                                              @"OR   (KeyPath = 'SOFTWARE\\Policies\\LanveNex\\LanveNex Authenticator\\Software Token Settings' AND ValueName = 'IsCTKIPURLConfigured')" +
-                                              @"OR   (KeyPath = 'SOFTWARE\\Policies\\LanveNex\\LanveNex Authenticator\\Software Token Settings' AND ValueName = 'ActivationCode')" +
-                                              @"OR   (KeyPath = 'SOFTWARE\\Policies\\LanveNex\\LanveNex Authenticator\\Software Token Settings' AND ValueName = 'DisableDeleteToken')" +
-                                              @"OR   (KeyPath = 'SOFTWARE\\Policies\\LanveNex\\LanveNex Authenticator\\Software Token Settings' AND ValueName = 'OnlyOneToken')" +
-                                              @"OR   (KeyPath = 'SOFTWARE\\Policies\\LanveNex\\LanveNex Authenticator\\Software Token Settings' AND ValueName = 'DisableChangeTokenName')" +
-                                              @"OR   (KeyPath = 'SOFTWARE\\Policies\\LanveNex\\LanveNex Authenticator\\Software Token Settings' AND ValueName = 'DisableSetDevicePassword')" +
-                                              @"OR   (KeyPath = 'SOFTWARE\\Policies\\LanveNex\\LanveNex Authenticator\\Software Token Settings' AND ValueName = 'IsTokenExpirationNotification')" +
-                                              @"OR   (KeyPath = 'SOFTWARE\\Policies\\LanveNex\\LanveNex Authenticator\\Software Token Settings' AND ValueName = 'TokenExpirationNotification')" +
-                                              @"OR   (KeyPath = 'SOFTWARE\\Policies\\LanveNex\\LanveNex Authenticator\\Software Token Settings' AND ValueName = 'IsTokenRenewalURLConfigured')" +
-                                              @"OR   (KeyPath = 'SOFTWARE\\Policies\\LanveNex\\LanveNex Authenticator\\Software Token Settings' AND ValueName = 'ExcludeDSTSettings')" +
-                                              @"OR   (KeyPath = 'SOFTWARE\\Policies\\LanveNex\\LanveNex Authenticator\\Software Token Settings' AND ValueName = 'TokenRenewalURL'))");
+                                              @"AND ((KeyPath = 'SOFTWARE\\Policies\\SecurID\\SecurID Authenticator\\Software Token Settings' AND ValueName = 'CTKIPURL')" +
+                                              @"OR   (KeyPath = 'SOFTWARE\\Policies\\SecurID\\SecurID Authenticator\\Software Token Settings' AND ValueName = 'IsCTKIPURLConfigured')" +
+                                              @"OR   (KeyPath = 'SOFTWARE\\Policies\\SecurID\\SecurID Authenticator\\Software Token Settings' AND ValueName = 'ActivationCode')" +
+                                              @"OR   (KeyPath = 'SOFTWARE\\Policies\\SecurID\\SecurID Authenticator\\Software Token Settings' AND ValueName = 'DisableDeleteToken')" +
+                                              @"OR   (KeyPath = 'SOFTWARE\\Policies\\SecurID\\SecurID Authenticator\\Software Token Settings' AND ValueName = 'OnlyOneToken')" +
+                                              @"OR   (KeyPath = 'SOFTWARE\\Policies\\SecurID\\SecurID Authenticator\\Software Token Settings' AND ValueName = 'DisableChangeTokenName')" +
+                                              @"OR   (KeyPath = 'SOFTWARE\\Policies\\SecurID\\SecurID Authenticator\\Software Token Settings' AND ValueName = 'DisableSetDevicePassword')" +
+                                              @"OR   (KeyPath = 'SOFTWARE\\Policies\\SecurID\\SecurID Authenticator\\Software Token Settings' AND ValueName = 'IsTokenExpirationNotification')" +
+                                              @"OR   (KeyPath = 'SOFTWARE\\Policies\\SecurID\\SecurID Authenticator\\Software Token Settings' AND ValueName = 'TokenExpirationNotification')" +
+                                              @"OR   (KeyPath = 'SOFTWARE\\Policies\\SecurID\\SecurID Authenticator\\Software Token Settings' AND ValueName = 'IsTokenRenewalURLConfigured')" +
+                                              @"OR   (KeyPath = 'SOFTWARE\\Policies\\SecurID\\SecurID Authenticator\\Software Token Settings' AND ValueName = 'ExcludeDSTSettings')" +
+                                              @"OR   (KeyPath = 'SOFTWARE\\Policies\\SecurID\\SecurID Authenticator\\Software Token Settings' AND ValueName = 'TokenRenewalURL'))");
 
                 _configurationChangeEventWatcher = new ManagementEventWatcher(query);
                 _configurationChangeEventWatcher.EventArrived += HandleConfigurationChangeEvent;

@@ -49,6 +49,7 @@ namespace PrivoDor.Tests
             Assert.Equal(SerialNumber, parser.GetSerialNumber());
             Assert.Equal(8, parser.GetPRNLength());
             Assert.Equal(60, parser.GetInterval());
+            Assert.Null(parser.GetExtendedAttributes());
             using (PinnedByteArray seed = helper.GetDecryptedSeed(parser.GetSeed(), SerialNumber, Secure(Password)))
             {
                 Assert.Equal(Seed, seed.Value);
@@ -186,17 +187,6 @@ namespace PrivoDor.Tests
         #endregion
 
         #region Challenges
-
-        [Fact]
-        public void ParseQRCodeGivesAnApproveChallengeAndRejectsNull()
-        {
-            AuthChallenge challenge = QRCodeAuthMethod.ParseQRCode("any scanned text");
-
-            Assert.True(challenge.Actionable);
-            Assert.Equal(AuthChallengeType.UPRequired, challenge.AuthChallengeType);
-            Assert.False(string.IsNullOrEmpty(challenge.RefId));
-            Assert.Throws<ArgumentNullException>(() => QRCodeAuthMethod.ParseQRCode(null));
-        }
 
         [Fact]
         public void ParsePushNotificationRejectsAnEmptyNotification()

@@ -332,9 +332,7 @@ namespace PrivoDor.Core.Services
                     if (policyUpdate.UniqueId != null)
                     {
                         DateTime lastPolicyUpdatedDateTime = policyUpdate.LastPolicyUpdateTime;
-                        // The stored time is written with DateTime.Now but compared here with
-                        // UtcNow, so the gap is off by the local UTC offset.
-                        if (DateTime.UtcNow - lastPolicyUpdatedDateTime >= RefreshPoliyTimerTimeSpan)
+                        if (DateTime.Now - lastPolicyUpdatedDateTime >= RefreshPoliyTimerTimeSpan)
                         {
                             resAuthenticators = await mfaAuthenticator.RefreshAuthenticatorPolicies(CancellationToken.None);
                         }

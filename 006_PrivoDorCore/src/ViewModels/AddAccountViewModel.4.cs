@@ -882,7 +882,7 @@ namespace PrivoDor.Core.ViewModels
                 // receives the password.
                 if (PasswordManagementModel.IsCtfImport)
                 {
-                    AddCtfProtectedImportToken(fileProtectedPassword);
+                    _ = AddCtfToken();
                 }
                 else
                 {

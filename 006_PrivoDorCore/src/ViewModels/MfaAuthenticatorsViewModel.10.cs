@@ -509,9 +509,9 @@ namespace PrivoDor.Core.ViewModels
                         var listOfSoftwareCredentialsBeforeMigration = _mfaSecurIdService.GetListOfRegisteredSoftwareCredentials();
                         var migrationResult =
                             MfaSecurIDService.MigrateDesktopSoftwareTokens(StringUtils.SecureStringToString(devicePassword));
-                        // After a password was given, NoValidApplicationsFound reopens the dialog
+                        // After a password was given, PasswordIncorrect reopens the dialog
                         // with the password error message instead of reporting a failure.
-                        if (migrationResult.MigrationStatus == DesktopSoftwareTokenMigrationStatus.NoValidApplicationsFound)
+                        if (migrationResult.MigrationStatus == DesktopSoftwareTokenMigrationStatus.PasswordIncorrect)
                         {
                             IsMfaAuthenticatorViewEnabled = false;
                             PasswordManagementModel = new PasswordManagementModel

@@ -439,6 +439,7 @@ namespace PrivoDor.Core.ViewModels
                         // cleared here. The biometric dialog's outcome is expected to use them
                         // afterwards.
                         ShowBiometricDialog(AuthChallangeParameter, authenticator.MfaAuthenticator.UserAccount.Email);
+                        await LaunchBiometric(authenticator, param, _doBiometric);
                     }
                     DisableMFAAuthControls = false;
                     // The view flags are changed on the UI dispatcher because this method can

@@ -225,12 +225,13 @@ internal class SecurIDXmlParser
     /// Get the inner XML of the first matching tag
     /// </summary>
     /// <param name="tag">xml tag</param>
-    /// <returns>inner xml of the first element matching the tag</returns>
+    /// <returns>inner xml of the first element matching the tag, or null when there is none</returns>
     public string? GetTagContents(string tag)
     {
         // The whole element is read with a reader so that inner markup is returned, not just its
         // text.
-        var tempNode = _doc.Root.Descendants(tag).Select((el) => el).First();
+        var tempNode = _doc.Root.Descendants(tag).Select((el) => el).FirstOrDefault();
+        if (tempNode == null) return null;
         var reader = tempNode.CreateReader();
         reader.MoveToContent();
         return reader.ReadInnerXml();

@@ -276,7 +276,9 @@ namespace EVREREN.SecurID.DataAccess.Legacy.DesktopToken
                         MfaSecurID.GetInstance().RefreshAuthenticators();
                         result.MigrationStatus = result.TokensNotMigrated.Count == 0
                             ? DesktopSoftwareTokenMigrationStatus.Success
-                            : DesktopSoftwareTokenMigrationStatus.SomeTokensNotMigrated;
+                            : limitReached
+                                ? DesktopSoftwareTokenMigrationStatus.MaximumXFAAndSoftwareCredentialsReached
+                                : DesktopSoftwareTokenMigrationStatus.SomeTokensNotMigrated;
                     }
                     else if (limitReached)
                     {
