@@ -472,6 +472,9 @@ namespace PrivoDor.Core.Models
             // view must pass a command, or null, as its CommandParameter.
             StSubmitButtonCommand = new MvxCommand<IMvxCommand>(OnSTSubmitButtonClick);
             EnterPressedByUserDuringSubmitStPinCommand = new MvxCommand<IMvxCommand>(OnSTSubmitButtonClick);
+            // Enter in the cloud card's name editor runs whatever its Done button runs; that
+            // command is assigned by the view model after this.
+            EnterPressedByUserDuringMfaNameChangeCommand = new MvxCommand(() => DoneButtonCommand?.Execute(null));
             STDeleteButtonClicked = new MvxCommand<object>(obj => SoftTokenDeletePopupDisplay(obj));
             StEnterPinLostFocusCommand = new MvxCommand(() => ValidateStEnterFidoPin());
             ViewStTokencodeCommand = new MvxCommand(() => ShowDevicePwdPromptForPinless());

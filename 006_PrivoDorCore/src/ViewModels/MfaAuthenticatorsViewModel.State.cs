@@ -949,8 +949,35 @@ namespace PrivoDor.Core.ViewModels
         public IMvxCommand CancelButtonCommand { get; set; }
         public IMvxCommand SettingsDialogCommand { get; set; }
         public IMvxCommand GetNotificationfromserverCommand { get; set; }
-        public IMvxCommand CloseErrorDialogCommand { get; set; }
-        public IMvxCommand CloseStMigrationSuccessDialogCommand { get; set; }
+
+        private IMvxCommand _closeErrorDialogCommand;
+        public IMvxCommand CloseErrorDialogCommand
+        {
+            get
+            {
+                return _closeErrorDialogCommand;
+            }
+            set
+            {
+                _closeErrorDialogCommand = value;
+                RaisePropertyChanged(() => CloseErrorDialogCommand);
+            }
+        }
+
+        private IMvxCommand _closeStMigrationSuccessDialogCommand;
+        public IMvxCommand CloseStMigrationSuccessDialogCommand
+        {
+            get
+            {
+                return _closeStMigrationSuccessDialogCommand;
+            }
+            set
+            {
+                _closeStMigrationSuccessDialogCommand = value;
+                RaisePropertyChanged(() => CloseStMigrationSuccessDialogCommand);
+            }
+        }
+
         public IMvxCommand MaxCredentialReachedOkayCommand { get; set; }
 
         #endregion
