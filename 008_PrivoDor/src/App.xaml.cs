@@ -334,15 +334,15 @@ namespace PrivoDor
                 base.OnStartup(e);
                 var toastActivated = ToastNotificationManagerCompat.WasCurrentProcessToastActivated();
                 // The handler runs on a notification thread. Window and shutdown work is
-                // marshalled to the dispatcher, while Continue is processed on the calling thread
-                // after that.
+                // marshalled to the dispatcher, while Continue and the challenge actions (Approve,
+                // Deny and the Prompt ones) are processed on the calling thread after that.
                 ToastNotificationManagerCompat.OnActivated += toastArgs =>
                 {
                     var args = JsonConvert.DeserializeObject<NotificationActionArgs>(toastArgs.Argument);
                     var currentProcess = Process.GetCurrentProcess();
                     Application.Current.Dispatcher.Invoke(() =>
                     {
-                        if (args.Action == ToastAction.Continue || args.Action == ToastAction.Success)
+                        if (args.Action is ToastAction.Continue or ToastAction.Success or ToastAction.PromptApprove or ToastAction.PromptBiometric)
                         {
                             ShowWindowAsync(currentProcess.MainWindowHandle, 9);
                         }
@@ -366,7 +366,7 @@ namespace PrivoDor
                         toastActivated = false;
                     });
 
-                    if (args.Action == ToastAction.Continue)
+                    if (args.Action is ToastAction.Continue or ToastAction.Approve or ToastAction.Deny or ToastAction.PromptApprove or ToastAction.PromptBiometric)
                     {
                         Mvx.IoCProvider.Resolve<INotificationService>().ProcessToastActivation(toastArgs.Argument);
                     }
@@ -446,8 +446,7 @@ namespace PrivoDor
         }
         /// <summary>
         /// Registration is skipped when a task with the same name already exists, so calling this
-        /// on every launch creates no duplicates. The condition parameter is accepted but never
-        /// applied to the builder.
+        /// on every launch creates no duplicates.
         /// </summary>
         private void RegisterBackgroundTask(string taskName, string taskEntryPoint,
             IBackgroundTrigger backgroundTrigger, IBackgroundCondition backgroundCondition)
@@ -460,6 +459,8 @@ namespace PrivoDor
                 TaskEntryPoint = taskEntryPoint
             };
             builder.SetTrigger(backgroundTrigger);
+            if (backgroundCondition != null)
+                builder.AddCondition(backgroundCondition);
 
             builder.Register();
         }

@@ -628,7 +628,7 @@ namespace EVREREN.SecurID.Hardware
         /// Example: for C:\App\bin\Client.exe the result is C:\App\PrivoDorHelper, a
         /// sibling of the entry assembly's folder.
         /// </summary>
-        private string GetPrivoDorHelperWorkingDirectory()
+        internal static string GetPrivoDorHelperWorkingDirectory()
         {
             const string dirName = @"PrivoDorHelper";
 
