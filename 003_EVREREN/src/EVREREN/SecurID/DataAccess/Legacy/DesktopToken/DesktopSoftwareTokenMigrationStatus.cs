@@ -1,98 +1,97 @@
 namespace EVREREN.SecurID.DataAccess.Legacy.DesktopToken
 {
     /// <summary>
-    /// Outcome of MigrateDesktopSoftwareTokens. Every name has a value of its own: the migration
-    /// returns the documented names; the names after them are tested by the app's views and never
-    /// returned.
+    /// Outcome of MigrateDesktopSoftwareTokens. Each outcome has one value; the app's views name
+    /// several outcomes differently, so those names are kept as aliases of the same value.
     /// </summary>
     public enum DesktopSoftwareTokenMigrationStatus
     {
         /// <summary>
         /// Every token found for this user was migrated.
         /// </summary>
-        Success,
+        Success = 0,
 
         /// <summary>
-        /// Some tokens were migrated; the others were not, as the software token limit was reached.
+        /// Some tokens were migrated and others were not (limit reached, seed or metadata rejected).
         /// </summary>
-        MaximumXFAAndSoftwareCredentialsReached,
-
-        /// <summary>
-        /// Some tokens were migrated; the others were not, as their seed or metadata was rejected.
-        /// </summary>
-        SomeTokensNotMigrated,
+        SomeTokensNotMigrated = 1,
+        SuccessWithSomeCredentialsMigrated = SomeTokensNotMigrated,
+        MaximumXFAAndSoftwareCredentialsReached = SomeTokensNotMigrated,
+        MaximumAllowedAmCredentialReached = SomeTokensNotMigrated,
 
         /// <summary>
         /// The software token limit was reached before any token could be migrated.
         /// </summary>
-        MaximumSoftwareCredentialsReached,
+        MaximumSoftwareCredentialsReached = 2,
+        MyFiles_AlreadyMigrated = MaximumSoftwareCredentialsReached,
+        DialogCredentialMaxReached = MaximumSoftwareCredentialsReached,
+        DefaultImportLocationReachedLimit = MaximumSoftwareCredentialsReached,
 
         /// <summary>
         /// The desktop token database could not be found or opened.
         /// </summary>
-        DatabaseNotFound,
+        DatabaseNotFound = 3,
+        DatabaseUnavailable = DatabaseNotFound,
+        NotAccessible = DatabaseNotFound,
+        ErrorDstDbNotAvailable = DatabaseNotFound,
 
         /// <summary>
         /// An unexpected error stopped the migration.
         /// </summary>
-        GeneralError,
+        GeneralError = 4,
+        MigrationError = GeneralError,
+        ErrorOccurred = GeneralError,
+        ErrorGeneral = GeneralError,
 
         /// <summary>
         /// The database holds no tokens for this user.
         /// </summary>
-        NoTokensFound,
+        NoTokensFound = 5,
+        NoTokensToMigrate = NoTokensFound,
+        ErrorNoHardTokenCredentials = NoTokensFound,
+        NoCredentialsFound = NoTokensFound,
 
         /// <summary>
         /// The database is password protected and no password was given.
         /// </summary>
-        PasswordRequired,
+        PasswordRequired = 6,
 
         /// <summary>
         /// The given password does not open the database.
         /// </summary>
-        PasswordIncorrect,
+        PasswordIncorrect = 7,
+        IncorrectDatabasePassword = PasswordIncorrect,
+        ErrorPasswordIncorrect = PasswordIncorrect,
+        NoValidApplicationsFound = PasswordIncorrect,
 
         /// <summary>
         /// No token seed could be decrypted.
         /// </summary>
-        SeedDecryptionFailed,
+        SeedDecryptionFailed = 8,
+        UnableToDecryptSeed = SeedDecryptionFailed,
+        ErrorHardTokenDecrypt = SeedDecryptionFailed,
+        DecryptErrorSeedMigration = SeedDecryptionFailed,
 
         /// <summary>
         /// The user's session secret, which protects the seeds, could not be unprotected.
         /// </summary>
-        SessionSecretDecryptionFailed,
+        SessionSecretDecryptionFailed = 9,
 
         /// <summary>
         /// The database holds no profile for this user.
         /// </summary>
-        NoUserProfilesFoundInDatabase,
+        NoUserProfilesFoundInDatabase = 10,
 
         /// <summary>
         /// None of the tokens found can be migrated: all are already stored, expired or unsupported.
         /// </summary>
-        NoApplicableCredentialsFound,
+        NoApplicableCredentialsFound = 11,
+        NoTokenDisplayDataFoundInDatabase = NoApplicableCredentialsFound,
 
-        SuccessWithSomeCredentialsMigrated,
-        MaximumAllowedAmCredentialReached,
-        MyFiles_AlreadyMigrated,
-        DialogCredentialMaxReached,
-        DefaultImportLocationReachedLimit,
-        CredentialsMaxReached,
-        DatabaseUnavailable,
-        NotAccessible,
-        ErrorDstDbNotAvailable,
-        MigrationError,
-        ErrorOccurred,
-        ErrorGeneral,
-        NoTokensToMigrate,
-        ErrorNoHardTokenCredentials,
-        NoCredentialsFound,
-        IncorrectDatabasePassword,
-        ErrorPasswordIncorrect,
-        NoValidApplicationsFound,
-        UnableToDecryptSeed,
-        ErrorHardTokenDecrypt,
-        DecryptErrorSeedMigration,
-        NoTokenDisplayDataFoundInDatabase,
+        /// <summary>
+        /// A name the app uses beside DialogCredentialMaxReached in the same switch, so it cannot
+        /// share that value; the migration never returns it.
+        /// </summary>
+        CredentialsMaxReached = 12,
     }
 }

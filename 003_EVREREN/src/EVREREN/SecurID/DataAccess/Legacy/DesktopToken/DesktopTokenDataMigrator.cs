@@ -276,9 +276,7 @@ namespace EVREREN.SecurID.DataAccess.Legacy.DesktopToken
                         MfaSecurID.GetInstance().RefreshAuthenticators();
                         result.MigrationStatus = result.TokensNotMigrated.Count == 0
                             ? DesktopSoftwareTokenMigrationStatus.Success
-                            : limitReached
-                                ? DesktopSoftwareTokenMigrationStatus.MaximumXFAAndSoftwareCredentialsReached
-                                : DesktopSoftwareTokenMigrationStatus.SomeTokensNotMigrated;
+                            : DesktopSoftwareTokenMigrationStatus.SomeTokensNotMigrated;
                     }
                     else if (limitReached)
                     {
