@@ -293,8 +293,8 @@ namespace EVREREN.SecurID
                         AuthenticatorModel.AuthMethods.Remove(authMethod.AuthMethodModel);
                     }
 
-                    // Unlike adding, non-MFA authenticators skip the server call, and the changes
-                    // are then discarded by the reload.
+                    // As with adding, non-MFA authenticators reject removals; the reload restores
+                    // the stored state.
                     if (this.AuthenticatorModel is MfaAuthenticatorModel mfaAuthenticatorModel)
                     {
                         var result = await _userService.SendFactorUpdatesToServerAsync(mfaAuthenticatorModel, cancellationToken);
@@ -302,6 +302,10 @@ namespace EVREREN.SecurID
                         {
                             throw new UpdateDeviceOperationException(result);
                         }
+                    }
+                    else
+                    {
+                        throw new UpdateAuthenticatorInvalidAuthMethodException();
                     }
                 }
                 finally
