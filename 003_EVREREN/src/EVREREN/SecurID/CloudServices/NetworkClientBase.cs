@@ -243,9 +243,9 @@ namespace EVREREN.SecurID.CloudServices
                                 var bodyRaw = await responseEnvelope.Content.ReadAsByteArrayAsync();
                                 var errorContent = Encoding.UTF8.GetString(bodyRaw);
                                 Logger.LogVerbose(FormattableString.Invariant($"HttpResponseMessage StatusCode: HttpStatusCode.BadRequest - Content:{Environment.NewLine}{errorContent}"));
-                                // If the body is the JSON literal null, this assigns null and the
-                                // throw below fails with NullReferenceException instead.
-                                serverErrorResponse = JsonConvert.DeserializeObject<ServerErrorResponse>(errorContent);
+                                // If the body is the JSON literal null, an empty response is kept
+                                // so the throw below still carries a null code and message.
+                                serverErrorResponse = JsonConvert.DeserializeObject<ServerErrorResponse>(errorContent) ?? new ServerErrorResponse();
                             }
                             catch
                             {
