@@ -969,7 +969,7 @@ namespace EVREREN.SecurID.CloudServices
                 }
 
                 // store email address into lowercase in case it was stored differently from upn from registration
-                if (mfaAuthenticatorModel.UserAccount.Email != response.User.Email.ToLower())
+                if (response.User != null && mfaAuthenticatorModel.UserAccount.Email != response.User.Email.ToLower())
                 {
                     mfaAuthenticatorModel.UserAccount.Email = response.User.Email.ToLower();
                     SecurIDDb.UpdateAuthenticator(mfaAuthenticatorModel);
@@ -1197,7 +1197,7 @@ namespace EVREREN.SecurID.CloudServices
                     UserUuid = storedNotification.UserId,
                     RefId = storedNotification.RefId,
                     Token = storedNotification.Token,
-                    Status = verificationStatus.ToString().ToUpper()
+                    Status = verificationStatus.ToString().ToUpperInvariant()
                 };
 
                 var tenant = mfaAuthenticatorModel.Tenant;
@@ -1280,7 +1280,7 @@ namespace EVREREN.SecurID.CloudServices
                     UserUuid = storedNotification.UserId,
                     RefId = storedNotification.RefId,
                     Token = storedNotification.Token,
-                    Status = verificationStatus.ToString().ToUpper()
+                    Status = verificationStatus.ToString().ToUpperInvariant()
                 };
 
                 var tenant = mfaAuthenticatorModel.Tenant;
