@@ -94,6 +94,7 @@ namespace EVREREN.SecurID.DataAccess
                     var pushNotificationChannelUriSettings = storageService.GetPushNotificationChannelUriSettings();
 
                     int authenticatorCount = 0;
+                    var migratedAuthenticators = new List<MfaAuthenticatorModel>();
 
                     // Process each Thor user company (i.e. profile)
                     foreach (UserCompanyModel userCompany in storageService.GetUserCompanies())
@@ -199,11 +200,15 @@ namespace EVREREN.SecurID.DataAccess
                         authenticator.AuthMethods.AddRange(authMethods);
                         authenticator.AuthenticatorPolicies.AddRange(authenticatorPolicies);
 
-                        // Each authenticator is stored as soon as it is built, so a failure later
-                        // in the loop leaves earlier ones stored while the version is not marked
-                        // as migrated; a retry may add them again.
-                        securIDDb.AddAuthenticator(authenticator);
+                        // Each authenticator is collected here and stored only after every profile
+                        // has been built, so a failure in the loop stores none of them.
+                        migratedAuthenticators.Add(authenticator);
                         ++authenticatorCount;
+                    }
+
+                    foreach (var migratedAuthenticator in migratedAuthenticators)
+                    {
+                        securIDDb.AddAuthenticator(migratedAuthenticator);
                     }
 
                     logContext.LogInfo($"Update clientInfo with info from from Authenticate app version {storedAppVersion}.");
