@@ -16,7 +16,7 @@ namespace EVREREN.SecurID.Hardware.DS100.Bootloader
         public const byte SupportedCyacd2FileVersion = 1;
 
         /** Stream opened for Firmware Image File */
-        private static StreamReader cyacd2Stream;
+        private static TextReader cyacd2Stream;
 
         public const UInt16 maxBufferSize = 768;                                         /**< Maximum buffer of bootloader loader package */
 
@@ -69,8 +69,9 @@ namespace EVREREN.SecurID.Hardware.DS100.Bootloader
         }
 
         /// <summary>
-        /// Replaces buffer with the ASCII bytes of the next line and skips lines starting with '#'.
-        /// Returns CYRET_ERR_EOF at the end of the data and CYRET_ERR_FILE when no stream is open.
+        /// Replaces buffer with the ASCII bytes of the next line and skips empty lines and lines
+        /// starting with '#'. Returns CYRET_ERR_EOF at the end of the data and CYRET_ERR_FILE when
+        /// no stream is open.
         /// </summary>
         public static HostReturnCode ReadLine(ref byte[] buffer)
         {
@@ -99,7 +100,7 @@ namespace EVREREN.SecurID.Hardware.DS100.Bootloader
                 {
                     result = HostReturnCode.CYRET_ERR_FILE;
                 }
-            } while (result == 0 && buffer[0] == '#'); //skip comments
+            } while (result == 0 && (buffer.Length == 0 || buffer[0] == '#')); //skip comments and empty lines
 
             return result;
         }
@@ -255,6 +256,11 @@ namespace EVREREN.SecurID.Hardware.DS100.Bootloader
             appSize = 0;
             address = 0;
 
+            // The caller reads the rows again after this scan, so the scan reads a copy of the
+            // rest of the image and the stream then starts again from the same line.
+            string rest = cyacd2Stream?.ReadToEnd();
+            cyacd2Stream = rest == null ? null : new StringReader(rest);
+
             while (HostReturnCode.CYRET_SUCCESS == result)
             {
                 result = Parse.ReadLine(ref buf);
@@ -272,7 +278,7 @@ namespace EVREREN.SecurID.Hardware.DS100.Bootloader
                     }
 
                     appSize += rowSize;
-                    break;
+                    continue;
                 }
                 else if (buf.Length >= 11)
                 {
@@ -325,6 +331,8 @@ namespace EVREREN.SecurID.Hardware.DS100.Bootloader
                     break;
                 }
             }
+
+            cyacd2Stream = rest == null ? null : new StringReader(rest);
 
             // Reaching end of file is success, leaving appStart at UInt32.MaxValue and appSize at
             // 0 if nothing was found.
