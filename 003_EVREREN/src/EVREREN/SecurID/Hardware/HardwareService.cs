@@ -611,16 +611,28 @@ namespace EVREREN.SecurID.Hardware
 
         /// <summary>
         /// Waits up to 10 seconds for the helper to signal the Global\ event named after its pipe;
-        /// the event is created here if it doesn't exist yet. A timeout is ignored.
+        /// the event is created here if it doesn't exist yet. A timeout is ignored. A process
+        /// without the right to create or open that event doesn't wait here; its pipe connect
+        /// waits for the helper instead.
         /// </summary>
         private void WaitForHelperApp()
         {
             const string eventNamePrefix = @"Global\";
             string eventName = eventNamePrefix + _privoDorHelperPipeName;
 
-            using (var resetEvent = new EventWaitHandle(false, EventResetMode.ManualReset, eventName))
+            EventWaitHandle resetEvent = null;
+            try
             {
-                resetEvent.WaitOne(10000);
+                resetEvent = new EventWaitHandle(false, EventResetMode.ManualReset, eventName);
+            }
+            catch (UnauthorizedAccessException)
+            {
+                // No wait: PipeClient's connect timeout covers the helper's start.
+            }
+
+            using (resetEvent)
+            {
+                resetEvent?.WaitOne(10000);
             }
         }
 
