@@ -83,8 +83,16 @@ namespace EVREREN.SecurID.Hardware
 
             _watcher?.Dispose();
             _watcher = null;
-            // Disposing a Task that has not completed throws, so this line can throw while the
-            // loop above is still running.
+            // Disposing a Task that has not completed throws, so wait for the loop above to
+            // notice _watcher is null and finish before disposing it.
+            try
+            {
+                _fakeUsbEventTask?.Wait();
+            }
+            catch (AggregateException ex)
+            {
+                logger.LogError($"Exception caught: {ex}");
+            }
             _fakeUsbEventTask?.Dispose();
             _fakeUsbEventTask = null;
 
