@@ -218,10 +218,9 @@ namespace EVREREN.SecurID.IxbeTra.ctkip
 			if (i == -1) return null;
 
 			// Walks back to the opening '<' so any namespace prefix is kept. For "<ns:OTPFormat>"
-			// it returns "ns:OTPFormat", which is the same length as the tag because the copy
-			// starts at the prefix.
+			// it returns "ns:OTPFormat", covering the prefix and the whole tag name.
 			var j = data.LastIndexOf('<', i);
-			return data.Substring(j + 1, tag.Length);
+			return data.Substring(j + 1, i + tag.Length - (j + 1));
 		}
 
 
@@ -398,8 +397,8 @@ namespace EVREREN.SecurID.IxbeTra.ctkip
 					var rsa = new RSACryptoServiceProvider();
 					rsa.ImportParameters(rsaKeyInfo);
 
-					// true selects OAEP padding for the RSA encryption.
-					encryptedNonce = rsa.Encrypt(_clientNonce.Value, true);
+					// false selects PKCS#1 v1.5 padding for the RSA encryption.
+					encryptedNonce = rsa.Encrypt(_clientNonce.Value, false);
 				}
 				catch (Exception)
 				{
