@@ -23,7 +23,7 @@ namespace EVREREN.SecurID.IxbeTra.sdtid
             try
             {
                 return SdtidTokenBuilder.BuildToken(new SecurIDXmlParser(ENCODING_UTF8), data, inPassphrase, ignoreDeviceBinding);
-            } catch (CryptoException)
+            } catch (TokenImportFailureException)
             {
                 return SdtidTokenBuilder.BuildToken(new SecurIDXmlParser(ENCODING_ISO_8895_1), data, inPassphrase, ignoreDeviceBinding);
             }
