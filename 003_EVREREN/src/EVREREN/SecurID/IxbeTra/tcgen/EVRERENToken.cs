@@ -153,6 +153,7 @@ namespace EVREREN.SecurID.IxbeTra.tcgen
         private PinnedByteArray _monthlySeed;
         private PinnedByteArray _dailySeed;
         private PinnedByteArray _hourlySeed;
+        private byte[] _derivedSeedBcdTime;
 
         private int _mode;
         private int _algorithm;
@@ -539,11 +540,18 @@ namespace EVREREN.SecurID.IxbeTra.tcgen
         {
             PinnedByteArray parentSeed;
 
-            // The app key is used as the parent only when AppDerivedSeeds is set and AppID equals
-            // the stored app seed ID.
-            if (AppDerivedSeeds && AppID == _appSeedID)
+            // The app key is used as the parent when AppDerivedSeeds is set. It is derived again
+            // when AppID differs from the stored app seed ID.
+            if (AppDerivedSeeds)
             {
-                DeriveAppSeed();
+                if (AppID != _appSeedID)
+                {
+                    _appSeed?.Dispose();
+                    _yearlySeed?.Dispose();
+                    _yearlySeed = null;
+                    DeriveAppSeed();
+                }
+
                 parentSeed = _appSeed;
             }
             else
@@ -555,10 +563,33 @@ namespace EVREREN.SecurID.IxbeTra.tcgen
             {
                 byte[] bcdTime = dateTime.ToBCD(DRVSD_TIME_BYTES);
 
+                if (_derivedSeedBcdTime == null || !SamePrefix(bcdTime, _derivedSeedBcdTime, DRVSD_YEAR_BYTES))
+                {
+                    _yearlySeed?.Dispose();
+                    _yearlySeed = null;
+                }
+                else if (!SamePrefix(bcdTime, _derivedSeedBcdTime, DRVSD_YEAR_BYTES + DRVSD_MONTH_BYTES))
+                {
+                    _monthlySeed?.Dispose();
+                    _monthlySeed = null;
+                }
+                else if (!SamePrefix(bcdTime, _derivedSeedBcdTime, DRVSD_YEAR_BYTES + DRVSD_MONTH_BYTES + DRVSD_DAY_BYTES))
+                {
+                    _dailySeed?.Dispose();
+                    _dailySeed = null;
+                }
+                else if (!SamePrefix(bcdTime, _derivedSeedBcdTime, DRVSD_YEAR_BYTES + DRVSD_MONTH_BYTES + DRVSD_DAY_BYTES + DRVSD_HOUR_BYTES))
+                {
+                    _hourlySeed?.Dispose();
+                    _hourlySeed = null;
+                }
+
+                _derivedSeedBcdTime = bcdTime;
+
                 // Keys are derived in the order year, month, day, hour, each keyed by the one
                 // above. When a level is rebuilt, the level below is disposed and nulled so it is
-                // rebuilt from the new parent. Levels still present are reused as they are,
-                // without checking the time again.
+                // rebuilt from the new parent. A level is dropped above when its period differs
+                // from the last computed time, and levels still present are reused.
                 if (_yearlySeed == null)
                 {
                     _yearlySeed = DeriveTimeBasedSeed(DerivedSeedType.Yearly, bcdTime, parentSeed);
@@ -590,10 +621,28 @@ namespace EVREREN.SecurID.IxbeTra.tcgen
             }
             else
             {
-                // This path copies into the existing hourly buffer, so _hourlySeed must already be
-                // allocated.
+                // This path copies into the hourly buffer, allocating it when needed.
+                if (_hourlySeed == null)
+                {
+                    _hourlySeed = new PinnedByteArray(new byte[AES_SEEDBYTES]);
+                }
+
+                _derivedSeedBcdTime = null;
                 Buffer.BlockCopy(parentSeed.Value, 0, _hourlySeed.Value, 0, AES_SEEDBYTES);
             }
+        }
+
+        private static bool SamePrefix(byte[] a, byte[] b, int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                if (a[i] != b[i])
+                {
+                    return false;
+                }
+            }
+
+            return true;
         }
 
         private void DeriveAppSeed()
