@@ -55,13 +55,12 @@ internal class SecurIDLibBitSet
     }
 
     /// <summary>
-    /// Input.Length is compared with numbits, a count of bits, so the input needs at least one byte
-    /// per bit even though it only reads numbits/8 bytes. Null is returned on failure rather than
+    /// The input needs enough bytes to hold numbits bits. Null is returned on failure rather than
     /// an exception.
     /// </summary>
     public static SecurIDLibBitSet? ByteArrayToBitSet(byte[] input, int numbits)
     {
-        if (input == null || input.Length < numbits)
+        if (input == null || input.Length < (numbits + 7) / 8)
         {
             return null;
         }
@@ -87,10 +86,9 @@ internal class SecurIDLibBitSet
             }
 
             mask /= 2;
-            // After the eighth bit of a byte the next byte is loaded. When numbits is a multiple
-            // of 8 this reads one byte past those used, which the length check above leaves room
-            // for.
-            if (mask == 0)
+            // After the eighth bit of a byte the next byte is loaded, unless no bits remain to be
+            // read.
+            if (mask == 0 && i + 1 < numbits)
             {
                 mask = 128;
                 ++idx;
