@@ -223,18 +223,22 @@ namespace EVREREN.SecurID
         /// </summary>
         internal void RefreshAuthenticators()
         {
-            _authenticators.Clear();
-
             var authenticatorModels = SecurIDDb.GetAuthenticators();
-            foreach (var authenticatorModel in authenticatorModels)
+
+            lock (_lockObj)
             {
-                if (authenticatorModel.GetType() == typeof(MfaAuthenticatorModel))
+                _authenticators.Clear();
+
+                foreach (var authenticatorModel in authenticatorModels)
                 {
-                    _authenticators.Add(new MfaAuthenticator((MfaAuthenticatorModel)authenticatorModel, _loggerFactory, SecurIDDb, _userService, _authenticatorFactory));
-                }
-                else if (authenticatorModel.GetType() == typeof(SoftwareTokenAuthenticatorModel))
-                {
-                    _authenticators.Add(new SoftwareTokenAuthenticator(authenticatorModel, _loggerFactory, SecurIDDb, _userService, _authenticatorFactory));
+                    if (authenticatorModel.GetType() == typeof(MfaAuthenticatorModel))
+                    {
+                        _authenticators.Add(new MfaAuthenticator((MfaAuthenticatorModel)authenticatorModel, _loggerFactory, SecurIDDb, _userService, _authenticatorFactory));
+                    }
+                    else if (authenticatorModel.GetType() == typeof(SoftwareTokenAuthenticatorModel))
+                    {
+                        _authenticators.Add(new SoftwareTokenAuthenticator(authenticatorModel, _loggerFactory, SecurIDDb, _userService, _authenticatorFactory));
+                    }
                 }
             }
         }
@@ -245,15 +249,19 @@ namespace EVREREN.SecurID
         /// </summary>
         private void RefreshHwAuthenticators()
         {
-            _hwAuthenticators.Clear();
-
             var authDevices = _hardwareService.GetAuthDevices();
-            foreach (var authDevice in authDevices)
+
+            lock (_lockObj)
             {
-                HwAuthenticator hwAuthenticator = authDevice is IDS100AuthDevice ?
-                    (HwAuthenticator)new DS100Authenticator(_loggerFactory, _userService, (IDS100AuthDevice)authDevice)
-                    : new FidoKeyAuthenticator(_loggerFactory, (IFidoKeyAuthDevice)authDevice);
-                _hwAuthenticators.Add(hwAuthenticator);
+                _hwAuthenticators.Clear();
+
+                foreach (var authDevice in authDevices)
+                {
+                    HwAuthenticator hwAuthenticator = authDevice is IDS100AuthDevice ?
+                        (HwAuthenticator)new DS100Authenticator(_loggerFactory, _userService, (IDS100AuthDevice)authDevice)
+                        : new FidoKeyAuthenticator(_loggerFactory, (IFidoKeyAuthDevice)authDevice);
+                    _hwAuthenticators.Add(hwAuthenticator);
+                }
             }
         }
         #endregion
