@@ -169,10 +169,7 @@ internal class DS100OtpSeedObject
             cborWriter.WriteByteString(Seed.ToArray());
 
             cborWriter.WriteTextString(StartTimeKey);
-            // StartTime is not written. The current UTC Unix time in seconds is encoded instead,
-            // so a decode and re-encode does not keep the original value.
-            var startTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            cborWriter.WriteInt64(startTime);
+            cborWriter.WriteInt64(StartTime);
 
             cborWriter.WriteTextString(TenantKey);
             cborWriter.WriteTextString(Tenant);
