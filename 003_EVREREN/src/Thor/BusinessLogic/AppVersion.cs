@@ -39,12 +39,12 @@ namespace Thor.BusinessLogic
         }
 
         /// <summary>
-        /// Equal versions can still return different hash codes, so dictionary or set lookups by
-        /// value may miss.
+        /// Equal versions return the same hash code, so dictionary or set lookups by value
+        /// succeed.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return unchecked((((Major * 31) + Minor) * 31) + Build);
         }
 
         public override string ToString()
