@@ -271,15 +271,23 @@ namespace PrivoDorHelper
                                 // Framing is a 4-byte length in machine byte order, then the UTF-8
                                 // JSON body, used in both directions.
                                 var requestMessageLengthBytes = new byte[4];
-                                await ReceivePipe.ReadAsync(requestMessageLengthBytes);
+                                await ReceivePipe.ReadExactlyAsync(requestMessageLengthBytes);
 
                                 var requestMessageLength = BitConverter.ToInt32(requestMessageLengthBytes);
 
                                 var requestMessageBytes = new byte[requestMessageLength];
-                                // A single ReadAsync can return fewer bytes than requested, and
-                                // its return value is not checked, so a split message leaves
-                                // trailing zero bytes.
-                                await ReceivePipe.ReadAsync(requestMessageBytes);
+                                // A single ReadAsync can return fewer bytes than requested, so
+                                // reads repeat until the whole message has arrived.
+                                var totalBytesRead = 0;
+                                while (totalBytesRead < requestMessageLength)
+                                {
+                                    var bytesRead = await ReceivePipe.ReadAsync(requestMessageBytes, totalBytesRead, requestMessageLength - totalBytesRead);
+                                    if (bytesRead == 0)
+                                    {
+                                        break;
+                                    }
+                                    totalBytesRead += bytesRead;
+                                }
 
                                 var requestMessage = PipeMessage.Deserialize(requestMessageBytes);
 
