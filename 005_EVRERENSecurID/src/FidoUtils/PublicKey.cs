@@ -112,8 +112,8 @@ namespace EVREREN.SecurID.FidoUtils
 
         private void ReadMapEntry(CborReader cborReader)
         {
-            // Entries with unknown keys are dropped without reading their value, so the next key
-            // read falls on that unread value.
+            // Entries with unknown keys are dropped, and their value is skipped so the next key
+            // is read from the right place.
             if (cborReader.PeekState() == CborReaderState.TextString)
             {
                 // key is a string
@@ -136,6 +136,7 @@ namespace EVREREN.SecurID.FidoUtils
                     Y = cborReader.ReadByteString();
                     break;
                 default:
+                    cborReader.SkipValue();
                     break;
                 }
             }
@@ -161,6 +162,7 @@ namespace EVREREN.SecurID.FidoUtils
                     Y = cborReader.ReadByteString();
                     break;
                 default:
+                    cborReader.SkipValue();
                     break;
                 }
             }
