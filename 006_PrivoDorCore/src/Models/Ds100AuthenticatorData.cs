@@ -99,8 +99,9 @@ public class Ds100AuthenticatorData : INotifyPropertyChanged
 
     ~Ds100AuthenticatorData()
     {
-        // Finalizer runs on the finalizer thread, and its setters still raise PropertyChanged
-        // there if handlers remain attached.
+        // Finalizer runs on the finalizer thread, so handlers are detached before its setters
+        // run there.
+        PropertyChanged = null;
         RemoveRefToAllStrings();
     }
 
