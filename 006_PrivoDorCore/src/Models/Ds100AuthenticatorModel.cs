@@ -179,12 +179,13 @@ namespace PrivoDor.Core.Models
         }
 
         /// <summary>
-        /// The finalizer runs only after no references to the model remain. It clears the commands
-        /// first, then the strings, and each clear raises PropertyChanged through the normal
-        /// setters.
+        /// The finalizer runs only after no references to the model remain. It detaches the
+        /// PropertyChanged handlers first, then clears the commands and the strings, so the setters
+        /// notify no view from the finalizer thread.
         /// </summary>
         ~Ds100AuthenticatorModel()
         {
+            PropertyChanged = null;
             RemoveReferencesToCommands();
             RemoveReferencesToStrings();
         }
@@ -1845,7 +1846,10 @@ namespace PrivoDor.Core.Models
                     }
                     else
                     {
-                        ListOfDs100Credentials.Clear();
+                        lock (_syncLock)
+                        {
+                            ListOfDs100Credentials.Clear();
+                        }
                     }
 
                     foreach (var authMethod in hwOtpAuthMethods)
@@ -1861,7 +1865,10 @@ namespace PrivoDor.Core.Models
                             Ds100CredentialName = authMethod.CredentialName,
                             Ds100OrganizationId = authMethod.Tenant
                         };
-                        ListOfDs100Credentials.Add(dsCred);
+                        lock (_syncLock)
+                        {
+                            ListOfDs100Credentials.Add(dsCred);
+                        }
                     }
                 }
             }
