@@ -56,11 +56,12 @@ namespace PrivoDor.Core.Models
         }
 
         /// <summary>
-        /// Runs on the finalizer thread; any handler still attached to PropertyChanged is invoked
-        /// there, off the UI thread.
+        /// Runs on the finalizer thread; PropertyChanged handlers are detached first, so none is
+        /// invoked there, off the UI thread.
         /// </summary>
         ~Ds100CredentialData()
         {
+            PropertyChanged = null;
             RemoveRefToAllStrings();
         }
 
