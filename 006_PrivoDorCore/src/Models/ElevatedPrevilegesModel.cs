@@ -91,11 +91,12 @@ namespace PrivoDor.Core.Models
         private string _instructUserToLaunchHelperWithAdminPrevilegesHeading = string.Format(Lang.Resources.ElevateAdminPermissionHeading, "DS100");
 
         /// <summary>
-        /// Runs on the finalizer thread; each setter raises PropertyChanged, so any handler still
-        /// attached runs off the UI thread.
+        /// Runs on the finalizer thread; handlers are detached first, so the setters below notify
+        /// no view.
         /// </summary>
         ~ElevatedPrevilegesModel()
         {
+            PropertyChanged = null;
             InstructUserToLaunchHelperWithAdminPrevilegesCancelBtnText = null;
             InstructUserToLaunchHelperWithAdminPrevilegesDialogTextPartD = null;
             InstructUserToLaunchHelperWithAdminPrevilegesDialogTextPartE = null;
