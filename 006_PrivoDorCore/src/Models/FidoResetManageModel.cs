@@ -58,13 +58,14 @@ namespace PrivoDor.Core.Models
         }
 
         /// <summary>
-        /// The finalizer runs on the finalizer thread, so the change notifications raised here also
-        /// reach subscribers on that thread, not on the interface thread.
+        /// The finalizer runs on the finalizer thread, so subscribers are detached before the strings
+        /// are cleared and no change notification is raised here.
         /// </summary>
         ~FidoResetManageModel()
         {
-            // Clears the three strings through their properties, so each raises PropertyChanged
-            // with a null value.
+            // Clears the three strings through their properties after detaching all handlers, so no
+            // PropertyChanged is raised.
+            PropertyChanged = null;
             RemoveReferencesToStrings();
         }
 
