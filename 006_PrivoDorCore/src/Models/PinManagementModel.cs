@@ -276,8 +276,8 @@ namespace PrivoDor.Core.Models
             {
                 _oldPin = value;
                 OnPropertyChanged("OldPIN");
-                // The old-PIN watermark step resets the confirm tooltip rather than the old-PIN
-                // one, before validation and the submit check run.
+                // The old-PIN watermark step resets the old-PIN tooltip before validation and
+                // the submit check run.
                 ShowOrHideOldPinWaterMark();
                 ValidateOldPin();
                 IsChangePinSubmitButtonEnabled();
@@ -1076,6 +1076,7 @@ namespace PrivoDor.Core.Models
         /// </summary>
         ~PinManagementModel()
         {
+            PropertyChanged = null;
             RemoveRefToAllCommands();
         }
 
@@ -1197,10 +1198,10 @@ namespace PrivoDor.Core.Models
                 oldPin = Utilities.StringUtils.SecureStringToString(_oldPin);
             }
 
-            // The old-PIN field resets the confirm-PIN tooltip, not the old-PIN one.
+            // The old-PIN field resets its own tooltip.
             // ValidateOldPin sets the old-PIN tooltip next.
-            IsConfirmPinErrorToolTipEnabled = false;
-            ConfirmPinErrorToolTipText = string.Empty;
+            IsOldPinErrorToolTipEnabled = false;
+            OldPinErrorToolTipText = string.Empty;
 
             if (!string.IsNullOrEmpty(oldPin))
             {
@@ -1723,13 +1724,14 @@ namespace PrivoDor.Core.Models
             if (!string.IsNullOrEmpty(confirmPin) || !string.IsNullOrEmpty(newPin))
             {
                 // Submit needs both PINs all digits and within minPinLength..maxPinLength, with no
-                // live tooltip on either field. Equality is not tested here and comes only through
-                // the tooltips. For example, with a policy minimum of 6, "12345" and "123456" keep
+                // live tooltip on either field, and the two PINs must be equal. For example,
+                // with a policy minimum of 6, "12345" and "123456" keep
                 // the button off, while "123456" twice turns it on.
                 if (confirmPin.Length >= minPinLength && confirmPin.All(c => char.IsDigit(c))
                     && confirmPin.Length <= maxPinLength && newPin.Length >= minPinLength && newPin.Length <= maxPinLength && newPin.All(c => char.IsDigit(c))
                     && !IsErrorToolTipEnabled
-                    && !IsConfirmPinErrorToolTipEnabled)
+                    && !IsConfirmPinErrorToolTipEnabled
+                    && confirmPin.Equals(newPin))
                 {
                     IsCreatePinSubmitButtonEnable = true;
                 }
@@ -1757,12 +1759,13 @@ namespace PrivoDor.Core.Models
             {
                 // The old PIN only needs to be non-empty and numeric; its length is not checked.
                 // The new and confirm PINs must be numeric and within minPinLength..maxPinLength.
-                // All three tooltips must be off, and that is where a mismatch blocks submit.
+                // All three tooltips must be off, and the new and confirm PINs must be equal.
                 if (oldPin.All(c => char.IsDigit(c)) && changeNewPin.Length >= minPinLength && changeNewPin.All(c => char.IsDigit(c))
                     && changeNewPin.Length <= maxPinLength && changeConfirmPin.Length >= minPinLength && changeConfirmPin.Length <= maxPinLength && changeConfirmPin.All(c => char.IsDigit(c))
                     && !IsOldPinErrorToolTipEnabled
                     && !IsNewPinErrorToolTipEnabled
-                    && !IsConfirmPinErrorToolTipEnabled)
+                    && !IsConfirmPinErrorToolTipEnabled
+                    && changeNewPin.Equals(changeConfirmPin))
                 {
                     IsChangePinSubmitButtonEnable = true;
                 }
