@@ -19,13 +19,12 @@ namespace PrivoDor
         }
 
         /// <summary>
-        /// The hint is not checked for null, so starting without one throws a
-        /// NullReferenceException on ToString.
+        /// When started without a hint, a null string is passed as the parameter.
         /// </summary>
         protected override async Task NavigateToFirstViewModel(object hint = null)
         {
             await NavigationService
-                .Navigate<MainNavigationViewModel, string>(hint.ToString())
+                .Navigate<MainNavigationViewModel, string>(hint?.ToString())
                 .ConfigureAwait(false);
         }
     }
