@@ -76,6 +76,7 @@ namespace PrivoDor.Core.Services
                         {
                             try
                             {
+                                resAuthenticators = MfaStatus.Fail;
                                 //User can change the polich from cloud anytime, hence refresh or update pinpolicy to UI.
                                 if (forceUpdatePolicy || string.IsNullOrEmpty(policyUpdate.UniqueId))
                                 {
@@ -88,15 +89,14 @@ namespace PrivoDor.Core.Services
                                 // The cached policy is read even when the refresh failed, so the
                                 // Failed branch can still see PinRequired.
                                 _authenticatorPinPolicy = mfaAuthenticator.GetCachedAuthenticatorPolicy<AuthenticatorPinPolicy>();
-                                // resAuthenticators is carried across loop iterations, so an
-                                // account that skips its refresh is handled with the previous
-                                // account's result.
+                                // resAuthenticators is reset for each account, so an account
+                                // that skips its refresh is handled by the Failed branch.
                                 switch (resAuthenticators)
                                 {
                                     case MfaStatus.Success:
                                         log.LogInfo("Refresh Pin policy is success for the account " + mfaAuthenticator.UserAccount.Email);
                                         //Update the pin policy details to database
-                                        UpdatePinPolicy(policyUpdate, mfaAuthenticator, _authenticatorPinPolicy);
+                                        UpdatePinPolicy(_ixbeTraClientID.GetLastPolicyUpdate(), mfaAuthenticator, _authenticatorPinPolicy);
                                         isRefreshPolicySuccess = true;
                                         break;
                                     case MfaStatus.UserOrDeviceRemoved:
@@ -129,7 +129,7 @@ namespace PrivoDor.Core.Services
                                         else if (ApplicationUpgraded && policyUpdate != null)
                                         {
                                             log.LogInfo($"Application got upgraded and reading pinpolicy set for tenants {policyUpdate.MinPinLength}");
-                                            UpdatePinPolicy(policyUpdate, mfaAuthenticator, _authenticatorPinPolicy);
+                                            UpdatePinPolicy(_ixbeTraClientID.GetLastPolicyUpdate(), mfaAuthenticator, _authenticatorPinPolicy);
                                             isRefreshPolicySuccess = true;
                                         }
                                         break;
