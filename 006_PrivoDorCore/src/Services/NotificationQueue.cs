@@ -202,7 +202,7 @@ namespace PrivoDor.Core.Services
             {
                 _notificationQueueMutex.WaitOne();
                 var notification = _securIdDB.GetNotification(tenant, userUuid);
-                if (notification is null)
+                if (notification is null || notification.ChallangeType != notificationType)
                 {
                     return null;
                 }
