@@ -357,9 +357,9 @@ namespace PrivoDor.Core.Services
             {
                 try
                 {
-                    // The default toast is cancelled before parsing. If parsing or fetching the
+                    // When in-app prompts can be shown, the default toast is cancelled before parsing. If parsing or fetching the
                     // challenge throws afterwards, no toast and no in-app prompt are shown.
-                    args.Cancel = true; //To cancel the default toast notification.
+                    args.Cancel = NavigationService is not null; //To cancel the default toast notification.
 
                     var pushNotification = ChallengeHelper.ParsePushNotification(args.RawNotification.Content);
                     var mfaAuthenticator = MfaSecurIDService.GetAuthenticator(pushNotification.UserAccount);
@@ -395,7 +395,8 @@ namespace PrivoDor.Core.Services
 
                             log.LogInfo($"Showing notification for {mfaAuthenticator.UserAccount.Email} and {mfaAuthenticator.UserAccount.TenantAlias}"); //Print the user info
                             // NavigationService comes from the first constructor only.
-                            await NavigationService.Navigate<MfaAuthenticatorsViewModel, BaseMfaAuthViewModelParam>(respondToAuthChallengeViewModelParameter);
+                            if (NavigationService is not null)
+                                await NavigationService.Navigate<MfaAuthenticatorsViewModel, BaseMfaAuthViewModelParam>(respondToAuthChallengeViewModelParameter);
                         }
                     }
                     else
