@@ -84,8 +84,8 @@ namespace PrivoDor.Core.Services
 			}
 		}
 		/// <summary>
-		/// Reopens the channel without a notification callback, so after a renew the received event
-		/// is not hooked up again.
+		/// Reopens the channel with the stored notification callback, so after a renew the received
+		/// event is hooked up again.
 		/// </summary>
 		public async Task RenewPushNotificationChannelAsync(Func<string, Task> onPushNotificationChannelUriChangedCallback)
 		{
@@ -93,7 +93,7 @@ namespace PrivoDor.Core.Services
 			{
 				await OpenPushNotificationChannelAsync(
 					onPushNotificationChannelUriChangedCallback: onPushNotificationChannelUriChangedCallback,
-					onPushNotificationReceivedCallback: null);
+					onPushNotificationReceivedCallback: _onPushNotificationReceivedCallback);
 			}
 			catch (Exception e)
 			{
