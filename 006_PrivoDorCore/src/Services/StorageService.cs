@@ -75,9 +75,8 @@ namespace PrivoDor.Core.Services
         public void ReorderCredentialsAfterMigration(List<SoftwareTokenAuthenticator> listOfSoftwareCredentialsBeforeMigration, List<SoftwareTokenAuthenticator> _listOfSoftwareTokens)
         {
             SoftwareTokenAuthenticator currentCredential = null;
-            // A null before-migration list falls to the else branch, where reading its Count
-            // throws.
-            if (listOfSoftwareCredentialsBeforeMigration!=null && listOfSoftwareCredentialsBeforeMigration.Count <= 0 && _listOfSoftwareTokens.Count > 0)
+            // A null before-migration list is treated as empty, so every token is appended.
+            if ((listOfSoftwareCredentialsBeforeMigration == null || listOfSoftwareCredentialsBeforeMigration.Count <= 0) && _listOfSoftwareTokens.Count > 0)
             {
                 foreach (var credential in _listOfSoftwareTokens)
                 {
@@ -109,8 +108,8 @@ namespace PrivoDor.Core.Services
                 try
                 {
                     var currentEntryFromDb = _ixbeTraClientID.GetAuthenticatorsList();
-                    // Throws when the stored list is null; the catch then skips adding the ID.
-                    string[] uniqueIdsFromDB = currentEntryFromDb.ListOfAuthenticators.Split(',');
+                    // A null stored list is treated as empty, so the ID is added.
+                    string[] uniqueIdsFromDB = (currentEntryFromDb.ListOfAuthenticators ?? string.Empty).Split(',');
                     bool isPresent = false;
                     foreach (var uniqueIdFromDB in uniqueIdsFromDB)
                     {
