@@ -34,8 +34,8 @@ namespace PrivoDor.Core.ViewModels
 
         #region Messenger
         /// <summary>
-        /// Resolved when the object is created; ViewDisappearing sets it to null, so the instance
-        /// cannot subscribe or unsubscribe after that.
+        /// Resolved when the object is created; ViewDisappearing sets it to null and ViewAppearing
+        /// resolves it again.
         /// </summary>
         private IMvxMessenger messenger = Mvx.IoCProvider.Resolve<IMvxMessenger>();
         #endregion
@@ -330,6 +330,14 @@ namespace PrivoDor.Core.ViewModels
         public override void ViewAppearing()
         {
             base.ViewAppearing();
+            if (messenger == null)
+            {
+                messenger = Mvx.IoCProvider.Resolve<IMvxMessenger>();
+            }
+            if (_ZipFileMessageToken == null)
+            {
+                _ZipFileMessageToken = messenger.Subscribe<ZipFileMessage>(OnZipLogFiles);
+            }
             LoadAllStringsAtStart();
             LoadAllCommandsAtStart();
             EnableOrDisableCurrentPagescreenshare(true);
@@ -337,12 +345,12 @@ namespace PrivoDor.Core.ViewModels
 
         /// <summary>
         /// Teardown order: unsubscribe and dispose the token, purge the messenger, then drop the
-        /// messenger reference. After this the instance cannot subscribe again.
+        /// messenger reference. ViewAppearing subscribes again.
         /// </summary>
         public override void ViewDisappearing()
         {
             // Let's unsubscribe from all messages
-            messenger.Unsubscribe<ZipFileMessage>(_ZipFileMessageToken);
+            messenger?.Unsubscribe<ZipFileMessage>(_ZipFileMessageToken);
 
             if (_ZipFileMessageToken != null)
             {
@@ -352,7 +360,7 @@ namespace PrivoDor.Core.ViewModels
 
             // Asks the messenger to purge every dead subscription it holds, not only the ones made
             // by this page.
-            messenger.RequestPurgeAll();
+            messenger?.RequestPurgeAll();
 
 
             messenger = null;
