@@ -339,6 +339,7 @@ namespace PrivoDor.Core.ViewModels
                         }
                     }
 
+                    OtpSeedSecret = string.Empty;
                     foreach (var entry in dictionary)
                     {
                         switch (entry.Key)
@@ -928,6 +929,7 @@ namespace PrivoDor.Core.ViewModels
                         IsEmailTextBoxEnabled = false;
                         IsError = true;
                         PasswordManagementModel.IsEnterFileProtectedPasswordDialogVisible = false;
+                        _messenger.Publish(new ControlMainWindowMessage(this, true));
 
                         // Turns the status into a display string. Success is detected by comparing
                         // that string with Resources.Success.
