@@ -421,6 +421,7 @@ namespace PrivoDor.Core.ViewModels
                     {
                         if (!SingletonIsHardwareAccessable.Instance.IsHardwareAccessable)
                         {
+                            this.IsSpinnerVisible = false;
                             this.UpdateUACPromptDialog();
                             return;
                         }
