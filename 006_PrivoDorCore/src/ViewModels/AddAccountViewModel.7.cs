@@ -352,8 +352,8 @@ namespace PrivoDor.Core.ViewModels
         {
             PrivoDorLogContext log = new PrivoDorLogContext(_logger, GetType());
             IsSpinnerVisible = true;
-            // Published with false before the import. Both the success path and the exception path
-            // publish true afterwards to restore the window.
+            // Published with false before the import. The success path, the exception path and
+            // the empty-seed path publish true afterwards to restore the window.
             var showBusyIndicator = new ControlMainWindowMessage(this, false);
             _messenger.Publish(showBusyIndicator);
             if (!string.IsNullOrEmpty(OtpSeedValue))
@@ -433,6 +433,11 @@ namespace PrivoDor.Core.ViewModels
                     Result = eMessage;
                     IsError = true;
                 }
+            }
+            else
+            {
+                _messenger.Publish(new ControlMainWindowMessage(this, true));
+                IsSpinnerVisible = false;
             }
         }
 
