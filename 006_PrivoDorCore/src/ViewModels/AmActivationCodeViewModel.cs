@@ -373,7 +373,10 @@ namespace PrivoDor.Core.ViewModels
                         }
                     }
                 }
-                catch (Exception) { }
+                catch (Exception ex)
+                {
+                    log.LogError("Adding AM Token failed: " + ex.Message);
+                }
 
                 if (mfaStatus == MfaStatus.Success)
                 {
