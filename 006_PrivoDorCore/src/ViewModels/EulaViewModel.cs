@@ -98,7 +98,7 @@ namespace PrivoDor.Core.ViewModels
         #endregion
         /// <summary>
         /// Resolved from the IoC container when the instance is created rather than injected;
-        /// ViewDisappearing sets it to null, so nothing may use it after the view has gone.
+        /// ViewDisappearing sets it to null and ViewAppearing resolves it again.
         /// </summary>
         IMvxMessenger _messenger = MvvmCross.Mvx.IoCProvider.Resolve<IMvxMessenger>();
         #region Constructor
@@ -188,23 +188,30 @@ namespace PrivoDor.Core.ViewModels
                 DisplayImagePath = "\\images\\rsalogoDark.png";
             }
             base.ViewAppearing();
+            if (_messenger == null)
+            {
+                _messenger = MvvmCross.Mvx.IoCProvider.Resolve<IMvxMessenger>();
+            }
+            if (_ThemeChangedToken == null)
+            {
+                _ThemeChangedToken = _messenger.Subscribe<ThemeChangedMessage>(OnThemeChanged);
+            }
             // Commands are created on each appearance because ViewDisappearing sets them to null.
             LoadAllCommandsAtStart();
             EnableOrDisableCurrentPagescreenshare(true);
         }
         /// <summary>
         /// Tears down the theme subscription, the messenger reference and the link commands.
-        /// Because _messenger is set to null, this view model cannot subscribe or publish after it
-        /// has disappeared once.
+        /// ViewAppearing resolves the messenger and subscribes again.
         /// </summary>
         public override void ViewDisappearing()
         {
-            _messenger.Unsubscribe<ThemeChangedMessage>(_ThemeChangedToken);
+            _messenger?.Unsubscribe<ThemeChangedMessage>(_ThemeChangedToken);
             _ThemeChangedToken?.Dispose();
             _ThemeChangedToken = null;
             // RequestPurgeAll asks the messenger to drop subscriptions whose targets have been
             // collected.
-            _messenger.RequestPurgeAll();
+            _messenger?.RequestPurgeAll();
             _messenger = null;
             RemoveRefToAllCommands();
             Dispose();
