@@ -204,6 +204,11 @@ namespace PrivoDor.Core.ViewModels
         public override void ViewAppearing()
         {
             base.ViewAppearing();
+            if (_helpButtonClickedToken == null)
+            {
+                messenger = messenger ?? MvvmCross.Mvx.IoCProvider.Resolve<IMvxMessenger>();
+                _helpButtonClickedToken = messenger.SubscribeOnMainThread<UserClickedOnHelpNavItemMessage>(ShowLocalUserHelp);
+            }
             LocalUserHelpTitle = "Sample Authenticator - " + Resources.Nav_Btn_Help_Text;
 
             // Screen sharing is turned off while the recorded page context is one of the four
@@ -230,8 +235,8 @@ namespace PrivoDor.Core.ViewModels
         public override void ViewDisappearing()
         {
             // Teardown order matters. The subscription is removed while the messenger reference is
-            // still valid, and the messenger is set to null last. Later messenger calls in this
-            // instance will throw.
+            // still valid, and the messenger is set to null last. ViewAppearing resolves the
+            // messenger and subscribes again.
             messenger.Unsubscribe<UserClickedOnHelpNavItemMessage>(_helpButtonClickedToken);
             _helpButtonClickedToken?.Dispose();
             _helpButtonClickedToken = null;
