@@ -362,7 +362,7 @@ namespace PrivoDor.Core.ViewModels
 
             // Hardware counts as accessible only when the first hardware authenticator can reach
             // it and the unsupported version flag is not set.
-            if (hwAuthenticators.Count() > 0 && hwAuthenticators[0].CanAccessHardware && !SingletonIsHardwareAccessable.Instance.IsUnsupportedFidoServiceVersionDetected)
+            if (hwAuthenticators != null && hwAuthenticators.Count() > 0 && hwAuthenticators[0].CanAccessHardware && !SingletonIsHardwareAccessable.Instance.IsUnsupportedFidoServiceVersionDetected)
             {
                 SingletonIsHardwareAccessable.Instance.IsHardwareAccessable = true;
             }
@@ -832,6 +832,8 @@ namespace PrivoDor.Core.ViewModels
                             }
                             importCredentialsOnLaunchConfigurationsModel.SdtidFiles = defaultFilepathsFromGlobalLocation;
                         }
+                        // The path is cleared so a later call does not import the same file again.
+                        parameter = null;
                         importCredentialsOnLaunchConfigurationsModel.IsSoftwareTokenFileBasedImport = true;
                         AddAccountNavigateParameter addAccountNavigateParameter = new AddAccountNavigateParameter();
                         addAccountNavigateParameter.ImportCredentialsOnLaunchConfigurationsModel = importCredentialsOnLaunchConfigurationsModel;
