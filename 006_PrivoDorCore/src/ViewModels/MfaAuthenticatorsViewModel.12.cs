@@ -694,7 +694,7 @@ namespace PrivoDor.Core.ViewModels
         /// <param name="obj">type of the popup, i.e. - info or delete</param>
         private void ShowPopUpDialog(AuthenticatorInfoMessage obj)
         {
-            using (MfaAuthenticatorModel sender = obj.Sender as MfaAuthenticatorModel)
+            MfaAuthenticatorModel sender = obj.Sender as MfaAuthenticatorModel;
             {
                 try
                 {
@@ -893,6 +893,7 @@ namespace PrivoDor.Core.ViewModels
                                     SelectedAuthenticator.UniqueIdOfSoftToken = uniqueId;
                                     SelectedAuthenticator.PromptAndRecievePwdFromUser(DevicePasswordConfigState.DeleteAccount);
                                     IsDeleteAuthPopUpVisible = false;
+                                    ShowProgress = false;
                                     return;
                                 }
                                 deleteStatus = await MfaSecurIDService.DeleteAuthenticator(SelectedAuthenticator.SoftwareTokenAuthenticator);
@@ -995,6 +996,7 @@ namespace PrivoDor.Core.ViewModels
                         log.LogError($"Deletion FailedCaught exception: {ex.Message}");
                     }
                 }
+                ShowProgress = false;
             }
             
         }
