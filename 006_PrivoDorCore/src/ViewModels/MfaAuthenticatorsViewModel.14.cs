@@ -86,11 +86,13 @@ namespace PrivoDor.Core.ViewModels
                 _listOfAuthenticators.Clear();
                 _listOfAuthenticators = MfaSecurIDService.GetListOfSoftwareTokensFromSDK(false);
 
-                // With no sdtid files queued there is nothing to import, so the in-progress flag
-                // is reset and the method returns. The menu items disabled above are not
-                // re-enabled on this path.
+                // With no sdtid files queued there is nothing to import, so the step-up event is
+                // signalled, the menu items disabled above are re-enabled, the in-progress flag
+                // is reset and the method returns.
                 if (_sdtidFileCount == 0)
                 {
+                    StepUpEvent.StepUpCompletedEventForDialog.Set();
+                    _messenger.Publish(new ControlMenuItemMessage(this, true));
                     SingletonSoftwareCredentialsImportIsInProgress.Instance.IsSingletonSoftwareCredentialsImportIsInProgress = false;
                     return;
                 }
