@@ -423,6 +423,7 @@ namespace PrivoDor.Core.ViewModels
                 }
                 catch (Exception ex)
                 {
+                    return false;
                 }
                 finally
                 {
@@ -434,6 +435,7 @@ namespace PrivoDor.Core.ViewModels
             }
             catch (Exception ex)
             {
+                return false;
             }
             return true;
         }
