@@ -56,8 +56,8 @@ namespace PrivoDor.Core.ViewModels
                     }
 
                     // First throws when no authenticator matches the stored unique id, or when the
-                    // toast parameter is null; the catch below then swallows the error, so the
-                    // deny, the cleanup and the timeout dialog are all skipped.
+                    // toast parameter is null; the catch below then releases the processing state,
+                    // but the deny and the timeout dialog are skipped.
                     MfaAuthenticatorModel authenticator = MfaAuthenticators.First(o => (o.MfaAuthenticator != null) && !string.IsNullOrEmpty(((Authenticator)o.MfaAuthenticator).UniqueId) && ((Authenticator)o.MfaAuthenticator).UniqueId.Equals(SingletonToastNotificationManageInfo.Instance.RespondToAuthChallengeViewModelParameter.AuthenticatorUniqueId));
                     log.LogInfo("Updating View of Authenticator with Friendly Name: " + authenticator.FriendlyName);
                     // The display is reset before the server is told to deny, so the card leaves
@@ -121,10 +121,17 @@ namespace PrivoDor.Core.ViewModels
             }
             catch (Exception ex1)
             {
-                // Any exception ends this tick silently; the timer may already be stopped and
-                // null, and in that case the timeout branch will not run again.
+                // Any exception ends this tick; the timer may already be stopped and null, and in
+                // that case the timeout branch will not run again, so a processing state still
+                // held is released here.
                 using var log = new PrivoDorLogContext(_logger, GetType());
                 log.LogError("Got the exception in PushNotification_Timer " + ex1.Message);
+                if (_PendingSeconds <= 0 && _isNotificationStillProcessing)
+                {
+                    _isNotificationStillProcessing = false;
+                    ClickToRefreshVisibile = true;
+                    StepUpCompletedEvent.Set();
+                }
                 return;
             }
             finally
@@ -594,13 +601,12 @@ namespace PrivoDor.Core.ViewModels
 
                         AuthChallenge[] authChallenges = await challengeAuthMethod.GetAuthChallenges(default);
 
-                        // This return leaves the whole method, not just this authenticator, so
-                        // authenticators later in the list are not checked once one has no
-                        // challenges.
+                        // An authenticator with no challenges is skipped, and the later
+                        // authenticators in the list are still checked.
                         if (authChallenges.Count() <= 0)
                         {
                             log.LogInfo("There are no pending notification from the server.");
-                            return;
+                            continue;
                         }
 
                         // Releasing the event when nothing is in progress keeps the first WaitOne
