@@ -132,8 +132,8 @@ namespace PrivoDor.Core.ViewModels
                     }
                     context.LogInfo($"Total authenticators from SDK = {listOfAuthenticatorsFromSDK.Length}");
 
-                    // Starts as a copy of the SDK order, so every slot is filled. Slots beyond the
-                    // end of the saved order keep the SDK item at that same index.
+                    // Starts as a copy of the SDK order. When a saved order exists, matched items
+                    // come first and the remaining SDK items follow in SDK order.
                     Authenticator[] sortedAuthenticators = new Authenticator[listOfAuthenticatorsFromSDK.Length];
                     bool isFlagUpdateRequired = true;
                     listOfAuthenticatorsFromSDK.CopyTo(sortedAuthenticators, 0);
@@ -160,9 +160,10 @@ namespace PrivoDor.Core.ViewModels
                         else
                         {
                             context.LogInfo($"Total count of authenticators from storage = {authenticatorOrderList.Length}");
+                            sortedAuthenticators = new Authenticator[authenticatorOrderList.Length];
                             // The index i advances once per saved id, whether or not it matched,
-                            // so the position in the saved order maps directly to the card
-                            // position.
+                            // so each saved id has its own slot. Unmatched slots are dropped
+                            // afterwards.
                             foreach (string serialNumber in authenticatorOrderList)
                             {
                                 if (string.IsNullOrEmpty(serialNumber))
@@ -215,6 +216,8 @@ namespace PrivoDor.Core.ViewModels
                                 }
                                 i++;
                             }
+                            Authenticator[] placedAuthenticators = sortedAuthenticators.Where(a => a != null).ToArray();
+                            sortedAuthenticators = placedAuthenticators.Concat(listOfAuthenticatorsFromSDK.Where(a => !placedAuthenticators.Contains(a))).ToArray();
                         }
                     }
 
@@ -334,14 +337,14 @@ namespace PrivoDor.Core.ViewModels
 
         /// <summary>
         /// This is a System.Timers timer, so Elapsed runs on a thread-pool thread, not the UI
-        /// dispatcher. Because AutoReset is false, it fires once per Start.
+        /// dispatcher. Because AutoReset is true, it fires every interval until stopped.
         /// </summary>
         private void StartScrollTimer()
         {
             StopScrollTimer();
             scrollTimer = new System.Timers.Timer();
             scrollTimer.Interval = 1000;
-            scrollTimer.AutoReset = false;
+            scrollTimer.AutoReset = true;
             scrollTimer.Elapsed += ScrollTimer_Elapsed;
 
             // The countdown begins at 2 and each Elapsed call decrements it. The highlight is
@@ -444,7 +447,7 @@ namespace PrivoDor.Core.ViewModels
                 }
             }
 
-            using (MfaAuthenticatorModel key = new MfaAuthenticatorModel())
+            MfaAuthenticatorModel key = new MfaAuthenticatorModel();
             {
                 key.FriendlyName = friendlyName;
                 key.Email = emailId;
@@ -545,7 +548,7 @@ namespace PrivoDor.Core.ViewModels
                     {
                         context.LogInfo("Adding Software Token: " + auth.FriendlyName + " to MvxObservableCollection<MfaAuthenticators>");
 
-                        using (MfaAuthenticatorModel softwareAuthenticatorModel = new MfaAuthenticatorModel()) // load soft token
+                        MfaAuthenticatorModel softwareAuthenticatorModel = new MfaAuthenticatorModel(); // load soft token
                         {
                             softwareAuthenticatorModel.SoftwareTokenAuthenticator = auth;
                             softwareAuthenticatorModel.IsMfaAuthenticatorVisible = false;
@@ -685,7 +688,7 @@ namespace PrivoDor.Core.ViewModels
                     else
                     {
                         context.LogInfo("Adding OnyxAuthenticator: " + dS100Authenticator.ProductName + " to MvxObservableCollection<MfaAuthenticators>");
-                        using (MfaAuthenticatorModel onyxAuthenticatorModel = new MfaAuthenticatorModel()) // load ds100 authenticator
+                        MfaAuthenticatorModel onyxAuthenticatorModel = new MfaAuthenticatorModel(); // load ds100 authenticator
                         {
                             onyxAuthenticatorModel.NavigationService = mvxNavigationService;
                             onyxAuthenticatorModel.mfaSecurIDService = _mfaSecurIdService;
