@@ -37,10 +37,9 @@ namespace PrivoDor.Core.ViewModels
         /// </summary>
         private void MaskDS100Card(Boolean IsKeyInserted, DS100Authenticator ds100Auth)
         {
-            // The model is disposed as soon as this block ends, yet the same instance stays in
-            // MfaAuthenticators. Anything Dispose releases on it is therefore gone while the card
-            // is still shown.
-            using (MfaAuthenticatorModel mfaAuthenticatorModel = new MfaAuthenticatorModel())
+            // The model stays in MfaAuthenticators for as long as the card is shown, so it is not
+            // disposed here.
+            MfaAuthenticatorModel mfaAuthenticatorModel = new MfaAuthenticatorModel();
             {
                 mfaAuthenticatorModel.NavigationService = mvxNavigationService;
                 mfaAuthenticatorModel.mfaSecurIDService = _mfaSecurIdService;
@@ -104,7 +103,7 @@ namespace PrivoDor.Core.ViewModels
                     {
                         logContext.LogInfo("Adding FidoAuthenticator: " + fidoauth.ProductName +
                         " to MvxObservableCollection<MfaAuthenticators>");
-                        using (MfaAuthenticatorModel mfaAuthenticatorModel = new MfaAuthenticatorModel())
+                        MfaAuthenticatorModel mfaAuthenticatorModel = new MfaAuthenticatorModel();
                         {
                             mfaAuthenticatorModel.NavigationService = mvxNavigationService;
                             mfaAuthenticatorModel.mfaSecurIDService = _mfaSecurIdService;
@@ -162,7 +161,7 @@ namespace PrivoDor.Core.ViewModels
         {
             using (var logContext = new PrivoDorLogContext(_logger, GetType(), nameof(MaskFidoCredential)))
             {
-                using (MfaAuthenticatorModel mfaAuthenticatorModel = new MfaAuthenticatorModel())
+                MfaAuthenticatorModel mfaAuthenticatorModel = new MfaAuthenticatorModel();
                 {
                     mfaAuthenticatorModel.NavigationService = mvxNavigationService;
                     mfaAuthenticatorModel.mfaSecurIDService = _mfaSecurIdService;
@@ -673,10 +672,9 @@ namespace PrivoDor.Core.ViewModels
                 SelectedAuthenticator.FriendlyNameButtonVisibility = true;
                 SelectedAuthenticator.DoneEditButtonClickedVisibility = false;
                 SelectedAuthenticator.CancelEditButtonClickedVisibility = false;
+                // The name saved before editing is restored.
+                _selectedAuthenticator.FriendlyName = _selectedAuthenticator._existingFriendlyName;
             }
-            // This uses the backing field outside the null check, so it throws when nothing is
-            // selected.
-            _selectedAuthenticator.FriendlyName = _selectedAuthenticator._existingFriendlyName;
         }
         #endregion
     }
