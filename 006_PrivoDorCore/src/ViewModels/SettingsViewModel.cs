@@ -725,6 +725,10 @@ namespace PrivoDor.Core.ViewModels
             LoadAllStringsAtStart();
             LoadAllCommandsAtStart();
             EnableOrDisableCurrentPagescreenshare(true);
+            if (_devicePwdPromptToken == null)
+            {
+                _devicePwdPromptToken = _messenger.SubscribeOnMainThread<DevicePasswordConfigDoneMessage>(EnableSettingsModelView, MvxReference.Weak, null, false);
+            }
         }
 
         /// <summary>
