@@ -121,9 +121,9 @@ namespace PrivoDor.Logging
                 // The shared _logData is changed and then formatted, so one context used from
                 // several threads can mix up level and message.
                 this._logData.Level = level;
-                // The message is used as a format string, so a literal brace in it throws
-                // FormatException and the entry is dropped silently.
-                this._logData.Message = string.Format(messageFormat, objects);
+                // The message is used as a format string only when arguments are given,
+                // so a plain message is logged as it is.
+                this._logData.Message = (objects != null && objects.Length > 0) ? string.Format(messageFormat, objects) : messageFormat;
                 this.WriteToLogger(level, _logData.ToString());
             }
             catch (Exception)
