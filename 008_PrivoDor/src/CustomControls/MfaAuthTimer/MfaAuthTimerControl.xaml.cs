@@ -132,6 +132,7 @@ namespace PrivoDor.CustomControls.MfaAuthTimer
             Storyboard.SetTarget(animation, Arc);
             Storyboard.SetTargetProperty(animation, new PropertyPath(nameof(Arc.EndAngle)));
 
+            _storyboard ??= new Storyboard();
             _storyboard.Children.Add(animation);
             _storyboard.CurrentTimeInvalidated += Storyboard_CurrentTimeInvalidated;
             _storyboard.Completed += Storyboard_Completed;
@@ -269,7 +270,7 @@ namespace PrivoDor.CustomControls.MfaAuthTimer
         }
         /// <summary>
         /// Stops the storyboard and releases it with the animation. _storyboard stays null
-        /// afterwards.
+        /// until the next start creates it again.
         /// </summary>
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
