@@ -61,7 +61,7 @@ namespace PrivoDor.CustomControls
             // Builds the text whose width drives the height.
             string contentText = ((string)e.NewValue) + 
                 (string.IsNullOrEmpty(DialogServiceWithNoAction.DialogTitle) ? string.Empty : DialogServiceWithNoAction.DialogTitle) +
-                (string.IsNullOrEmpty(DialogServiceWithNoAction.DialogTitle) ? string.Empty : DialogServiceWithNoAction.DialogSecondaryContent);
+                (string.IsNullOrEmpty(DialogServiceWithNoAction.DialogSecondaryContent) ? string.Empty : DialogServiceWithNoAction.DialogSecondaryContent);
             // Uses the control's own font and DPI so the measurement matches the rendered text.
             Typeface typeface = new(DialogServiceWithNoAction.FontFamily, DialogServiceWithNoAction.FontStyle, DialogServiceWithNoAction.FontWeight, DialogServiceWithNoAction.FontStretch);
             FormattedText formattedText = new(
