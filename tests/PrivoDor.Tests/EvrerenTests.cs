@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Numerics;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -14,6 +15,7 @@ using EVREREN.SecurID.CloudServices.Models;
 using EVREREN.SecurID.Cryptography;
 using EVREREN.SecurID.DataAccess;
 using EVREREN.SecurID.DataAccess.Models;
+using EVREREN.SecurID.IxbeTra.ctkip;
 using EVREREN.SecurID.IxbeTra.exception;
 using EVREREN.SecurID.IxbeTra.sdtid;
 using EVREREN.SecurID.IxbeTra.tcgen;
@@ -172,6 +174,39 @@ namespace PrivoDor.Tests
             Assert.NotEqual(first, next);
         }
 
+        [Fact]
+        public void TokenMovedToTheNextHourComputesThatHoursCode()
+        {
+            DateTime first = new DateTime(2024, 3, 5, 10, 0, 0, DateTimeKind.Utc);
+            using (SecurIDToken token = Token(first))
+            using (SecurIDToken fresh = Token(first.AddHours(1)))
+            {
+                token.Compute(0);
+                token.DateTime = first.AddHours(1);
+
+                Assert.Equal(fresh.Compute(0), token.Compute(0));
+            }
+        }
+
+        [Fact]
+        public void TokenWithoutTimeDerivedKeysComputesACode()
+        {
+            using (SecurIDToken token = Token(new DateTime(2024, 3, 5, 10, 0, 0, DateTimeKind.Utc)))
+            {
+                token.TimeDerivedSeeds = false;
+
+                Assert.Matches("^[0-9]{8}$", token.Compute(0));
+            }
+        }
+
+        private static SecurIDToken Token(DateTime time)
+        {
+            var token = new SecurIDToken { DateTime = time, TimeDerivedSeeds = true };
+            token.SetSerialNumber(SerialNumber);
+            token.SetSeed(Seed);
+            return token;
+        }
+
         /// <summary>
         /// OtpProcessor.GetPasscode, the step of GetOtp after the DPAPI-protected seed is unwrapped.
         /// </summary>
@@ -181,6 +216,71 @@ namespace PrivoDor.Tests
             using (var seed = new PinnedByteArray((byte[])Seed.Clone()))
             {
                 return (string)getPasscode.Invoke(null, new object[] { new SecureContainer(seed), metadata, Secure("0000"), 0, timeInMillisec });
+            }
+        }
+
+        #endregion
+
+        #region CT-KIP
+
+        [Fact]
+        public void CtkipServerFinishedWithPrefixedOtpTagsAndPkcs1NonceGivesTheOtpSettings()
+        {
+            using (HomerWrapper client = Provision("ns:"))
+            {
+                Assert.Equal(8, client.GetOtpLength());
+                Assert.Equal(60, client.GetOtpInterval());
+            }
+        }
+
+        /// <summary>
+        /// Runs ServerHello and ServerFinished the way a server answers: it decrypts the client
+        /// nonce with its private key and MACs ServerFinished with the key derived from it. The
+        /// OTP tags carry the given namespace prefix.
+        /// </summary>
+        private static HomerWrapper Provision(string prefix)
+        {
+            const string prfUri = "http://www.rsasecurity.com/rsalabs/otps/schemas/2005/12/ct-kip#ct-kip-prf-aes";
+            byte[] serverNonce = Enumerable.Range(0, 16).Select(i => (byte)(0x30 + i)).ToArray();
+            using (RSA serverKey = CtkipServerKey())
+            {
+                RSAParameters key = serverKey.ExportParameters(false);
+                var client = new HomerWrapper();
+                client.StartNewTokenRequest();
+                string clientNonce = client.ProcessIncomingPacket(
+                    "<ServerHello Status=\"Continue\" Version=\"1.0\" SessionID=\"s1\">" +
+                    $"<ds:Modulus>{Convert.ToBase64String(key.Modulus)}</ds:Modulus><ds:Exponent>{Convert.ToBase64String(key.Exponent)}</ds:Exponent>" +
+                    $"<Nonce>{Convert.ToBase64String(serverNonce)}</Nonce><Extensions></Extensions></ServerHello>");
+
+                using (var nonce = new PinnedByteArray(serverKey.Decrypt(client.FetchB64byXMLTag("EncryptedNonce", clientNonce), RSAEncryptionPadding.Pkcs1)))
+                using (PinnedByteArray tokenKey = CTKIPUtils.GenerateTokenKey(nonce, serverNonce, key.Modulus, 16, prfUri))
+                using (PinnedByteArray mac = CTKIPUtils.GenerateServerFinishedPDU_MAC(nonce, tokenKey, 16, prfUri))
+                {
+                    client.ProcessIncomingPacket(
+                        "<ServerFinished Status=\"Success\" xmlns:ns=\"urn:test\">" +
+                        $"<{prefix}OTPFormat>Decimal</{prefix}OTPFormat><{prefix}OTPLength>8</{prefix}OTPLength>" +
+                        $"<{prefix}OTPMode><{prefix}Time TimeInterval=\"60\"/></{prefix}OTPMode>" +
+                        $"<Mac>{Convert.ToBase64String(mac.Value)}</Mac></ServerFinished>");
+                }
+                return client;
+            }
+        }
+
+        /// <summary>
+        /// HomerWrapper passes ds:Modulus through BigInteger and back, which keeps the bytes unless
+        /// they end in a sign byte BigInteger drops; such a key is not used.
+        /// </summary>
+        private static RSA CtkipServerKey()
+        {
+            while (true)
+            {
+                RSA rsa = RSA.Create(2048);
+                byte[] modulus = rsa.ExportParameters(false).Modulus;
+                if (new BigInteger(modulus).ToByteArray().SequenceEqual(modulus))
+                {
+                    return rsa;
+                }
+                rsa.Dispose();
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Formats.Cbor;
 using System.IO.Pipes;
 using System.Linq;
 using System.Text;
@@ -9,6 +10,7 @@ using EVREREN.SecurID;
 using EVREREN.SecurID.Hardware;
 using EVREREN.SecurID.Hardware.DS100;
 using EVREREN.SecurID.Hardware.DS100.Bootloader;
+using EVREREN.SecurID.FidoUtils;
 using EVREREN.SecurID.Pipes;
 using Xunit;
 
@@ -145,6 +147,45 @@ namespace PrivoDor.Tests
             Assert.Equal(new byte[] { 0, 0, 0, 0x10 }, program.Skip(4).Take(4).ToArray());
             Assert.Equal(new byte[] { 0xAA, 0xBB, 0xCC, 0xDD }, program.Skip(12).Take(4).ToArray());
             Assert.Equal(new[] { 100 }, percents);
+        }
+
+        [Fact]
+        public void FirmwareImageWithoutAppInfoIsSizedFromItsRowsAndProgrammedWhole()
+        {
+            // No @APPINFO line, so start and size come from the rows; an empty line between them.
+            string cyacd2 = "017856341200000104030201\n:00010010AABBCCDD\n\n:00000010EEFF\n";
+            var bootloader = new RecordingBootloader();
+
+            HostReturnCode result = BootloaderAPI.Program(Encoding.ASCII.GetBytes(cyacd2), bootloader, null, CancellationToken.None);
+
+            Assert.Equal(HostReturnCode.CYRET_SUCCESS, result);
+            Assert.Equal(new byte[] { 0x38, 0x4C, 0x49, 0x49, 0x31, 0x3B }, bootloader.Commands.Select(c => c[1]).ToArray());
+            // Metadata: app 1, start 0x10000000 (the lower row), size 6 (both rows).
+            Assert.Equal(new byte[] { 1, 0, 0, 0, 0x10, 6, 0, 0, 0 }, bootloader.Commands[1].Skip(4).Take(9).ToArray());
+            Assert.Equal(new byte[] { 0, 1, 0, 0x10 }, bootloader.Commands[2].Skip(4).Take(4).ToArray());
+            Assert.Equal(new byte[] { 0, 0, 0, 0x10 }, bootloader.Commands[3].Skip(4).Take(4).ToArray());
+        }
+
+        [Fact]
+        public void CoseKeyWithAnUnknownLabelIsRead()
+        {
+            byte[] x = Enumerable.Repeat((byte)1, 32).ToArray();
+            byte[] y = Enumerable.Repeat((byte)2, 32).ToArray();
+            var writer = new CborWriter();
+            writer.WriteStartMap(6);
+            writer.WriteInt32(1); writer.WriteInt32(2);   // kty: EC2
+            writer.WriteInt32(3); writer.WriteInt32(-7);  // alg: ES256
+            writer.WriteInt32(-1); writer.WriteInt32(1);  // crv: P-256
+            writer.WriteInt32(2); writer.WriteByteString(new byte[] { 9, 9 }); // kid, not read
+            writer.WriteInt32(-2); writer.WriteByteString(x);
+            writer.WriteInt32(-3); writer.WriteByteString(y);
+            writer.WriteEndMap();
+
+            var key = new PublicKey(writer.Encode());
+
+            Assert.Equal(CoseCurve.P256, key.Curve);
+            Assert.Equal(x, key.X);
+            Assert.Equal(y, key.Y);
         }
 
         private class SyncProgress : IProgress<int>

@@ -15,7 +15,7 @@ namespace PrivoDor.Tests
     /// </summary>
     public class HelperProcessTests
     {
-        private static byte[] SendToHelper(string command, byte[] payload)
+        private static byte[] SendToHelper(string command, byte[] payload, int firstPartLength = int.MaxValue)
         {
             using (AnonymousPipeServerStream toHelper = new AnonymousPipeServerStream(PipeDirection.Out, HandleInheritability.Inheritable))
             using (AnonymousPipeServerStream fromHelper = new AnonymousPipeServerStream(PipeDirection.In, HandleInheritability.Inheritable))
@@ -42,8 +42,16 @@ namespace PrivoDor.Tests
                     JObject request = new JObject { ["Command"] = command, ["Payload"] = payload };
                     byte[] body = Encoding.UTF8.GetBytes(request.ToString());
                     toHelper.Write(BitConverter.GetBytes(body.Length));
-                    toHelper.Write(body);
+                    int firstPart = Math.Min(firstPartLength, body.Length);
+                    toHelper.Write(body, 0, firstPart);
                     toHelper.Flush();
+                    if (firstPart < body.Length)
+                    {
+                        // The rest comes later, so the helper's first read returns part of the body.
+                        System.Threading.Thread.Sleep(1000);
+                        toHelper.Write(body, firstPart, body.Length - firstPart);
+                        toHelper.Flush();
+                    }
 
                     byte[] reply;
                     using (MemoryStream received = new MemoryStream())
@@ -70,6 +78,16 @@ namespace PrivoDor.Tests
             {
                 Assert.Equal(expected, Encoding.UTF8.GetString(reply, 4, reply.Length - 4));
             }
+        }
+
+        [Fact]
+        public void PingArrivingInTwoPartsIsAnswered()
+        {
+            byte[] reply = SendToHelper("Ping", null, 10);
+
+            string expected = JsonConvert.SerializeObject(new { Command = "Ping", Payload = Encoding.UTF8.GetBytes("Hello!") });
+            Assert.True(reply.Length >= 4, "no reply");
+            Assert.Equal(Encoding.UTF8.GetByteCount(expected), BitConverter.ToInt32(reply, 0));
         }
     }
 }

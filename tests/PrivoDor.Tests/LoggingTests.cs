@@ -19,5 +19,19 @@ namespace PrivoDor.Tests
             Assert.StartsWith(PrivoDorLoggerFactory.LogFolderPath, path);
             Assert.Contains(line, File.ReadAllText(path));
         }
+
+        [Fact]
+        public void PlainMessageWithABraceIsWrittenAsItIs()
+        {
+            IPrivoDorLogger logger = new PrivoDorLoggerFactory().GetLogger();
+            string line = "reply {\"id\": " + Guid.NewGuid() + "}";
+
+            using (PrivoDorLogContext context = new PrivoDorLogContext(logger, typeof(LoggingTests)))
+            {
+                context.LogError(line);
+            }
+
+            Assert.Contains(line, File.ReadAllText(logger.GetLogFilePath()));
+        }
     }
 }

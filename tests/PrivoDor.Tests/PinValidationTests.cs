@@ -1,4 +1,6 @@
 using PrivoDor.BusinessLogic.PinMangement;
+using PrivoDor.Core.Models;
+using PrivoDor.Core.Utilities;
 using Xunit;
 
 namespace PrivoDor.Tests
@@ -26,6 +28,38 @@ namespace PrivoDor.Tests
 
             Assert.Equal(PinValidationStatus.ValidPin, validation.ValidateChangePin("1234", "2580", "2580", 4));
             Assert.Equal(PinValidationStatus.PinConsecutive, validation.ValidateChangePin("2580", "1234", "1234", 4));
+        }
+
+        [Fact]
+        public void CreatePinSubmitStaysOffWhenConfirmIsShorterThanNewPin()
+        {
+            PinManagementModel model = new PinManagementModel();
+            model.NewPIN = "258025".StringToSecureString();
+            model.ConfirmPIN = "25802".StringToSecureString();
+
+            Assert.False(model.IsCreatePinSubmitButtonEnable);
+        }
+
+        [Fact]
+        public void ChangePinSubmitStaysOffWhenConfirmIsShorterThanNewPin()
+        {
+            PinManagementModel model = new PinManagementModel();
+            model.OldPIN = "1357".StringToSecureString();
+            model.ChangeNewPIN = "258025".StringToSecureString();
+            model.ChangeConfirmPIN = "25802".StringToSecureString();
+
+            Assert.False(model.IsChangePinSubmitButtonEnable);
+        }
+
+        [Fact]
+        public void EditingTheOldPinKeepsTheConfirmMismatchTooltip()
+        {
+            PinManagementModel model = new PinManagementModel();
+            model.ChangeNewPIN = "2580".StringToSecureString();
+            model.ChangeConfirmPIN = "2581".StringToSecureString();
+            model.OldPIN = "1357".StringToSecureString();
+
+            Assert.True(model.IsConfirmPinErrorToolTipEnabled);
         }
 
         [Fact]

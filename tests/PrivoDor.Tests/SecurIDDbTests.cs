@@ -54,5 +54,29 @@ namespace PrivoDor.Tests
                 }
             }
         }
+
+        [Fact]
+        public void UpdateOfAStoredCopyKeepsTheOtpMetadata()
+        {
+            SecurIDDb db = new SecurIDDb(_dbPath);
+            db.Initialize();
+
+            MfaAuthenticatorModel mfa = new MfaAuthenticatorModel { UniqueId = "mfa-1", FriendlyName = "Work", Tenant = new TenantModel { CompanyId = "c-1" } };
+            mfa.AuthMethods.Add(new OtpAuthMethodModel { Seed = new byte[] { 1, 2, 3 }, Metadata = new TokenMetadataModel { TokenSerial = "000123456789" } });
+            mfa.AuthenticatorPolicies.Add(new AuthenticatorPinPolicyModel());
+            db.AddAuthenticator(mfa);
+
+            // As the callers do: change the copy read back earlier, then store it.
+            MfaAuthenticatorModel stored = db.GetMfaAuthenticators().Single();
+            stored.FriendlyName = "Home";
+            stored.AuthMethods.OfType<OtpAuthMethodModel>().Single().Seed = new byte[] { 4, 5, 6 };
+            db.UpdateAuthenticator(stored);
+
+            MfaAuthenticatorModel updated = db.GetMfaAuthenticators().Single();
+            Assert.Equal("Home", updated.FriendlyName);
+            OtpAuthMethodModel otp = updated.AuthMethods.OfType<OtpAuthMethodModel>().Single();
+            Assert.Equal(new byte[] { 4, 5, 6 }, otp.Seed);
+            Assert.Equal("000123456789", otp.Metadata.TokenSerial);
+        }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using PrivoDor.Core.Services;
+using PrivoDor.Logging;
 using PrivoDor.Storage.DataAccess.DataServices;
 using PrivoDor.Storage.DataAccess.Models;
 using Xunit;
@@ -44,6 +46,21 @@ namespace PrivoDor.Tests
                 Assert.Equal("ref-1", stored.RefID);
                 Assert.Equal("12,34", stored.ConfirmCodes);
                 Assert.Equal("ref-1", reopened.GetNotification("t1", "u1").RefID);
+            }
+        }
+
+        [Fact]
+        public void NotificationOfAnotherTypeIsNeitherReturnedNorDeleted()
+        {
+            using (SecurIDAccessClientDb db = new SecurIDAccessClientDb(_dbPath))
+            {
+                db.Initialize();
+                db.AddOrUpdateNotifications(new NotificationModel { RefID = "ref-2", Tenant = "t1", UserId = "u1", ChallangeType = 2, Timestamp = DateTime.UtcNow });
+
+                NotificationQueue queue = new NotificationQueue(new PrivoDorLoggerFactory().GetLogger(), db);
+
+                Assert.Null(queue.GetNotification("u1", "t1", 1));
+                Assert.Equal("ref-2", db.GetNotification("t1", "u1").RefID);
             }
         }
     }
