@@ -368,6 +368,12 @@ namespace PrivoDor.Core.ViewModels
                     // The page subscribes for hardware authenticator changes while it is loaded.
                     MfaSecurIDService.HwAuthenticatorChanged += OnHwAuthenticatorChanged;
                     log.LogInfo("Subscribed for HwAuthenticatorChanged event.");
+                    // OnViewClosing releases the messenger, so a page loaded again subscribes again.
+                    if (_localMessenger == null)
+                    {
+                        _localMessenger = Mvx.IoCProvider.Resolve<IMvxMessenger>();
+                        _gpoConfigurationChangedToken = _localMessenger.Subscribe<GPOConfigurationChangedMessage>(OnGPOConfigurationChangedMessage);
+                    }
 
                     string regCode = string.Empty;
 

@@ -240,7 +240,7 @@ namespace PrivoDor.Core.ViewModels
 				MfaSecurIDService.HwAuthenticatorChanged -= OnHwAuthenticatorChanged;
 				logContext.LogInfo("Unsubscribed from HwAuthenticatorChanged event.");
 
-			    _localMessenger.Unsubscribe<GPOConfigurationChangedMessage>(_gpoConfigurationChangedToken);
+			    _localMessenger?.Unsubscribe<GPOConfigurationChangedMessage>(_gpoConfigurationChangedToken);
 				_gpoConfigurationChangedToken?.Dispose();
 				_gpoConfigurationChangedToken = null;
 
