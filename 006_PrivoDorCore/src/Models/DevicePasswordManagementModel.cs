@@ -1066,11 +1066,12 @@ namespace PrivoDor.Core.Models
         }
 
         /// <summary>
-        /// The finalizer sets the commands and strings to null. Each assignment raises
-        /// PropertyChanged while the object is being finalized.
+        /// The finalizer detaches the handlers, then sets the commands and strings to null, so no
+        /// assignment raises PropertyChanged while the object is being finalized.
         /// </summary>
         ~DevicePasswordManagementModel()
         {
+            PropertyChanged = null;
             RemoveReferencesToCommands();
             RemoveReferencesToStrings();
         }

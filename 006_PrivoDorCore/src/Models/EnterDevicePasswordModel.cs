@@ -94,11 +94,12 @@ namespace PrivoDor.Core.Models
         }
 
         /// <summary>
-        /// The finalizer sets every property to null through its setter, which raises
-        /// PropertyChanged on the finalizer thread for any handler still attached.
+        /// The finalizer detaches the handlers, then sets every property to null through its
+        /// setter, so no PropertyChanged is raised on the finalizer thread.
         /// </summary>
         ~EnterDevicePasswordModel()
         {
+            PropertyChanged = null;
             RemoveAllReferencesToCommands();
             RemoveAllReferencesToStrings();
         }

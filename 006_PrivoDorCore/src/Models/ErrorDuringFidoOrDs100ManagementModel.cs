@@ -91,11 +91,12 @@ namespace PrivoDor.Core.Models
         }
 
         /// <summary>
-        /// The finalizer only nulls the three text fields through their setters, so PropertyChanged
-        /// can still be raised here on the finalizer thread if any handler is attached.
+        /// The finalizer only nulls the three text fields through their setters, after detaching
+        /// the handlers, so no PropertyChanged is raised here on the finalizer thread.
         /// </summary>
         ~ErrorDuringFidoOrDs100ManagementModel()
         {
+            PropertyChanged = null;
             ErrorDuringFidoOrDs100ManageDialogHeading = null;
             ErrorDuringFidoOrDs100ManageDialogTextPartA = null;
             ErrorDuringFidoOrDs100ManageDialogOkayBtnText = null;

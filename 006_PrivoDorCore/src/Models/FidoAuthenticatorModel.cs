@@ -210,6 +210,7 @@ namespace PrivoDor.Core.Models
 
         ~FidoAuthenticatorModel()
         {
+            PropertyChanged = null;
             RemoveReferencesToCommands();
             RemoveReferencesToStrings();
         }

@@ -626,11 +626,12 @@ namespace PrivoDor.Core.Models
         /// <summary>
         /// The finalizer runs only when the garbage collector collects this object, on the
         /// finalizer thread rather than the WPF dispatcher thread. It reaches into the sub-models,
-        /// so it depends on them still being assigned. Any property-changed handlers raised by
-        /// these setters would also run on that thread.
+        /// so it depends on them still being assigned. This model's own handlers are detached
+        /// first, so its setters notify none of them on that thread.
         /// </summary>
         ~MfaAuthenticatorModel()
         {
+            PropertyChanged = null;
             RemoveReferenceToAllCommands();
             RemoveReferencesToStrings();
         }

@@ -79,11 +79,12 @@ namespace PrivoDor.Core.Models
 		}
 
 		/// <summary>
-		/// These calls go through the property setters, so PropertyChanged is raised for each
-		/// cleared value while the object is being finalized.
+		/// Handlers are detached first, so the setters below raise no PropertyChanged while the
+		/// object is being finalized.
 		/// </summary>
 		~PasswordManagementModel()
 		{
+			PropertyChanged = null;
 			RemoveRefToAllCommands();
 			RemoveRefToAllStrings();
 		}

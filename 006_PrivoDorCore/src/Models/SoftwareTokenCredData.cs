@@ -93,10 +93,11 @@ namespace PrivoDor.Core.Models
       LoadAllStringsAtStart();
     }
     /// <summary>
-    /// The finalizer clears the automation names by calling the setters, which raises
-    /// PropertyChanged from the finalizer thread for any handler still attached.
+    /// The finalizer detaches the handlers, then clears the automation names by calling the
+    /// setters, so no PropertyChanged is raised from the finalizer thread.
     /// </summary>
     ~SoftwareTokenCredData() {
+      PropertyChanged = null;
       RemoveRefToAllStrings();
      }
     /// <summary>
