@@ -61,8 +61,9 @@ namespace PrivoDor.Core.ViewModels
                 _ixbeTraClientID.Initialize();
                 // The stored list is one comma-separated string, and the check below is an exact,
                 // case-sensitive match against each part. An empty stored string splits into a
-                // single empty entry, which never equals a real ID.
-                string[] listOfUniqueIds = _ixbeTraClientID.GetAuthenticatorsList().ListOfAuthenticators.Split(',');
+                // single empty entry, which never equals a real ID. A null stored list is treated
+                // as empty.
+                string[] listOfUniqueIds = (_ixbeTraClientID.GetAuthenticatorsList().ListOfAuthenticators ?? string.Empty).Split(',');
                 bool isAlreadyInDb = false;
                 //Iterate through data base and add only the unique keys that are not present in database
                 foreach (string keyInList in listOfUniqueIds)
