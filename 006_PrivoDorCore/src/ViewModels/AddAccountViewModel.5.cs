@@ -717,7 +717,10 @@ namespace PrivoDor.Core.ViewModels
                     var count = 0;
                     // The list is cleared first so that repeated detection does not add the same
                     // devices twice.
-                    this.Ds100AuthenticatorModel.ListOfDs100Devices.Clear();
+                    lock (_syncLockDevices)
+                    {
+                        this.Ds100AuthenticatorModel.ListOfDs100Devices.Clear();
+                    }
                     foreach (MfaSdk.DS100Authenticator ds100Auth in listOfDs100Auths)
                     {
                         count = count + 1;
@@ -730,7 +733,10 @@ namespace PrivoDor.Core.ViewModels
                             Ds100NumberOfSlots = this.GetNumberOfSlotsAvailable(ds100Auth).ToString()
                         };
 
-                        this.Ds100AuthenticatorModel.ListOfDs100Devices.Add(ds100AuthenticatorData);
+                        lock (_syncLockDevices)
+                        {
+                            this.Ds100AuthenticatorModel.ListOfDs100Devices.Add(ds100AuthenticatorData);
+                        }
                     }
                 }
                 catch (Exception e)
@@ -748,7 +754,10 @@ namespace PrivoDor.Core.ViewModels
                 {
                     var count = 0;
 
-                    this.Ds100AuthenticatorModel.ListOfDs100CredentialsInAddAccount.Clear();
+                    lock (_syncLockCredential)
+                    {
+                        this.Ds100AuthenticatorModel.ListOfDs100CredentialsInAddAccount.Clear();
+                    }
 
                     foreach (MfaSdk.HwOtpAuthMethod hwOtpAuthMethod in hwOtpAuthMethods)
                     {
@@ -763,7 +772,10 @@ namespace PrivoDor.Core.ViewModels
                             Ds100OrganizationId = hwOtpAuthMethod.Tenant
                         };
 
-                        this.Ds100AuthenticatorModel.ListOfDs100CredentialsInAddAccount.Add(ds100CredentialData);
+                        lock (_syncLockCredential)
+                        {
+                            this.Ds100AuthenticatorModel.ListOfDs100CredentialsInAddAccount.Add(ds100CredentialData);
+                        }
                     }
 
                     CultureInfo culture = CultureInfo.CurrentCulture;
