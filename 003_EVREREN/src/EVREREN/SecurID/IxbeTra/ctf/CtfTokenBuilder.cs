@@ -137,9 +137,8 @@ namespace EVREREN.SecurID.IxbeTra.ctf
                 throw new InvalidCtfFormatException();
             }
 
-            // ByteArrayToBitSet wants at least one input byte per bit read, so the payload is
-            // right-aligned in the first PAYLOAD_BYTES of a PAYLOAD_BITS long buffer.
-            byte[] buffer = new byte[PAYLOAD_BITS];
+            // The payload is right-aligned in a PAYLOAD_BYTES long buffer.
+            byte[] buffer = new byte[PAYLOAD_BYTES];
             Buffer.BlockCopy(payload, 0, buffer, PAYLOAD_BYTES - payload.Length, payload.Length);
             SecurIDLibBitSet bits = SecurIDLibBitSet.ByteArrayToBitSet(buffer, PAYLOAD_BITS);
 
