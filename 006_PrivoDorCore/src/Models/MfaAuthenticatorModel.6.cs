@@ -701,22 +701,22 @@ namespace PrivoDor.Core.Models
         /// <param name="friendlyName"></param>
         public bool UpdateSoftwareTokenExpiryWarning(TokenMetadata tokenMetadata, string friendlyName, bool isTokenExpiryNotifiationGPOEnabled, int tokenExpiringWarningdays, string renewalExpiryLink)
         {
-            var flag = false;
+            var isExpired = false;
             try
             {
                 // The flag is passed by ref, so after this call it can be true even though the
                 // caller passed false. Later uses in this method read the updated value.
-                var expiredDays = DaysLefttoShowExpiryDays(ref isTokenExpiryNotifiationGPOEnabled, tokenExpiringWarningdays, tokenMetadata.TokenExpirationDate);
-                DaysLeftForExpiration = expiredDays;
+                var daysLeft = DaysLefttoShowExpiryDays(ref isTokenExpiryNotifiationGPOEnabled, tokenExpiringWarningdays, tokenMetadata.TokenExpirationDate);
+                DaysLeftForExpiration = daysLeft;
                 // Zero means either outside the warning window, expired, or the date could not be
                 // worked out. A negative value can come through when the expiry has passed, and
                 // that also skips the warning text.
-                if (expiredDays > 0)
+                if (daysLeft > 0)
                 {
                     TokenNotificationExpirationVisible = isTokenExpiryNotifiationGPOEnabled;
 
-                    TokenExpirationInformation = string.Format(Resources.AmOtpCredExpireNotifyMessage, expiredDays);
-                    TokenExpirationDescription = string.Format(Resources.AmOtpCredExpireNotifyWithoutRenewalUrl, STFriendlyName, expiredDays);
+                    TokenExpirationInformation = string.Format(Resources.AmOtpCredExpireNotifyMessage, daysLeft);
+                    TokenExpirationDescription = string.Format(Resources.AmOtpCredExpireNotifyWithoutRenewalUrl, STFriendlyName, daysLeft);
 
                     if (isTokenExpiryNotifiationGPOEnabled)
                     {
@@ -724,7 +724,7 @@ namespace PrivoDor.Core.Models
                         {
                             IsTokenRenewalURLVisible = true;
                             RenewalURL = Resources.TokenRenewalInfoMessage;
-                            TokenExpirationDescription = string.Format(Resources.AmOtpCredExpireNotifyWithRenewalUrl, STFriendlyName, expiredDays);
+                            TokenExpirationDescription = string.Format(Resources.AmOtpCredExpireNotifyWithRenewalUrl, STFriendlyName, daysLeft);
                         }
                     }
                 }
@@ -742,7 +742,7 @@ namespace PrivoDor.Core.Models
                     TokenNotificationExpirationVisible = false;
                     // True tells the caller the token has already expired. An exception before
                     // this point also returns false, so false does not prove the token is valid.
-                    flag = true;
+                    isExpired = true;
 
                     // For Expired Tokens
                     TokenExpiredInfo = Resources.AmOtpCredAlreadyExpiredDescription;
@@ -760,7 +760,7 @@ namespace PrivoDor.Core.Models
             {
                 // ignored
             }
-            return flag;
+            return isExpired;
         }
 
         /// <summary>
@@ -769,7 +769,7 @@ namespace PrivoDor.Core.Models
         /// </summary>
         private static int DaysLefttoShowExpiryDays(ref bool isTokenExpiryNotifiationGPOEnabled, int tokenExpiringWarningdays, ulong expirationDate)
         {
-            var expiredDays = 0;
+            var daysLeft = 0;
             try
             {
                 var Date = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
@@ -783,14 +783,14 @@ namespace PrivoDor.Core.Models
                 // the window the banner shows even when the setting came in false.
                 if (expDays <= tokenExpiringWarningdays)
                 {
-                    expiredDays = expDays;
+                    daysLeft = expDays;
                     isTokenExpiryNotifiationGPOEnabled = true;
                 }
-                return expiredDays;
+                return daysLeft;
             }
             catch (Exception)
             {
-                return expiredDays;
+                return daysLeft;
             }
         }
 

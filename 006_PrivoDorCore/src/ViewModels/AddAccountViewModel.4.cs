@@ -302,18 +302,18 @@ namespace PrivoDor.Core.ViewModels
                         dictionary.Add(token[0], token[1]);
                     }
 
-                    var array1 = new[] { "scheme", "url", "activationCode" }.OrderBy(x => x).ToArray();
-                    var array2 = new[] { "scheme", "url" }.OrderBy(x => x).ToArray();
-                    var array3 = new[] { "ctfData" }.OrderBy(x => x).ToArray();
+                    var ctkipWithCodeKeys = new[] { "scheme", "url", "activationCode" }.OrderBy(x => x).ToArray();
+                    var ctkipWithoutCodeKeys = new[] { "scheme", "url" }.OrderBy(x => x).ToArray();
+                    var ctfKeys = new[] { "ctfData" }.OrderBy(x => x).ToArray();
                     // Keys are sorted before comparison, so parameter order in the link does not
                     // matter. Key names are case-sensitive.
-                    var array4 = dictionary.Keys.ToArray().OrderBy(x => x).ToArray();
+                    var linkKeys = dictionary.Keys.ToArray().OrderBy(x => x).ToArray();
 
-                    if (!array1.SequenceEqual(array4))
+                    if (!ctkipWithCodeKeys.SequenceEqual(linkKeys))
                     {
-                        if (!array2.SequenceEqual(array4))
+                        if (!ctkipWithoutCodeKeys.SequenceEqual(linkKeys))
                         {
-                            if (array3.SequenceEqual(array4))
+                            if (ctfKeys.SequenceEqual(linkKeys))
                             {
                                 log.LogInfo("This URL requires CTF Data Extraction.");
                                 IsCtkipWithoutActCodeUrl = false;

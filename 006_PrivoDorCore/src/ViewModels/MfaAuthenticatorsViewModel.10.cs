@@ -321,17 +321,17 @@ namespace PrivoDor.Core.ViewModels
                 {
                     SoftwareTokenAuthenticator lastAuthenticatorFromDb = null;
                     // This assumes newly migrated credentials are at the end of the list. For
-                    // example, with 3 before and 5 after, 2 were migrated: temp starts at 2 and
+                    // example, with 3 before and 5 after, 2 were migrated: offsetFromEnd starts at 2 and
                     // picks index 3, then 1 and picks index 4. They are added in their list order.
                     var noOfCredentialsMigrated = listOfSoftwareCredentialsAfterMigration.Count - listOfSoftwareCredentialsBeforeMigration.Count;
-                    int temp = noOfCredentialsMigrated;
+                    int offsetFromEnd = noOfCredentialsMigrated;
                     // If the count after migration is not larger than before,
                     // noOfCredentialsMigrated is zero or negative and the loop does not run.
                     for (var i = 0; i < noOfCredentialsMigrated; i++)
                     {
-                        lastAuthenticatorFromDb = listOfSoftwareCredentialsAfterMigration[listOfSoftwareCredentialsAfterMigration.Count - temp];
+                        lastAuthenticatorFromDb = listOfSoftwareCredentialsAfterMigration[listOfSoftwareCredentialsAfterMigration.Count - offsetFromEnd];
                         _ixbeTraClientID.UpdateStorageToAddOnBottom(lastAuthenticatorFromDb.UniqueId);
-                        temp--;
+                        offsetFromEnd--;
                         LoadSoftwareTokens(lastAuthenticatorFromDb, true);
                         UpdateViewWithLatestTimeAndToken(UpdateTimerViewType.AmAndMfaOnlyTime);
                     }

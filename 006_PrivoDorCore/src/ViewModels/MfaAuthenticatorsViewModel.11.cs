@@ -428,11 +428,11 @@ namespace PrivoDor.Core.ViewModels
                     EVREREN.SecurID.OtpSeedSource.File, filepath, string.Empty, false);
 
                 var newAuthenticatorSpec = new List<EVREREN.SecurID.AuthMethodSpecification> { Otpspec.OtpAuthMethodSpecification };
-                var params1 = new EVREREN.SecurID.AddAuthenticatorRequest(newAuthenticatorSpec.ToArray(), null);
+                var addRequest = new EVREREN.SecurID.AddAuthenticatorRequest(newAuthenticatorSpec.ToArray(), null);
 
                 try
                 {
-                    mfaStatus = await MfaSecurIDService.AddAuthenticator(params1);
+                    mfaStatus = await MfaSecurIDService.AddAuthenticator(addRequest);
 
                     if (mfaStatus == EVREREN.SecurID.MfaStatus.SdtidPasswordIncorrect)
                     {
@@ -619,11 +619,11 @@ namespace PrivoDor.Core.ViewModels
                     var newAuthenticatorSpec = new List<EVREREN.SecurID.AuthMethodSpecification>();
                     newAuthenticatorSpec.Add(Otpspec.OtpAuthMethodSpecification);
                     var mfaStatus = EVREREN.SecurID.MfaStatus.Fail;
-                    var params1 = new EVREREN.SecurID.AddAuthenticatorRequest(newAuthenticatorSpec.ToArray(), null);
+                    var addRequest = new EVREREN.SecurID.AddAuthenticatorRequest(newAuthenticatorSpec.ToArray(), null);
 
                     try
                     {
-                        mfaStatus = await MfaSecurIDService.AddAuthenticator(params1, ProgressProvider);
+                        mfaStatus = await MfaSecurIDService.AddAuthenticator(addRequest, ProgressProvider);
                         // PASSWORD_PROTECTED at this point means the password was rejected. The
                         // dialog is rebuilt with the error message and tooltip, and the file is
                         // not counted yet.

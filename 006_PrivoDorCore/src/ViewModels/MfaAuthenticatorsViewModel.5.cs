@@ -662,9 +662,9 @@ namespace PrivoDor.Core.ViewModels
                 return;
             }
 
-            catch (Exception cwhbe)
+            catch (Exception ex)
             {
-                log.LogInfo($"Exception: " + cwhbe.StackTrace);
+                log.LogInfo($"Exception: " + ex.StackTrace);
                 // On failure the event is released and the flags are cleared, so later fetches are
                 // not blocked.
                 StepUpCompletedEvent.Set();
