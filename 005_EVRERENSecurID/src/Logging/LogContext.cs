@@ -153,8 +153,7 @@ namespace EVREREN.SecurID.Logging
         private static string AddTenantToMessage(string message, string tenant)
         {
             // A null tenant yields "[] : message".
-            message = "[" + tenant + "] : " + message;
-            return message;
+            return "[" + tenant + "] : " + message;
         }
 
         #region Log

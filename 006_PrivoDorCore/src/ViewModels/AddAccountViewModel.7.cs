@@ -99,8 +99,7 @@ namespace PrivoDor.Core.ViewModels
 
                     // Published after the SDK call has returned, whatever its status, so the main
                     // window state is restored before any dialog or error is shown.
-                    var showBusyIndicator = new ControlMainWindowMessage(this, true);
-                    _messenger.Publish(showBusyIndicator);
+                    _messenger.Publish(new ControlMainWindowMessage(this, true));
 
                     IsStImportSpinnerVisible = false;
 
@@ -136,8 +135,7 @@ namespace PrivoDor.Core.ViewModels
                 {
                     // The same restore is needed on the exception path, or the main window would
                     // stay in its busy state.
-                    var showBusyIndicator = new ControlMainWindowMessage(this, true);
-                    _messenger.Publish(showBusyIndicator);
+                    _messenger.Publish(new ControlMainWindowMessage(this, true));
                     IsStImportSpinnerVisible = false;
                     // count tracks how many dropped files have finished, by failure here. When it
                     // reaches _sdtidFileCount, the whole batch is done and the progress UI is
@@ -354,8 +352,7 @@ namespace PrivoDor.Core.ViewModels
             IsSpinnerVisible = true;
             // Published with false before the import. The success path, the exception path and
             // the empty-seed path publish true afterwards to restore the window.
-            var showBusyIndicator = new ControlMainWindowMessage(this, false);
-            _messenger.Publish(showBusyIndicator);
+            _messenger.Publish(new ControlMainWindowMessage(this, false));
             if (!string.IsNullOrEmpty(OtpSeedValue))
             {
                 try
@@ -405,8 +402,7 @@ namespace PrivoDor.Core.ViewModels
                 catch (Exception ex)
                 {
 
-                    var showBusyIndicator2 = new ControlMainWindowMessage(this, true);
-                    _messenger.Publish(showBusyIndicator2);
+                    _messenger.Publish(new ControlMainWindowMessage(this, true));
 
                     IsSpinnerVisible = false;
                     IsRegCodeTextBoxEnabled = true;

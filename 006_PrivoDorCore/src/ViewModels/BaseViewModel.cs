@@ -431,7 +431,6 @@ namespace PrivoDor.Core.ViewModels
         /// <returns></returns>
         private string[] GetListFromDB()
         {
-            string[] list = null;
             _ixbeTraClientID = new SecurIDAccessClientDb();
             _ixbeTraClientID.Initialize();
             var listOfAuthenticatorsFromDb = _ixbeTraClientID.GetAuthenticatorsList().ListOfAuthenticators;
@@ -444,8 +443,7 @@ namespace PrivoDor.Core.ViewModels
             {
                 return null;
             }
-            list = listOfAuthenticatorsFromDb.Split(",");
-            return list;
+            return listOfAuthenticatorsFromDb.Split(",");
         }
     }
 }

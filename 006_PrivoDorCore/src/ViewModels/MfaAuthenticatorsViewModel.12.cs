@@ -1047,8 +1047,7 @@ namespace PrivoDor.Core.ViewModels
                     // Returns only the authenticators of type MfaAuthenticator. On any exception
                     // the error is logged and an empty array is returned, so callers can loop
                     // without a null check.
-                    var allMfaAuthenticators = MfaSecurIDService.GetAuthenticators<MfaAuthenticator>();
-                    return allMfaAuthenticators;
+                    return MfaSecurIDService.GetAuthenticators<MfaAuthenticator>();
                 }
                 catch (Exception ex)
                 {

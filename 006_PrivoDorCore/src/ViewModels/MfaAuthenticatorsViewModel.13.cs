@@ -415,8 +415,7 @@ namespace PrivoDor.Core.ViewModels
                 GetType(), "PromptUAC");
             // This uses the value stored by the last UpdateUACPromptDialog call. If that method
             // never ran, the field keeps whatever value it was given before.
-            var hardwareAccessibilityCurrentValue = hardwareAccessibility;
-            switch (hardwareAccessibilityCurrentValue)
+            switch (hardwareAccessibility)
             {
                 case HardwareAccessibility.AccessPossible:
                     // user is an Admin user

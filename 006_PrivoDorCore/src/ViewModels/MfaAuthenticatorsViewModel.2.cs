@@ -126,8 +126,7 @@ namespace PrivoDor.Core.ViewModels
                 throw new ArgumentNullException("pin");
             }
 
-            OtpAuthPinProtectionToken otpAuthPinProtectionToken = MfaAuthenticator.GetOtpAuthPinProtectionToken(StringUtils.SecureStringToString(pin));
-            return otpAuthPinProtectionToken;
+            return MfaAuthenticator.GetOtpAuthPinProtectionToken(StringUtils.SecureStringToString(pin));
         }
         /// <summary>
         /// Method invoked when Change Pin Button is Clicked

@@ -1658,8 +1658,7 @@ namespace EVREREN.SecurID.CloudServices
                 ServerTimeOffset = tenant.ServerTimeOffset
             };
 
-            var context = new MasContext(tenant.ServerPublicKey, masClientInfo);
-            return context;
+            return new MasContext(tenant.ServerPublicKey, masClientInfo);
         }
 
         protected void DebugLogException(Exception ex)

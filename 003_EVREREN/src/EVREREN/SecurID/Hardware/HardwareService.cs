@@ -159,9 +159,7 @@ namespace EVREREN.SecurID.Hardware
                         return true;
                     }
 
-                    var foo = Convert.ToString(value);
-
-                    version = foo;
+                    version = Convert.ToString(value);
 
                     return true;
                 }
@@ -491,8 +489,7 @@ namespace EVREREN.SecurID.Hardware
                 // S-1-5-32-544 is the well-known SID of the built-in Administrators group. A
                 // filtered token still lists it as a claim, so this holds even when the process is
                 // not elevated.
-                var any = admins.Any(p => p.Value == "S-1-5-32-544");
-                return any;
+                return admins.Any(p => p.Value == "S-1-5-32-544");
             }
 
             return false;
