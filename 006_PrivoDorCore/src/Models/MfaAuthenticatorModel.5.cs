@@ -480,7 +480,7 @@ namespace PrivoDor.Core.Models
                         Ds100AuthenticatorModel.IsDeleteOtpCredWarningVisible = false;
                         log.LogInfo("User selected the Credential :" + Ds100AuthenticatorModel.SelectedDs100Credential.Ds100CredentialId + ", and clicked Continue.");
                         var request = new RemoveAuthMethodsRequest(new List<AuthMethod>() { Ds100AuthenticatorModel.SelectedDs100Credential.HwOtpAuthMethod }.ToArray());
-                        MfaStatus mfaStatus = await MfaSecurID.GetInstance().UpdateAuthenticator((Authenticator)DS100Authenticator, request);
+                        MfaStatus mfaStatus = await MfaSecurID.GetInstance().UpdateAuthenticator(DS100Authenticator, request);
                         if (mfaStatus == MfaStatus.Success)
                         {
                             List<HwOtpAuthMethod> hwOtpAuthMethods = GetListOfHwOtpAuthMethods();

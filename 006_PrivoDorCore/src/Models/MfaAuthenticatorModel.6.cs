@@ -37,13 +37,13 @@ namespace PrivoDor.Core.Models
                 {
                     if (hwAuth is DS100Authenticator)
                     {
-                        string id = ((Authenticator)hwAuth).UniqueId;
+                        string id = hwAuth.UniqueId;
                         log.LogInfo($"Adding the DS100 with UniqueID: {id} to the ListOfHwDevicesBeforeFirmwareUpgradeStart");
                         SingletonDs100FirmwareUpdateInfo.Instance.ListOfHwDevicesBeforeFirmwareUpgradeStart.Add(id);
                     }
                     else if (hwAuth is FidoKeyAuthenticator)
                     {
-                        string id = ((Authenticator)hwAuth).UniqueId;
+                        string id = hwAuth.UniqueId;
                         log.LogInfo($"Adding the Fido Key with UniqueID: {id} to the ListOfHwDevicesBeforeFirmwareUpgradeStart");
                         SingletonDs100FirmwareUpdateInfo.Instance.ListOfHwDevicesBeforeFirmwareUpgradeStart.Add(id);
                     }

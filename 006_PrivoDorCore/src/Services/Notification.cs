@@ -30,7 +30,7 @@ namespace PrivoDor.Core.Services
         {
             // A notification expires five minutes after its TimeStamp, compared against UtcNow, so
             // TimeStamp is expected to be in UTC.
-            return DateTime.UtcNow > TimeStamp + TimeSpan.FromSeconds((int)TokenDelayMinutesFromCreationTime * 60);
+            return DateTime.UtcNow > TimeStamp + TimeSpan.FromSeconds(TokenDelayMinutesFromCreationTime * 60);
         }
         private bool IsDuplicate(Notification other)
         {

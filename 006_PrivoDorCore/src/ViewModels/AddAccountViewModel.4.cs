@@ -619,9 +619,7 @@ namespace PrivoDor.Core.ViewModels
 
         private async Task ShowDialog(DialogNavigateParameter dialogNavigateParameter)
         {
-            // The cast throws InvalidCastException unless DialogNavigateParameter derives from
-            // BaseMfaAuthViewModelParam.
-            await NavigationService.Navigate<MfaAuthenticatorsViewModel, BaseMfaAuthViewModelParam>((BaseMfaAuthViewModelParam)dialogNavigateParameter);
+            await NavigationService.Navigate<MfaAuthenticatorsViewModel, BaseMfaAuthViewModelParam>(dialogNavigateParameter);
         }
 
         /// <summary>

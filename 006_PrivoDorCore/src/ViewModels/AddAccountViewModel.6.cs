@@ -94,9 +94,8 @@ namespace PrivoDor.Core.ViewModels
                 {
                     log.LogInfo($"User selected the Credential :" + $"{Ds100AuthenticatorModel.SelectedDs100CredentialInAddAccount.Ds100CredentialId}, and clicked Continue.");
 
-                    // Only the single credential the user picked is removed. Its stored auth
-                    // method is cast back to AuthMethod for the request.
-                    var authMethod = new List<AuthMethod>() { (AuthMethod)Ds100AuthenticatorModel.SelectedDs100CredentialInAddAccount.HwOtpAuthMethod };
+                    // Only the single credential the user picked is removed.
+                    var authMethod = new List<AuthMethod>() { Ds100AuthenticatorModel.SelectedDs100CredentialInAddAccount.HwOtpAuthMethod };
                     RemoveAuthMethodsRequest rmAuthMethodsReq = new RemoveAuthMethodsRequest(authMethod.ToArray());
 
                     var deleteStatus = await mfaSecurID.UpdateAuthenticator(DS100AuthenticatorInUse, rmAuthMethodsReq);

@@ -244,7 +244,7 @@ namespace PrivoDor.Core.ViewModels
                         // Models without an authenticator or without a UniqueId are skipped.
                         // FirstOrDefault returns null when nothing matches, and that token is then
                         // left unprocessed.
-                        if ((mfaAuthenticatorModel = MfaAuthenticatorModelsList.Where(o => o.MfaAuthenticator != null && (!string.IsNullOrEmpty(((Authenticator)o.MfaAuthenticator).UniqueId)) && ((Authenticator)o.MfaAuthenticator).UniqueId.Equals(((Authenticator)authenticator).UniqueId)).FirstOrDefault()) != null)
+                        if ((mfaAuthenticatorModel = MfaAuthenticatorModelsList.Where(o => o.MfaAuthenticator != null && (!string.IsNullOrEmpty(o.MfaAuthenticator.UniqueId)) && o.MfaAuthenticator.UniqueId.Equals(authenticator.UniqueId)).FirstOrDefault()) != null)
                         {
                             try
                             {

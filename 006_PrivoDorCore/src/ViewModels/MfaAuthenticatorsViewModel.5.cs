@@ -58,7 +58,7 @@ namespace PrivoDor.Core.ViewModels
                     // First throws when no authenticator matches the stored unique id, or when the
                     // toast parameter is null; the catch below then releases the processing state,
                     // but the deny and the timeout dialog are skipped.
-                    MfaAuthenticatorModel authenticator = MfaAuthenticators.First(o => (o.MfaAuthenticator != null) && !string.IsNullOrEmpty(((Authenticator)o.MfaAuthenticator).UniqueId) && ((Authenticator)o.MfaAuthenticator).UniqueId.Equals(SingletonToastNotificationManageInfo.Instance.RespondToAuthChallengeViewModelParameter.AuthenticatorUniqueId));
+                    MfaAuthenticatorModel authenticator = MfaAuthenticators.First(o => (o.MfaAuthenticator != null) && !string.IsNullOrEmpty(o.MfaAuthenticator.UniqueId) && o.MfaAuthenticator.UniqueId.Equals(SingletonToastNotificationManageInfo.Instance.RespondToAuthChallengeViewModelParameter.AuthenticatorUniqueId));
                     log.LogInfo("Updating View of Authenticator with Friendly Name: " + authenticator.FriendlyName);
                     // The display is reset before the server is told to deny, so the card leaves
                     // its approval state even if the response call throws.
@@ -592,7 +592,7 @@ namespace PrivoDor.Core.ViewModels
 
                     foreach (MfaAuthenticator authenticator in ListofMfaAuth)
                     {
-                        ChallengeAuthMethod challengeAuthMethod = ((Authenticator)authenticator).GetAuthMethod<ChallengeAuthMethod>();
+                        ChallengeAuthMethod challengeAuthMethod = authenticator.GetAuthMethod<ChallengeAuthMethod>();
 
                         if (challengeAuthMethod == null)
                         {

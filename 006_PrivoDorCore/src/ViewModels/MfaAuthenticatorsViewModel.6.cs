@@ -496,7 +496,7 @@ namespace PrivoDor.Core.ViewModels
                 key.IsMfaAuthenticatorVisible = true;
                 key.IsFidoAuthenticatorVisible = false;
                 key.IsSoftwareTokenVisible = false;
-                key.CurrentAuthMethodForMfa = ((Authenticator)mfaAuthenticator).GetAuthMethod<OtpAuthMethod>();
+                key.CurrentAuthMethodForMfa = mfaAuthenticator.GetAuthMethod<OtpAuthMethod>();
                 key.IsLoadedAfterHwChanged = IsGeneratedAfterHwChangeEvent;
                 key.AuthenticatorCounter = key.Email + "_" + key.TenantAlias;
                 // Caps each card's scroll height at 100 pixels less than the window. For example,

@@ -41,7 +41,7 @@ namespace PrivoDor.Views
             // The WPF brush needs a System.Windows.Media.Color, so the HTML colour is split into
             // channels: #0078D7 gives R=0, G=120, B=215.
             var blueColor = ColorTranslator.FromHtml("#0078D7");
-            System.Windows.Media.Color color2 = System.Windows.Media.Color.FromRgb(Convert.ToByte(blueColor.R), Convert.ToByte(blueColor.G), Convert.ToByte(blueColor.B));
+            System.Windows.Media.Color color2 = System.Windows.Media.Color.FromRgb(blueColor.R, blueColor.G, blueColor.B);
             hyperlinkTrademarks.Foreground = new SolidColorBrush(color2);
             hyperlinkTrademarks.Click += new RoutedEventHandler(HyperlinkTrademarks_Click);
             // The inlines read in the order they are added: intro text, space, link text, space,

@@ -83,7 +83,7 @@ internal class MasContext
         var clientRsaCryptoService = GetClientPrivateKey();
         // The outer decode decrypts with the client private key. The inner decode verifies the
         // server's signature with the server public key.
-        return (string)JWT.Decode(JWT.Decode(envelope, clientRsaCryptoService), GetServerPublicKey());
+        return JWT.Decode(JWT.Decode(envelope, clientRsaCryptoService), GetServerPublicKey());
     }
 
     private RSACng GetClientPrivateKey()
