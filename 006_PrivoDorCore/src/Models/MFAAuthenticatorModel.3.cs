@@ -249,7 +249,7 @@ namespace PrivoDor.Core.Models
         {
             // The input is milliseconds since the Unix epoch and the result is in UTC. For
             // example, 86400000 gives 2 January 1970 00:00:00 UTC.
-            var utcTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc) + TimeSpan.FromMilliseconds(millsecSinceEpoch);
+            var utcTime = DateTime.UnixEpoch + TimeSpan.FromMilliseconds(millsecSinceEpoch);
             return utcTime;
         }
 

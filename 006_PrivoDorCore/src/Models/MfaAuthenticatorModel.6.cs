@@ -533,7 +533,7 @@ namespace PrivoDor.Core.Models
             using var log = new PrivoDorLogContext(_logger, GetType(), nameof(UpdateSoftwareTokencodeBasedSettings));
             // RSAID-21 : Check Tokencode Expiry 
             TokenMetadata tokenMetadata = OtpAuthMethod.TokenMetadata;
-            var dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            var dtDateTime = DateTime.UnixEpoch;
 
             // An expired token hides both PIN views and the re-enter option, so no tokencode is
             // fetched for it.
@@ -730,7 +730,7 @@ namespace PrivoDor.Core.Models
                 }
 
                 // RSAID-21 : Check Tokencode Expiry 
-                var dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                var dtDateTime = DateTime.UnixEpoch;
 
                 // RSAID-23 : Own blocker check. Fix for Null Reference Exception when Renewal url is not there or not valid.
                 if (dtDateTime.AddMilliseconds(tokenMetadata.TokenExpirationDate).ToUniversalTime() < DateTime.UtcNow)
@@ -772,7 +772,7 @@ namespace PrivoDor.Core.Models
             var daysLeft = 0;
             try
             {
-                var Date = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                var Date = DateTime.UnixEpoch;
                 DateTime expirationDateTime = Date.AddMilliseconds(expirationDate).ToUniversalTime();
                 // Whole days are truncated, then 1 is added, so expiry in 36 hours gives 1 + 1 = 2
                 // and expiry in 10 hours gives 0 + 1 = 1. A date in the past gives 0 or less, and

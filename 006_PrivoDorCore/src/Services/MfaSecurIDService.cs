@@ -196,7 +196,7 @@ namespace PrivoDor.Core.Services
                     if (otpAuthMethod != null)
                     {
                         TokenMetadata tokenMetadata = otpAuthMethod.TokenMetadata;
-                        DateTime epochDateTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                        DateTime epochDateTime = DateTime.UnixEpoch;
                         // TokenExpirationDate is read as milliseconds since the Unix epoch in UTC;
                         // a token that expires exactly now still counts as valid.
                         if (epochDateTime.AddMilliseconds(tokenMetadata.TokenExpirationDate).ToUniversalTime() >= DateTime.UtcNow)

@@ -137,7 +137,7 @@ namespace EVREREN.SecurID.IxbeTra.ctkip
 
                     var expirationDate = DateTime.ParseExact(expirationDateString, ExpiratonDateFormat,
                         CultureInfo.InvariantCulture);
-                    var origin = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                    var origin = DateTimeExtensions.DateTimeEpoch;
                     // Milliseconds since the Unix epoch; ParseExact throws FormatException on a
                     // malformed date, and that exception is not mapped here.
                     timestamp = (long)Math.Floor((expirationDate.ToUniversalTime() - origin).TotalMilliseconds);

@@ -256,7 +256,7 @@ namespace EVREREN.SecurID.IxbeTra.sdtid
                 field += "T00:00:00Z";
             }
 
-            DateTime utc1970 = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            DateTime utc1970 = util.DateTimeExtensions.DateTimeEpoch;
             // ParseExact throws FormatException when the text does not match the format exactly.
             return (long) Math.Floor((DateTime.ParseExact(field, DEATHDATE_FORMAT, CultureInfo.InvariantCulture).ToUniversalTime() - utc1970).TotalMilliseconds);
         }
