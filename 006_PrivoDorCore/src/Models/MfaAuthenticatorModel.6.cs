@@ -383,14 +383,14 @@ namespace PrivoDor.Core.Models
 
         public Otp Otp { get; set; }
 
-        // RSAID-17 : RE-Enter PIN Button Name
+        // RE-Enter PIN Button Name
         public string StReEnterPinBtnContent
         {
             get { return stReEnterPinBtnContent; }
             set { stReEnterPinBtnContent = value; OnPropertyChanged(nameof(StReEnterPinBtnContent)); }
         }
 
-        // RSAID-17 : Passcode and Tokencode to be displayed Accordingly
+        // Passcode and Tokencode to be displayed Accordingly
         public string StTokencodeType
         {
             get { return _stTokencodeType; }
@@ -531,7 +531,7 @@ namespace PrivoDor.Core.Models
         public void UpdateSoftwareTokencodeBasedSettings()
         {
             using var log = new PrivoDorLogContext(_logger, GetType(), nameof(UpdateSoftwareTokencodeBasedSettings));
-            // RSAID-21 : Check Tokencode Expiry 
+            // Check Tokencode Expiry 
             TokenMetadata tokenMetadata = OtpAuthMethod.TokenMetadata;
             var dtDateTime = DateTime.UnixEpoch;
 
@@ -666,7 +666,7 @@ namespace PrivoDor.Core.Models
 
                 SetNextTokenCodeBtnToolTip();
 
-                // RSAID-17 : Decide Is Re-Enter Pin Visible Or Not.
+                // Decide Is Re-Enter Pin Visible Or Not.
                 if (OtpAuthMethod.TokenMetadata.TokenPinType == 33 && !IsSTPinLock && IsStPinUnlock)
                 {
                     IsReEnterPinVisible = true;
@@ -686,7 +686,7 @@ namespace PrivoDor.Core.Models
 
                 Otp = retrieveOtp;
 
-                // RSAID-25 : Passcode Countdown Timer
+                // Passcode Countdown Timer
                 if (OtpAuthMethod?.TokenMetadata.TokenPinType == 33)
                 {
                     StartStTimerForPinPad();
@@ -729,10 +729,9 @@ namespace PrivoDor.Core.Models
                     }
                 }
 
-                // RSAID-21 : Check Tokencode Expiry 
+                // Check Tokencode Expiry 
                 var dtDateTime = DateTime.UnixEpoch;
 
-                // RSAID-23 : Own blocker check. Fix for Null Reference Exception when Renewal url is not there or not valid.
                 if (dtDateTime.AddMilliseconds(tokenMetadata.TokenExpirationDate).ToUniversalTime() < DateTime.UtcNow)
                 {
                     IsSTPinLock = false;
@@ -764,7 +763,6 @@ namespace PrivoDor.Core.Models
         }
 
         /// <summary>
-        /// RSASCB-3477
         /// check if we should display days left for software token expiry.
         /// </summary>
         private static int DaysLefttoShowExpiryDays(ref bool isTokenExpiryNotifiationGPOEnabled, int tokenExpiringWarningdays, ulong expirationDate)

@@ -502,7 +502,7 @@ namespace PrivoDor.Core.Models
             FidoAuthenticatorModel.FidoPinBlockedStatus = Resources.OnyxFidoPinLabel + " :";
             FidoAuthenticatorModel.FidoPinBlockedStatusValue = Resources.FidoPinBlockedStatusDisplay;
             ViewStTokencodeBtnContent = Resources.ViewStTokencodeBtnContent;
-            TokenExpiredOrTag = Resources.OrTagMessage; // AM-10896             
+            TokenExpiredOrTag = Resources.OrTagMessage;
             TokenExpirationViewDetailsBtnContent = Resources.AmOtpCredExpireNotifyViewDetailsBtnText;
 
             #region CloudAuthenticationMethod - 08/10/2022 
@@ -516,8 +516,8 @@ namespace PrivoDor.Core.Models
             CasPushNotificationEmailIdIcon = char.ConvertFromUtf32(0xE77B);
             // The image paths are relative to the application's own content, so they resolve only
             // when the images ship with the application under \images.
-            WarningMessageIcon = @"\images\SoftToken-Expired-Warning.png";//AM-7939
-            TokenBeingExpiredNotifImage = @"\images\SoftToken-Expired-Notify.png";//AM-7944
+            WarningMessageIcon = @"\images\SoftToken-Expired-Warning.png";
+            TokenBeingExpiredNotifImage = @"\images\SoftToken-Expired-Notify.png";
             StReEnterPinBtnContent = Resources.ReEnterPinBtnText;
             CasPushNotificationDenyButtonText = Resources.PushNotificationRejectBtnText;
             CasPushNotificationApproveButtonText = Resources.PushNotificationApproveBtnText;
