@@ -66,6 +66,25 @@ namespace PrivoDor.Tests
             Assert.Throws<SdtidPasswordIncorrectException>(() => SdtidTokenBuilder.BuildToken(file, Secure("not-the-pass"), true));
         }
 
+        [Fact]
+        public void CtrEncryptionOfTwentyBytesTakesTheNextCounterBlockForTheLastFour()
+        {
+            byte[] key = Enumerable.Range(0, 16).Select(i => (byte)(i * 3)).ToArray();
+            byte[] counter = new byte[16];
+            counter[15] = 0xFF;
+            byte[] data = Enumerable.Range(0, 20).Select(i => (byte)i).ToArray();
+
+            using (var aes = System.Security.Cryptography.Aes.Create())
+            using (PinnedByteArray cipher = new AesCtr().Encrypt(new PinnedByteArray(key), new PinnedByteArray(counter), new PinnedByteArray(data)))
+            {
+                aes.Key = key;
+                byte[] nextCounter = new byte[16];
+                nextCounter[14] = 0x01;
+                byte[] keystream = aes.EncryptEcb(counter.Concat(nextCounter).ToArray(), PaddingMode.None);
+                Assert.Equal(data.Select((b, i) => (byte)(b ^ keystream[i])).ToArray(), cipher.Value);
+            }
+        }
+
         /// <summary>
         /// Writes a token file the way SdtidTokenParser/SdtidCryptoHelper read it. AES-CTR is its own
         /// inverse, so the helper's own decryption of a plain seed gives the encrypted one; the MAC

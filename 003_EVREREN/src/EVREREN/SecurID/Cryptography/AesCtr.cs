@@ -69,13 +69,9 @@ internal class AesCtr
         {
             throw new ArgumentNullException(nameof(dataBytes));
         }
-        if (dataBytes.Value.Length != BlockSizeBytes)
-        {
-            throw new ArgumentException($"Argument length must be {BlockSizeBytes}", nameof(dataBytes));
-        }
 
-        // The key, counter and data lengths must each be 16 bytes, so one call produces at most
-        // one keystream block.
+        // The key and counter lengths must each be 16 bytes; the data may be of any length, and
+        // one keystream block is produced for every 16 data bytes or part of them.
         using var aes = System.Security.Cryptography.Aes.Create();
         // Need to specify ECB mode in order to get a single block. ECB mode is
         // not secure for anything other than a single block.
