@@ -466,6 +466,13 @@ namespace PrivoDor.Core.ViewModels
                             }
                         }
 
+                        // A challenge denied above for a wrong code or choice is released here,
+                        // after the view flags, as the biometric path releases it once its dialog
+                        // closes.
+                        if (!_doBiometric)
+                        {
+                            _ = LoadBiometric(param, authenticator, _doBiometric);
+                        }
                     });
                     DisableMFAAuthControls = true;
                 }
