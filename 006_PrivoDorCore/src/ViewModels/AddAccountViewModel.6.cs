@@ -295,9 +295,8 @@ namespace PrivoDor.Core.ViewModels
                                 // insert a device.
                                 ControlMainWindowMessage controlMainWindow = new ControlMainWindowMessage(this, true);
                                 _messenger.Publish(controlMainWindow);
-                                // Registration is marked as no longer running, so later events for
-                                // this state do not run the removal branch again.
-                                SingletonDs100RegStatus.Instance.IsRegistrationInProgress = false;
+                                // Registration stays marked as running, so the device inserted
+                                // after the prompt resumes it.
                                 IsAddAccountIntialDisplay = true;
                                 Ds100AuthenticatorModel.IsAddWaitingPaneVisible = false;
                                 //Bring the user info dialog to focus to warn the user that no DS100 is detected (if user minimizes the application).
