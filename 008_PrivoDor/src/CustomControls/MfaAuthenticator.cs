@@ -827,17 +827,10 @@ namespace PrivoDor.CustomControls
             set => SetValue(StReEnterPinBtnContentProperty, value);
         }
 
-        /// <summary>
-        /// This wrapper exposes an int while the registered property stores a bool, so it converts
-        /// in both directions: any nonzero value is stored as true and a read gives back 1 or 0.
-        /// For example, setting 5 stores true and reading it then returns 1, so the value read back
-        /// may differ from the value set. XAML bindings and styles use the bool property directly
-        /// and skip this wrapper, so they always see a bool.
-        /// </summary>
-        public int StIsNextTokenCodeEnabled
+        public bool StIsNextTokenCodeEnabled
         {
-            get => (bool)GetValue(StIsNextTokenCodeEnabledProperty) ? 1 : 0;
-            set => SetValue(StIsNextTokenCodeEnabledProperty, value != 0);
+            get => (bool)GetValue(StIsNextTokenCodeEnabledProperty);
+            set => SetValue(StIsNextTokenCodeEnabledProperty, value);
         }
 
         public string StNextTokenCodeToolTipText
