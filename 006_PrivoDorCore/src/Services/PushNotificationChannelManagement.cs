@@ -48,8 +48,8 @@ namespace PrivoDor.Core.Services
 				{
 					log.LogInfo("OpenPushNotificationChannelIfNecessaryAsync");
 
-					// May return null; with a live channel a null model makes the URI comparison
-					// below throw, which the catch logs.
+					// With no stored channel this is a model without a Uri, so a live channel
+					// differs from it.
 					var pushNotificationChannelModel = _securIDAccessClientDb.GetPushNotificationChannel();
 					bool isOpenChannel = false;
 
@@ -129,12 +129,13 @@ namespace PrivoDor.Core.Services
 						return;
 					}
 
-					// Get existing push notification channel from database; could be null
+					// Get existing push notification channel from database; without one, a model
+					// with no Uri
 					var pushNotificationChannelModel
 						= _securIDAccessClientDb.GetPushNotificationChannel();
 
-					// The database and the URI callback are updated only when a stored record
-					// exists and its address differs; with no stored record nothing is saved.
+					// The database and the URI callback are updated only when the address differs
+					// from the stored one, so the first channel opened is saved and reported.
 					if (pushNotificationChannelModel != null
 						&& _pushNotificationChannel.Uri != pushNotificationChannelModel.Uri)
 					{
